@@ -1,0 +1,12 @@
+namespace NativeMMS
+{
+	/// <summary>
+	/// Relies on the PlaybackBase constructor for the 1:1 default aspect ratio.
+	/// </summary>
+	public class PlaybackTranscode : PlaybackBase
+	{
+		public PlaybackTranscode()
+		{
+		}
+	}
+}

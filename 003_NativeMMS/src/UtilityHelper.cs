@@ -1,0 +1,26 @@
+using System;
+using System.Collections;
+using System.Runtime.InteropServices;
+
+using TVLibrary;
+using MivoLin.Core;
+
+namespace NativeMMS
+{
+	public partial class UtilityHelper
+	{
+		/// <summary>
+		/// A metadata table without a "Video Codec" entry gives false.
+		/// </summary>
+		[return: MarshalAs (UnmanagedType.U1)]
+		unsafe public static bool TransportStreamFileIsH264(char *filename)
+		{
+			Hashtable thisTable = new Hashtable(GetMetadataForFile(filename));
+
+			if (thisTable.Contains("Video Codec") && thisTable["Video Codec"] == (object) "H.264")
+				return true;
+
+			return false;
+		}
+	}
+}

@@ -1,0 +1,247 @@
+using System;
+using MivoLin.Core;
+using System.Collections.Generic;
+using NativeMMS;
+
+namespace MivoLin.MultiMedia.DeviceScanning
+{
+  /// <summary>
+  /// Sweeps the FM band one frequency step at a time, treating each frequency as a channel when the
+  /// signal was reported present within the wait window.
+  /// </summary>
+  public class ScanFM : ScanBase
+  {
+    private TVServer nativeHelper;
+    private int countryCode;
+    private int broadcastSource;
+    private int tunerFormat;
+    private Dictionary<int, int> physicalChannelServiceIDMap = new Dictionary<int, int>();
+    private int maxWaitTime = 500;
+    private Dictionary<int, Channel> run = new Dictionary<int, Channel>();
+    /// <summary>
+    /// With smart scan, adjacent steps that all detect a signal are merged into one channel,
+    /// because one station can register on several neighbouring steps.
+    /// </summary>
+    private bool doSmartScan = true;
+    private string countryName;
+    private int minPhysicalChannel = 2;
+    private int maxPhysicalChannel = 11;
+    private int frequencyStepSize = 100000;
+    private int currentPhysicalChannel = 2;
+    private DateTime tunedSince;
+    private int runLength = 0;
+    private int presentCount = 0;
+
+    public ScanFM(Board board, string countryName, int countryCode, int broadcastSource, int tunerFormat) : base(board)
+    {
+      this.countryCode = countryCode;
+      this.broadcastSource = broadcastSource;
+      this.tunerFormat = tunerFormat;
+      this.board = board;
+      this.countryName = countryName;
+      // The FM wait setting can be overridden per device under the "DVBT" key.
+      maxWaitTime = int.Parse(SystemSettings.GetInstance().GetSetting("/Settings/ScanWaitFM", "125"));
+      maxWaitTime = GetDeviceSpecificWaitTime("DVBT", maxWaitTime);
+      doSmartScan = true;
+      if (SystemSettings.GetInstance().GetSetting("/Settings/FMSmartScan", "true") == "false")
+      {
+        doSmartScan = false;
+      }
+    }
+
+    protected override string GetServiceType()
+    {
+      return "FM";
+    }
+
+    public override bool SupportUpFrontSaving()
+    {
+      return true;
+    }
+
+    public override bool Start()
+    {
+      RemoveFakeServices();
+      // These are frequencies in Hz, despite the field names. Defaults are 87.0 to 108.0 MHz in
+      // 0.1 MHz steps, which gives 211 steps.
+      minPhysicalChannel = 87000000;
+      maxPhysicalChannel = 108000000;
+      frequencyStepSize = 100000;
+      string filename = SystemSettings.GetInstance().GetDataDirectory() + "fm.xml";
+      if (System.IO.File.Exists(filename))
+      {
+        try
+        {
+          System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+          doc.Load(filename);
+          // The country name goes straight into the XPath string, so a name containing a quote
+          // breaks the query; that error is caught and the defaults are kept.
+          System.Xml.XmlNode node = doc.SelectSingleNode("/FM/country[@name=\"" + countryName + "\"]");
+          if (node == null)
+          {
+            node = doc.SelectSingleNode("/FM/country[@name=\"Default\"]");
+          }
+          if (node != null)
+          {
+            minPhysicalChannel = int.Parse(node.Attributes["startFrequency"].InnerText);
+            maxPhysicalChannel = int.Parse(node.Attributes["stopFrequency"].InnerText);
+            frequencyStepSize = int.Parse(node.Attributes["stepSize"].InnerText);
+          }
+        }
+        catch (Exception ex)
+        {
+          Logger.Error("Unexpected error loading settings from fm.xml: " + ex.ToString());
+        }
+      }
+      currentPhysicalChannel = minPhysicalChannel;
+      while (currentPhysicalChannel <= maxPhysicalChannel)
+      {
+        // One placeholder service per frequency, keyed by exact Hz. The sweep later adds the same
+        // step, so it hits the same keys.
+        physicalChannelServiceIDMap[currentPhysicalChannel] = CreateFakeService();
+        currentPhysicalChannel += frequencyStepSize;
+      }
+      currentPhysicalChannel = minPhysicalChannel;
+      nativeHelper = new TVServer();
+      nativeHelper.StartScanningTransponder(board, physicalChannelServiceIDMap[currentPhysicalChannel]);
+      status1 = translatedTextScanning + " " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+      Logger.Debug(status1);
+      tunedSince = DateTime.Now;
+      return base.Start();
+    }
+
+    public override void Stop()
+    {
+      nativeHelper.StopScanningTransponder();
+      base.Stop();
+      RemoveFakeServices();
+    }
+
+    public override int GetFreqActual()
+    {
+      return currentPhysicalChannel; 
+    }
+
+    public override int GetChannelNumber()
+    {
+      return 0;
+    }
+
+    public override int GetCountryCode()
+    {
+      return countryCode;
+    }
+
+    public override int GetBroadcastSource()
+    {
+      return broadcastSource;
+    }
+
+    public override int GetTunerFormat()
+    {
+      return tunerFormat;
+    }
+
+    public override List<Channel> CheckForChannels()
+    {
+      Logger.Debug("CheckForChannels()@1");
+      List<Channel> channels = new List<Channel>();
+      string xml = nativeHelper.GetServiceDescription();
+      if (xml != null && xml.Length > 0)
+      {
+        Logger.Debug(xml);
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml(xml);
+        int present = int.Parse(doc.SelectSingleNode("/ServiceInformation/Present").InnerText);
+        if (present > 0)
+        {
+          presentCount++;
+        }
+        int freqActual = int.Parse(doc.SelectSingleNode("/ServiceInformation/Frequency").InnerText);
+      }
+      // A frequency is judged only after maxWaitTime ms; until then each call just counts present
+      // reports.
+      if (tunedSince.AddMilliseconds(maxWaitTime) < DateTime.Now)
+      {
+        if (presentCount >= 1)
+        {
+          Channel ch = new Channel();
+          ch.PreferredName = "FM " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+          ch.Description = "FM";
+          ch.SourceType = "FM";
+          ch.Country = GetCountryCode();
+          ch.ChannelNumber = GetChannelNumber();
+          ch.Frequency = GetFreqActual();
+          ch.BroadcastSource = GetBroadcastSource();
+          ch.TunerFormat = GetTunerFormat();
+          ch.ServiceType = 2;
+          // The number is in tens of kHz: 98,100,000 Hz becomes 9810.
+          ch.LCN = (int)(currentPhysicalChannel / 10000.00);
+          ch.PreferredNumber = (int)(currentPhysicalChannel / 10000.00);
+          ch.ImpliedMapping = board;
+          if (doSmartScan)
+          {
+            run[runLength++] = ch;
+          }
+          else
+          {
+            channels.Add(ch);
+          }
+        }
+        else
+        {
+          if (doSmartScan)
+          {
+            if (runLength > 0)
+            {
+              // A run is reduced to one entry: the first of 1 or 2, the middle of 3, and the last
+              // of 4 or more.
+              if (runLength == 1)
+              {
+                channels.Add(run[0]);
+              }
+              else if (runLength == 2)
+              {
+                channels.Add(run[0]);
+              }
+              else if (runLength == 3)
+              {
+                channels.Add(run[1]);
+              }
+              else
+              {
+                channels.Add(run[runLength - 1]);
+              }
+            }
+          }
+          // A run is flushed only when a frequency without signal ends it, so a run still open at
+          // the top of the band is never emitted.
+          runLength = 0;
+        }
+        currentPhysicalChannel += frequencyStepSize;
+        if (currentPhysicalChannel > maxPhysicalChannel)
+        {
+          // Past the last step the scan finishes, and the final frequency is never retuned.
+          nativeHelper.StopScanningTransponder();
+          RemoveFakeServices();
+          status1 = translatedTextScanComplete;
+          scanning = false;
+          return channels;
+        }
+        else
+        {
+          Logger.Debug("Scanning physical channel:" + currentPhysicalChannel + "@1");
+          int serviceId = physicalChannelServiceIDMap[currentPhysicalChannel];
+          nativeHelper.StartScanningTransponder(board, serviceId);
+          Logger.Debug("Scanning physical channel:" + currentPhysicalChannel + "@2");
+          presentCount = 0;
+          tunedSince = DateTime.Now;
+          status1 = translatedTextScanning + " " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+          Logger.Debug(status1);
+        }
+      }
+      Logger.Debug("CheckForChannels()@2");
+      return channels;
+    }
+  }
+}

@@ -1,0 +1,80 @@
+namespace MivoLin.MultiMedia.OSDServices
+{
+    public class BitBuffer
+    {
+
+        private byte[] data;
+        private int nibble_offset;
+        private int index;
+        private bool byteAligned=true;
+        public BitBuffer (byte[] data)
+        {
+            this.data = data;
+            nibble_offset = 0;
+            index = 0;
+            byteAligned = true;
+        }
+
+
+        public bool IsByteAligned()
+        {
+            return byteAligned;
+        }
+
+        public bool HasMoreData()
+        {
+            
+            // True only while at least two bytes remain from index. The last byte is never
+            // reported as available, which keeps an unaligned GetByte within bounds.
+            if (data.Length > index+1)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public int GetByte()
+        {
+           
+            
+            int value=0;
+            if (byteAligned)
+            {
+                //nibble called before this call, we are fine directly copying
+                value = data[index++];
+                
+            }
+            else
+            {
+                //data is not byte aligned, we have to read the last nibble of the
+                //first byte, and the first nibble of the second byte and shift the nibbles
+                //around
+                value = (data[index] & 0x0f) << 4 | ((data[index + 1] & 0xf0) >> 4);
+                index++;
+            }
+            return value;
+        }
+
+        public int GetNibble()
+        {
+            
+            int value = 0;
+            if (byteAligned)
+            {
+                // Nibbles are read high first. The low nibble read then moves on to the next byte.
+                value = (data[index] & 0xf0)>>4;
+                byteAligned = false;
+            }
+            else
+            {
+                value = data[index] & 0x0f;
+                index++;
+                byteAligned = true;
+                
+            }
+            return value;
+        }
+ 
+
+    }
+}
