@@ -74,7 +74,7 @@ namespace MivoLin.Core
 				// With no TVAppPath value, the folder of this assembly's first module is used
 				// instead, keeping its trailing backslash.
 				installDirectory = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-				installDirectory = installDirectory.Substring(0, installDirectory.LastIndexOf("\\"));
+				installDirectory = installDirectory.Substring(0, installDirectory.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 				if (!installDirectory.EndsWith(@"\"))
 				{
 					installDirectory = installDirectory + @"\";
@@ -363,7 +363,6 @@ namespace MivoLin.Core
 			/*
 			 * Gets the country from the Windows REGIONAL setting
 			 */
-			int CountryCode = GetUserGeoID(16);
 
 			// The table is built once per instance and reused on later calls.
 			if (countryCodes == null)
@@ -645,6 +644,8 @@ namespace MivoLin.Core
 			{
 				return countryOverride;
 			}
+
+			int CountryCode = GetUserGeoID(16);
 
 			if (countryCodes.ContainsKey(CountryCode))
 			{
