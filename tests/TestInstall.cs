@@ -23,6 +23,8 @@ namespace MivoLin.Tests
 			DataDirectory = Path.Combine(Path.GetTempPath(), "mivolin-tests-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 			CopyTree(Path.Combine(RepoRoot, "data"), DataDirectory);
 			Directory.CreateDirectory(Path.Combine(DataDirectory, "recordings"));
+			string master = Path.Combine(DataDirectory, "settings-master-dont-edit.xml");
+			File.WriteAllText(master, File.ReadAllText(master).Replace(@"data\recordings\", Path.Combine(DataDirectory, "recordings")));
 
 			string registry = Path.Combine(DataDirectory, "registry", "LocalMachine", "software", "norrinix");
 			WriteKey(Path.Combine(registry, "wintv7"), "DataDirectory", DataDirectory, "CountryOverride", "United States", "PRIVITIA.xcodeprofile", "");
