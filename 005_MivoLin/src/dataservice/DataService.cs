@@ -1,6 +1,5 @@
 #pragma warning disable 1591
 
-namespace dataservice {
     using System.Xml.Serialization;
     using System;
     using System.Web.Services.Protocols;
@@ -588,6 +587,5 @@ namespace dataservice {
             base.CancelAsync(userState);
         }
     }
-}
 
 #pragma warning restore 1591

@@ -32,6 +32,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private DateTime tunedSince;
     private TVServer nativeHelper;
 
+    public ScanDVBC(Board board) : base(board)
+    {
+      throw new NotImplementedException("S2 DVB-C scan: cable frequency list");
+    }
+
     public override bool SupportUpFrontSaving()
     {
       return true;

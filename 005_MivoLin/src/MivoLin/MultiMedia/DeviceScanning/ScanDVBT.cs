@@ -64,6 +64,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
         {
         }
 
+        public ScanDVBT(Board board, int frequency) : base(board)
+        {
+            throw new NotImplementedException("S1 DVB-T scan: terrestrial frequency list");
+        }
+
         /// <summary>
         /// Returns null until at least one NetworkInformationTable LCN entry has been seen.
         /// </summary>

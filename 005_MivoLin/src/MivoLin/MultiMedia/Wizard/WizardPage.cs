@@ -8,6 +8,7 @@ namespace MivoLin.MultiMedia.Wizard
     #region Variables
     protected LanguageServices languageServices;
     protected MivoLin.Core.Board at;
+    protected MivoLin.Core.Board board => at;
     #endregion
 
     #region Constructors
