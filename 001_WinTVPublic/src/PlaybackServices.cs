@@ -216,7 +216,7 @@ namespace WinTVPublic
       list.Add(new SubtitleDescriptor("None", xml));
       if (controller != null)
       {
-        string[] listSubtitles = controller.GetSubtitleStreams();
+        string[] listSubtitles = controller.GetSubtitleStreams().ToArray();
         foreach (string subtitle in listSubtitles)
         {
           XmlDocument doc = new XmlDocument();
