@@ -51,7 +51,7 @@ namespace NativeMMS
 			{
 				HBITMAP__ *hb;
 				IntPtr pntbmp = osdImage.GetHbitmap();
-				hb=(HBITMAP__*)pntbmp.ToInt32();
+				hb=(HBITMAP__*)pntbmp.ToPointer();
 				videoRenderer.ShowOSD(hb);
 				DeleteObject((IntPtr)hb);
 			}
