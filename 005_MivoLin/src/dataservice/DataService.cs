@@ -76,7 +76,7 @@ namespace dataservice {
         
         /// <remarks/>
         public DataService() {
-            this.Url = "http://data.titantv.com/dataservice.asmx";
+            this.Url = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/TitanTVServiceUrl", "http://data.titantv.com/dataservice.asmx");
         }
         
         /// <remarks/>

@@ -1017,7 +1017,7 @@ namespace MivoLin.MultiMedia
                     String UUID = "YOUR_TITANTV_UUID";
                     String ProviderId = "YOUR_PROVIDER_ID";
 
-                    string url = "http://data.titantv.com/dataservice.asmx/RequestProgramData2?UUID=" + UUID + "&ProviderId=" + ProviderId + "&DaysRequested=1&UTCStartTime=" + providerTime;
+                    string url = SystemSettings.GetInstance().GetSetting("/Settings/TitanTVServiceUrl", "http://data.titantv.com/dataservice.asmx") + "/RequestProgramData2?UUID=" + UUID + "&ProviderId=" + ProviderId + "&DaysRequested=1&UTCStartTime=" + providerTime;
                     HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
                     // The five-second timeout applies to getting the response. When it expires,
                     // the WebException skips that day only.

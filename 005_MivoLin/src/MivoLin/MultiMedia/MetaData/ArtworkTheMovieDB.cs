@@ -41,7 +41,7 @@ namespace MivoLin.MultiMedia.MetaData
                 }
 
                 WebClient wc = new WebClient();
-                string searchURL = "http://api.themoviedb.org/3/search/movie?api_key=" + apiKey + "&query=" + Uri.EscapeDataString(name);
+                string searchURL = SystemSettings.GetInstance().GetSetting("/Settings/TheMovieDBUrl", "http://api.themoviedb.org/3") + "/search/movie?api_key=" + apiKey + "&query=" + Uri.EscapeDataString(name);
                 string json = wc.DownloadString(searchURL);
 
                 JObject o1 = JObject.Parse(json);
@@ -101,7 +101,7 @@ namespace MivoLin.MultiMedia.MetaData
                 try
                 {
                     WebClient wc = new WebClient();
-                    string searchURL = "http://api.themoviedb.org/3/configuration?api_key=" + apiKey;
+                    string searchURL = SystemSettings.GetInstance().GetSetting("/Settings/TheMovieDBUrl", "http://api.themoviedb.org/3") + "/configuration?api_key=" + apiKey;
                     string json = wc.DownloadString(searchURL);
 
                     JObject o1 = JObject.Parse(json);

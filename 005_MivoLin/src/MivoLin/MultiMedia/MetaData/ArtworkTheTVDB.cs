@@ -19,7 +19,7 @@ namespace MivoLin.MultiMedia.MetaData
             //example:
             //http://thetvdb.com/api/YOUR_THETVDB_API_KEY/series/79681/all/en.xml
 
-            string lookupURL = "http://thetvdb.com/api/YOUR_THETVDB_API_KEY/series/" + seriesid + "/all/en.xml";
+            string lookupURL = SystemSettings.GetInstance().GetSetting("/Settings/TheTVDBUrl", "http://thetvdb.com") + "/api/YOUR_THETVDB_API_KEY/series/" + seriesid + "/all/en.xml";
 
             string lookupData = client.DownloadString(lookupURL);
 
@@ -39,7 +39,7 @@ namespace MivoLin.MultiMedia.MetaData
 
                 if (posterLocation.Length > 0)
                 {
-                    entity.posterURL = "http://thetvdb.com/banners/" + posterLocation;
+                    entity.posterURL = SystemSettings.GetInstance().GetSetting("/Settings/TheTVDBUrl", "http://thetvdb.com") + "/banners/" + posterLocation;
                 }
             }
 
@@ -48,7 +48,7 @@ namespace MivoLin.MultiMedia.MetaData
 
             if (fanartLocation.Length > 0)
             {
-                entity.fanartURL = "http://thetvdb.com/banners/" + fanartLocation;
+                entity.fanartURL = SystemSettings.GetInstance().GetSetting("/Settings/TheTVDBUrl", "http://thetvdb.com") + "/banners/" + fanartLocation;
             }
         }
 
@@ -84,7 +84,7 @@ namespace MivoLin.MultiMedia.MetaData
 
 
                 WebClient wc = new WebClient();
-                string searchURL = "http://thetvdb.com/api/GetSeries.php?seriesname=" + Uri.EscapeDataString(name);
+                string searchURL = SystemSettings.GetInstance().GetSetting("/Settings/TheTVDBUrl", "http://thetvdb.com") + "/api/GetSeries.php?seriesname=" + Uri.EscapeDataString(name);
                 string xml = wc.DownloadString(searchURL);
 
                 XmlDocument xmlDoc = new XmlDocument();

@@ -517,22 +517,22 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "\""+
 					   "}"+
 					"]";
-				string url = "http://guide.vendor.example/epg.svc?region=NA";
+				string url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=NA";
 				
 				DateTime today = System.DateTime.Now.Date.ToUniversalTime();
 				string dateString = "&start=" + today.ToString("yyyy-MM-ddTHH:mm:00") + "&end=" + today.AddDays(7).ToString("yyyy-MM-ddTHH:mm:00");
 				string country = SystemSettings.GetInstance().GetCountryName();
 				if (country == "Canada" || country == "United States")
 				{
-					url = "http://guide.vendor.example/epg.svc?region=NA" + dateString;
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=NA" + dateString;
 				}
 				else if (country == "Australia" || country == "New Zealand")
 				{
-					url = "http://guide.vendor.example/epg.svc?region=APAC" + dateString;
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=APAC" + dateString;
 				}
 				else
 				{
-					url = "http://guide.vendor.example/epg.svc?region=EU" + dateString;
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=EU" + dateString;
 				}
 
 				HttpWebRequest postRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -623,20 +623,20 @@ namespace MivoLin.MultiMedia.Wizard
 						  "\"GN_Ids\":\"" + stationID +
 					   "\"}"+
 					"]";
-				string url = "http://guide.vendor.example/epg.svc?region=NA";
+				string url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=NA";
 
 				string country = SystemSettings.GetInstance().GetCountryName();
 				if (country == "Canada" || country == "United States")
 				{
-					url = "http://guide.vendor.example/epg.svc?region=NA";
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=NA";
 				}
 				else if (country == "Australia" || country == "New Zealand")
 				{
-					url = "http://guide.vendor.example/epg.svc?region=APAC";
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=APAC";
 				}
 				else
 				{
-					url = "http://guide.vendor.example/epg.svc?region=EU";
+					url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteListingsUrl", "http://guide.vendor.example/epg.svc") + "?region=EU";
 				}
 
 				HttpWebRequest postRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -1051,7 +1051,7 @@ namespace MivoLin.MultiMedia.Wizard
 						regRequest += " </QUERY>\r\n";
 						regRequest += "</QUERIES>\r\n";
 
-						string url2 = "https://cYOUR_CLIENT_ID.ipg.web.cddbp.net/webapi/xml/1.0/";
+						string url2 = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteApiUrl", "https://cYOUR_CLIENT_ID.ipg.web.cddbp.net/webapi/xml/1.0/");
 
 						HttpWebRequest req2 = (HttpWebRequest)WebRequest.Create(url2);
 						req2.ContentType = "application/x-www-form-urlencoded";
@@ -1114,7 +1114,7 @@ namespace MivoLin.MultiMedia.Wizard
 
 			Logger.Debug(requestBody);
 
-			string url = "https://cYOUR_CLIENT_ID.ipg.web.cddbp.net/webapi/xml/1.0/";
+			string url = SystemSettings.GetInstance().GetSetting("/Settings/GraceNoteApiUrl", "https://cYOUR_CLIENT_ID.ipg.web.cddbp.net/webapi/xml/1.0/");
 
 			HttpWebRequest postRequest = (HttpWebRequest)WebRequest.Create(url);
 
