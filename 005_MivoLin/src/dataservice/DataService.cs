@@ -75,7 +75,7 @@
         
         /// <remarks/>
         public DataService() {
-            this.Url = "http://data.titantv.com/dataservice.asmx";
+            this.Url = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/TitanTVServiceUrl", "http://data.titantv.com/dataservice.asmx");
         }
         
         /// <remarks/>
