@@ -81,8 +81,8 @@ namespace MivoLin.MultiMedia.Wizard
       string strPath = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
       // Two cuts drop the file name and its folder. For example, C:\App\bin\x.dll becomes C:\App,
       // and the files are read from C:\App\tvserver.
-      strPath = strPath.Substring(0, strPath.LastIndexOf("\\"));
-      strPath = strPath.Substring(0, strPath.LastIndexOf("\\"));
+      strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
+      strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
       strPath = strPath + "\\tvserver";
 
       IniReader reader = new IniReader(strPath + "\\GenUSB.ini");  // Look in GenUSB first
@@ -226,8 +226,8 @@ namespace MivoLin.MultiMedia.Wizard
 
       // hide the A/V cable option for boards listed in GenUSB.ini
       string strPath = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-      strPath = strPath.Substring(0, strPath.LastIndexOf("\\"));
-      strPath = strPath.Substring(0, strPath.LastIndexOf("\\"));
+      strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
+      strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
       strPath = strPath + "\\tvserver";
       string strFile;
 

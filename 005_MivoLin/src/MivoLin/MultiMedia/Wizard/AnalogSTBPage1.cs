@@ -110,8 +110,8 @@ namespace MivoLin.MultiMedia.Wizard
             // Two directory levels up from the assembly, then "tvserver". For example,
             // C:\A\B\bin\x.dll gives C:\A\B\tvserver.
             String path = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
             path = path + "\\tvserver";
             if (System.IO.File.Exists(path + "\\GenUSB.ini"))
             {
@@ -159,7 +159,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
             else if (comboBoxInputSource.SelectedIndex == 4)
             {
-                source = 2;
+                source = AnalogSTBPageManualSetup.SOURCE_COMPOSITE;
                 inputInstance = 1;
             }
 

@@ -177,10 +177,10 @@ namespace MivoLin.MultiMedia.Wizard
             // Get the location of the tvserver folder
             string path = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
             // Two cuts drop the file name and its folder. For example, C:\App\bin\x.dll becomes
-            // C:\App, then C:\App\tvserver. The path needs at least two backslashes, or Substring
+            // C:\App, then C:\App\tvserver. The path needs at least two separators, or Substring
             // throws.
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             IniReader reader = new Org.Mentalis.Files.IniReader(path + "\\GenUSB.ini");

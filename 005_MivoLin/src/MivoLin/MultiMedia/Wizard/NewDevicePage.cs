@@ -166,10 +166,10 @@ namespace MivoLin.MultiMedia.Wizard
         private bool HasExternalInputs()
         {
             // Drop the file name, then its folder, then append "tvserver". For example,
-            // C:\App\bin\Wizard.dll gives C:\App\tvserver. Backslash separators are assumed.
+            // C:\App\bin\Wizard.dll gives C:\App\tvserver.
             string path = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             if (File.Exists(path + "\\GenUSB.ini"))
@@ -204,8 +204,8 @@ namespace MivoLin.MultiMedia.Wizard
         private bool IsCompositeSvideoOnly()
         {
             string path = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             Logger.Debug("Checking if device is SVideo-Only.... (" + path + ")");
