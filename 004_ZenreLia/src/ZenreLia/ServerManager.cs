@@ -83,8 +83,8 @@ namespace ZenreLia
                 {
                     Id = channel.ID.ToString(CultureInfo.InvariantCulture),
                     Name = channel.PreferredName,
-                    ChannelType = channel.ServiceType == 25 || channel.ServiceType == 1 ? ChannelType.TV : ChannelType.Radio,
-                    Number = channel.PreferredNumber.ToString(CultureInfo.InvariantCulture),
+                    ChannelType = channel.ServiceType == 2 || channel.ServiceType == 10 ? ChannelType.Radio : ChannelType.TV,
+                    Number = channel.FormattedPreferredNumber,
                     TunerChannelId = channel.SID.ToString(CultureInfo.InvariantCulture),
                     TunerHostId = tunerHost?.BoardID.ToString(CultureInfo.InvariantCulture)
                 });

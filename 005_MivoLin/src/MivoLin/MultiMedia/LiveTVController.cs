@@ -1,5 +1,6 @@
 using System;
 
+using NativeMMS;
 using MivoLin.Core;
 
 namespace MivoLin.MultiMedia
@@ -14,88 +15,108 @@ namespace MivoLin.MultiMedia
   /// </remarks>
   public class LiveTVController
   {
+    PlaybackLiveTV playbackNative = new PlaybackLiveTV();
+    bool collectEPG = false;
+
     public LiveTVController()
     {
     }
 
-    public bool StartLiveTV(Channel channel, bool p2)
+    /// <summary>
+    /// Tune to the channel, keeping the tuner already held, and start its stream file
+    /// </summary>
+    /// <returns>false when no tuner could be had for the channel</returns>
+    public bool StartLiveTV(Channel channel, bool showVideo)
     {
-      throw new NotImplementedException("L1 live TV");
+      return StartLiveTV(channel, showVideo, false);
     }
 
-    public bool StartLiveTV(Channel channel, bool p2, bool p3)
+    public bool StartLiveTV(Channel channel, bool showVideo, bool epgScan)
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.StartLiveTV(IntPtr.Zero, channel) != null;
     }
 
+    /// <summary>
+    /// Stop the stream and give the tuner back
+    /// </summary>
     public void Stop()
     {
-      throw new NotImplementedException("L1 live TV");
+      playbackNative.Stop();
     }
 
+    /// <summary>
+    /// Return the stream file of the channel
+    /// </summary>
     public string GetFilename()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.GetFilename();
     }
 
     public string RenewLease()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.RenewLease();
     }
 
     public void DisableEPGCollection()
     {
-      throw new NotImplementedException("L1 live TV");
+      collectEPG = false;
     }
 
     public void EnableLiveEPGCollection()
     {
-      throw new NotImplementedException("L1 live TV");
+      collectEPG = true;
     }
 
+    /// <summary>
+    /// Write the guide events received on the tuned mux into the guide
+    /// </summary>
     public void ForceWriteEPG()
     {
-      throw new NotImplementedException("L1 live TV");
+      EPGEvent[] events = collectEPG ? playbackNative.GetEPGEvents() : null;
+      if (events != null && events.Length > 0)
+      {
+        EPGManager.GetInstance().AddNewEpgEvents(events);
+      }
     }
 
     public int GetProcAmpBrightness()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.GetProcAmp("Brightness");
     }
 
     public int GetProcAmpContrast()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.GetProcAmp("Contrast");
     }
 
     public int GetProcAmpHue()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.GetProcAmp("Hue");
     }
 
     public int GetProcAmpSaturation()
     {
-      throw new NotImplementedException("L1 live TV");
+      return playbackNative.GetProcAmp("Saturation");
     }
 
     public void SetProcAmpBrightness(int percent)
     {
-      throw new NotImplementedException("L1 live TV");
+      playbackNative.SetProcAmp("Brightness", percent);
     }
 
     public void SetProcAmpContrast(int percent)
     {
-      throw new NotImplementedException("L1 live TV");
+      playbackNative.SetProcAmp("Contrast", percent);
     }
 
     public void SetProcAmpHue(int percent)
     {
-      throw new NotImplementedException("L1 live TV");
+      playbackNative.SetProcAmp("Hue", percent);
     }
 
     public void SetProcAmpSaturation(int percent)
     {
-      throw new NotImplementedException("L1 live TV");
+      playbackNative.SetProcAmp("Saturation", percent);
     }
   }
 }
