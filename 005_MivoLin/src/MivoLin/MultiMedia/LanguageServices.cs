@@ -126,7 +126,7 @@ namespace MivoLin.MultiMedia
             {
                 try
                 {
-                    writer = File.CreateText(settings.GetDataDirectory() + "Languages\\translations.txt");
+                    writer = File.CreateText(settings.GetDataDirectory() + "languages\\translations.txt");
                 }
                 catch (Exception) { }
             }

@@ -98,10 +98,10 @@ namespace MivoLin.MultiMedia
         {
             
             string path=Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0,path.LastIndexOf("\\"));
+            path = path.Substring(0,path.LastIndexOf(Path.DirectorySeparatorChar));
             // Two levels up from the folder holding this assembly: the ini files are looked for in
             // a "tvserver" folder beside the assembly's parent folder.
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             // Only the existence of GenUSB.ini is checked; GenPCI.ini is opened without a check
