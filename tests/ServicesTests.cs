@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Microsoft.Win32;
 using MivoLin.Core;
 using MivoLin.MultiMedia;
+using MivoLin.MultiMedia.MetaData;
 using Xunit;
 
 namespace MivoLin.Tests
@@ -15,6 +17,134 @@ namespace MivoLin.Tests
 		public ServicesTests()
 		{
 			TestInstall.Ensure();
+		}
+
+		private static readonly ServiceFactory factory = ServiceFactory.GetInstance(IntPtr.Zero);
+
+		/// <summary>
+		/// The boards of these devices, by name: sections of build/tvserver/GenUSB.ini give the dual
+		/// tuner DEVICE_SCHEDULING=2 and the ATSC one 1; the single tuner has none (0).
+		/// </summary>
+		private static Dictionary<string, Board> Boards()
+		{
+			File.WriteAllText(TestInstall.DataDirectory + "devices.xml", "<Devices>" +
+				"<Device name=\"Norrinix Dual T2\" model=\"1001\" serial=\"300001\" tuners=\"2\"><Source type=\"DVB-T2\"/><Source type=\"DVB-C\"/><Source type=\"FM\"/></Device>" +
+				"<Device name=\"Norrinix ATSC Q\" model=\"1002\" serial=\"300002\"><Source type=\"ATSC\"/></Device>" +
+				"<Device name=\"Single T\" model=\"1004\" serial=\"300004\"><Source type=\"DVB-T\"/></Device></Devices>");
+			factory.CheckForNewDevices();
+			Dictionary<string, Board> boards = new Dictionary<string, Board>();
+			foreach (Board board in Board.GetAllBoards())
+			{
+				if (board.Present)
+					boards[board.FriendlyName] = board;
+			}
+			return boards;
+		}
+
+		private static Channel NewChannel(Board board, string sourceType)
+		{
+			Channel channel = new Channel { SourceType = sourceType, PreferredName = sourceType, Description = "", SID = new Random().Next(1, 60000), TSID = 1, ONID = 1, ServiceType = 1 };
+			channel.Save(board);
+			return channel;
+		}
+
+		private static ScheduledRecording Book(Channel channel, DateTime start, DateTime end)
+		{
+			ScheduledRecording recording = new ScheduledRecording { Channel = channel.PreferredNumber, Name = channel.PreferredName, Status = ScheduledRecording.STATUS_PENDING, StartTime = start.ToUniversalTime(), EndTime = end.ToUniversalTime() };
+			recording.Save();
+			return recording;
+		}
+
+		[Fact]
+		public void RecordingIsPossibleWhileATunerIsFreeAndListsTheOverlaps()
+		{
+			Board single = Boards()["Single T"];
+			Channel one = NewChannel(single, "DVB-T"), two = NewChannel(single, "DVB-T");
+			DateTime start = DateTime.Today.AddDays(2).AddHours(20);
+			List<ScheduledRecording> overlaps = new List<ScheduledRecording>();
+			Assert.True(factory.RecordingPossible(one, start, start.AddHours(1), overlaps));
+			Assert.Empty(overlaps);
+
+			ScheduledRecording booked = Book(two, start.AddMinutes(30), start.AddHours(2));
+			Assert.False(factory.RecordingPossible(one, start, start.AddHours(1), overlaps));
+			Assert.Equal(booked.ID, overlaps.Single().ID);
+			Assert.True(factory.RecordingPossible(one, start.AddHours(2), start.AddHours(3), null));
+			Assert.False(factory.RecordingPossible(one, start.AddHours(-1), start.AddHours(3), null));
+			booked.Delete();
+		}
+
+		[Fact]
+		public void TunersAreCountedFromTheBoardStatusAndOfferedAsTheDeviceSchedulingSays()
+		{
+			Dictionary<string, Board> boards = Boards();
+			Board dual = boards["Norrinix Dual T2"];
+			Assert.Equal("Idle,Idle,Idle,Idle,Idle,Idle", factory.GetBoardStatus(dual));
+			Channel wanted = NewChannel(dual, "DVB-T"), terrestrial = NewChannel(dual, "DVB-T"), cable = NewChannel(dual, "DVB-C");
+			DateTime start = DateTime.Today.AddDays(3).AddHours(20);
+			// 2: an entry per source and tuner, so a DVB-T and a DVB-C recording leave a DVB-T entry.
+			ScheduledRecording[] booked = { Book(terrestrial, start, start.AddHours(1)), Book(cable, start, start.AddHours(1)) };
+			Assert.True(factory.RecordingPossible(wanted, start, start.AddHours(1), null));
+			ScheduledRecording second = Book(NewChannel(dual, "DVB-T"), start, start.AddHours(1));
+			Assert.False(factory.RecordingPossible(wanted, start, start.AddHours(1), null));
+
+			// 1: only the tuners with an analogue source are offered.
+			Assert.False(factory.RecordingPossible(NewChannel(boards["Norrinix ATSC Q"], "ATSC"), start, start.AddHours(1), null));
+			foreach (ScheduledRecording recording in booked)
+				recording.Delete();
+			second.Delete();
+		}
+
+		[Fact]
+		public void UnboundedRecurrencesAreExpandedOntoTheRequestedDay()
+		{
+			Board single = Boards()["Single T"];
+			Channel one = NewChannel(single, "DVB-T"), two = NewChannel(single, "DVB-T");
+			DateTime day = DateTime.Today.AddDays(4);
+			TestInstall.Sql("insert into privitiaRecurringRecordings (channel, name, recurrence_type, day_mask, start_time, end_time, recurring_start_date, recurring_end_date) values (?, ?, 0, ?, ?, ?, ?, ?)",
+				two.PreferredNumber, "Weekly", 1 << (int)day.DayOfWeek, DateTime.Today.AddHours(20).AddMinutes(30), DateTime.Today.AddHours(21).AddMinutes(30), DateTime.Today.AddDays(-1), DateTime.Today.AddDays(30));
+			RecurringRecording weekly = RecurringRecording.LoadAll().Last();
+			factory.ProcessRecurring(weekly);
+			Assert.Single(ScheduledRecording.GetPendingRecordings().Where(r => r.RecurrenceParentID == weekly.ID));
+
+			List<ScheduledRecording> overlaps = new List<ScheduledRecording>();
+			Assert.False(factory.RecordingPossible(one, day.AddHours(21), day.AddHours(22), overlaps));
+			Assert.Equal("Weekly", overlaps.Single().Name);
+			Assert.True(factory.RecordingPossible(one, day.AddDays(1).AddHours(21), day.AddDays(1).AddHours(22), null));
+			ScheduledRecording.DeletePendingRecurring(weekly);
+			TestInstall.Sql("delete from privitiaRecurringRecordings where id = ?", weekly.ID);
+		}
+
+		[Fact]
+		public void ScheduledRecordingsReachTheServerAndAreCancelled()
+		{
+			Board single = Boards()["Single T"];
+			ScheduledRecording now = Book(NewChannel(single, "DVB-T"), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(30));
+			now.Name = TestInstall.DataDirectory + "recordings/now.ts";
+			now.Save();
+			ServiceFactory.InitialiseMivoLin();
+			try
+			{
+				factory.ReloadSchedule();
+				for (int i = 0; i < 50 && !factory.GetServerStatus().Contains("<Status>Recording</Status>"); i++)
+					System.Threading.Thread.Sleep(100);
+				Assert.Equal("Recording", factory.GetBoardStatus(single));
+				factory.CancelRecording(now);
+				Assert.Equal("Idle", factory.GetBoardStatus(single));
+			}
+			finally
+			{
+				ServiceFactory.ShutdownMivoLin();
+			}
+			now.Delete();
+		}
+
+		[Fact]
+		public void FilterAndDecoderHelpersAnswerFromTheInstalledFilters()
+		{
+			Assert.True(MiscUtilities.IsEVRPossible());
+			Assert.Equal("Video Mixing Renderer 9", MiscUtilities.IsFilterInstalled2("Video Mixing Renderer 9"));
+			Assert.Null(MiscUtilities.IsFilterInstalled2("No Such Filter"));
+			Assert.Empty(factory.GetDecodersForMediaType(Guid.Empty, Guid.Empty));
 		}
 
 		private static LanguageServices Language(string language, string saveUntranslated)
