@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Xml;
 using Microsoft.Win32;
 using MivoLin.Core;
@@ -22,7 +27,7 @@ namespace MivoLin.Tests
 		private static readonly ServiceFactory factory = ServiceFactory.GetInstance(IntPtr.Zero);
 
 		/// <summary>
-		/// The boards of these devices, by name: sections of build/tvserver/GenUSB.ini give the dual
+		/// The boards of these devices, by name: sections of GenUSB.ini (stubs/tvserver) give the dual
 		/// tuner DEVICE_SCHEDULING=2 and the ATSC one 1; the single tuner has none (0).
 		/// </summary>
 		private static Dictionary<string, Board> Boards()
@@ -126,7 +131,7 @@ namespace MivoLin.Tests
 			{
 				factory.ReloadSchedule();
 				for (int i = 0; i < 50 && !factory.GetServerStatus().Contains("<Status>Recording</Status>"); i++)
-					System.Threading.Thread.Sleep(100);
+					Thread.Sleep(100);
 				Assert.Equal("Recording", factory.GetBoardStatus(single));
 				factory.CancelRecording(now);
 				Assert.Equal("Idle", factory.GetBoardStatus(single));
@@ -145,6 +150,59 @@ namespace MivoLin.Tests
 			Assert.Equal("Video Mixing Renderer 9", MiscUtilities.IsFilterInstalled2("Video Mixing Renderer 9"));
 			Assert.Null(MiscUtilities.IsFilterInstalled2("No Such Filter"));
 			Assert.Empty(factory.GetDecodersForMediaType(Guid.Empty, Guid.Empty));
+		}
+
+		/// <summary>
+		/// Starts the stand-in web server (build/bin/StandInServer.exe) on a free port and points the
+		/// artwork clients at it.
+		/// </summary>
+		private static Process StartServer()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Process server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestInstall.RepoRoot, "build", "bin", "StandInServer.exe") + "\" " + url.Split(':')[2]) { UseShellExecute = false, RedirectStandardOutput = true });
+			server.BeginOutputReadLine();
+			for (int i = 0; i < 100; i++)
+			{
+				try
+				{
+					new WebClient().DownloadString(url + "/api/GetSeries.php?seriesname=x");
+					break;
+				}
+				catch (WebException)
+				{
+					Thread.Sleep(100);
+				}
+			}
+			SystemSettings.GetInstance().SetSetting("/Settings/TheMovieDBUrl", url + "/3");
+			SystemSettings.GetInstance().SetSetting("/Settings/TheTVDBUrl", url);
+			return server;
+		}
+
+		[Fact]
+		public void ArtworkOfAShowIsLookedUpAndSaved()
+		{
+			Process server = StartServer();
+			SystemSettings.GetInstance().SetSetting("/Settings/DownloadMetadata", "true");
+			try
+			{
+				MetadataManager metadata = MetadataManager.GetInstance();
+				MetadataEntity series = metadata.GetMetadataEntity(new EPGEvent { name = "Harbour Lights" });
+				MetadataEntity movie = metadata.GetMetadataEntity(new EPGEvent { name = "The Long Voyage (R)" });
+				using (Image poster = Image.FromStream(File.OpenRead(series.posterURL)))
+					Assert.Equal(new Size(120, 180), poster.Size);
+				using (Image poster = Image.FromStream(File.OpenRead(movie.posterURL)))
+					Assert.Equal(342, poster.Width);
+				Assert.Null(metadata.GetMetadataEntity(new EPGEvent { name = "Nothing Known" }).posterURL);
+				Assert.Equal(series.posterURL, metadata.GetCachedMetadataEntity(new EPGEvent { name = "Harbour Lights" }).posterURL);
+			}
+			finally
+			{
+				SystemSettings.GetInstance().SetSetting("/Settings/DownloadMetadata", "false");
+				server.Kill();
+			}
 		}
 
 		private static LanguageServices Language(string language, string saveUntranslated)
