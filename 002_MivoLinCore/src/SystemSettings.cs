@@ -49,8 +49,6 @@ namespace MivoLin.Core
 			{
 				dataDirectory = dataDirectory + @"\";
 			}
-			// File.Exists does not map backslashes under Mono: use the platform's separator.
-			dataDirectory = dataDirectory.Replace('\\', System.IO.Path.DirectorySeparatorChar);
 			rkey.Close();
 
 			string settingsPath = dataDirectory + @"settings.xml";
