@@ -35,9 +35,9 @@ namespace WinTVPublic
 
     public bool StartPlayback(string filename)
     {
-      // Always returns true; failure shows up only as an exception from the factory.
+      // The factory gives no controller for a missing file.
       controller = ServiceFactory.GetInstance(this.windowHandle).PlayFile(this.windowHandle, filename);
-      return true;
+      return controller != null;
     }
 
     public string GetMetaData()
@@ -49,16 +49,19 @@ namespace WinTVPublic
         Hashtable list = controller.GetMetadata();
         foreach (string key in list.Keys)
         {
-          // Metadata keys become element names as they are, and values are not escaped.
-          data += "    <" + key + ">" + list[key] + "</" + key + ">\n";
+          // Metadata keys become element names, encoded where they are not legal names (a space
+          // becomes _x0020_); values are not escaped.
+          string name = XmlConvert.EncodeLocalName(key);
+          data += "    <" + name + ">" + list[key] + "</" + name + ">\n";
         }
         data += "  </Playback>\n";
         data += "  <AudioStreams>\n";
-        // i never increments, so every audio stream is written under element 0.
+        // Each audio stream is written under its index, encoded as a name (0 becomes _x0030_).
         int i = 0;
         foreach (string name in controller.GetAudioStreamDescriptions())
         {
-          data += "    <" + i + ">" + name + "</" + i + ">\n";
+          string index = XmlConvert.EncodeLocalName(i++.ToString());
+          data += "    <" + index + ">" + name + "</" + index + ">\n";
         }
         data += "  </AudioStreams>\n";
         data += "</MetaData>\n";
@@ -250,6 +253,7 @@ namespace WinTVPublic
         // Stops any running subtitle thread before a new renderer replaces the old one.
         if (subtitleRenderer != null)
           this.HideClosedCaptions();
+        subtitleRenderer = null;
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(subtitleDescriptor.Xml);
         string type = doc.SelectSingleNode("/Subtitle/Type").InnerText;
@@ -264,8 +268,7 @@ namespace WinTVPublic
         {
           subtitleRenderer = new Internal.CCSubtitleRenderer(this.controller, controller.GetClearColor());
         }
-        // For "None" or an unknown type the previous renderer object remains, so a thread is still
-        // started with it.
+        // For "None" or an unknown type no renderer and no thread is started.
         if (subtitleRenderer != null)
         {
           subtitleThread = new Thread(new ThreadStart(this.WorkerThread));
@@ -300,7 +303,11 @@ namespace WinTVPublic
       if (controller != null && subtitleThread != null)
       {
         subtitleThread.Abort();
+        subtitleThread.Join();
         subtitleThread = null;
+        // The last subtitle drawn leaves the screen, unless a caller's OSD is up.
+        if (!showingOSD)
+          this.HideOSD();
       }
     }
 
@@ -366,6 +373,12 @@ namespace WinTVPublic
 
     public void SelectAudio(AudioDescriptor audioDescriptor)
     {
+      if (controller != null)
+      {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(audioDescriptor.Xml);
+        controller.SetAudioStream(Int32.Parse(doc.SelectSingleNode("/Audio/Stream").InnerText));
+      }
     }
 
     public void SetAspectRatioMode(AspectRatioMode aspectRatioMode)
