@@ -191,7 +191,6 @@ namespace MivoLin.Tests
 			Assert.InRange(playback.GetPosition(), 5, 6);
 
 			Assert.Equal(new[] { "MPEG Audio (eng)", "AC-3 (deu)" }, playback.GetAudioStreams().Select(a => a.Description));
-			playback.SetVolume(40);
 			playback.SetMute(true);
 			Assert.True(playback.IsMuted());
 			XmlDocument metadata = new XmlDocument();
