@@ -190,9 +190,11 @@ namespace MivoLin.Tests
 			Assert.Null(controller.RenewLease());
 			Assert.False(new LiveTVController().StartLiveTV(atsc, true));
 
-			controller.SetProcAmpHue(70);
-			controller.SetProcAmpContrast(-1);
-			Assert.Equal(new[] { 70, 50 }, new[] { controller.GetProcAmpHue(), controller.GetProcAmpContrast() });
+			WinTVPublic.IProcAmpControl procAmp = new WinTVPublic.Internal.ProcAmpImpl(controller);
+			procAmp.SetControlValue("Hue", 70);
+			procAmp.SetControlValue("Contrast", 80);
+			procAmp.SetControlDefaultValue("Contrast");
+			Assert.Equal(new[] { 70, 50, 50 }, new[] { procAmp.GetControlValue("Hue"), procAmp.GetControlValue("Contrast"), procAmp.GetControlValue("Sharpness") });
 
 			Assert.True(controller.StartLiveTV(one, false, true));
 			Assert.Equal(new[] { "Available" }, TunerStatus(single));
