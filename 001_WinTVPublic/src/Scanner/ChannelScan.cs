@@ -94,8 +94,10 @@ namespace WinTVPublic.Scanner
     public int GetChannelCount_C()
     {
       List<Channel> newChannels = this.CheckForChannels();
+      // A service heard again on another mux (DVB-T reports it again for a quality check) is kept once.
       foreach (Channel channel in newChannels)
-        allFound.Add(channel);
+        if (channel.SID == 0 || !allFound.Exists(c => c.SourceType == channel.SourceType && c.SID == channel.SID && c.TSID == channel.TSID && c.ONID == channel.ONID))
+          allFound.Add(channel);
       return allFound.Count;
     }
 

@@ -4,15 +4,16 @@ using MivoLin.Core;
 namespace MivoLin.MultiMedia.DeviceScanning
 {
   /// <summary>
-  /// Gives new channels free preferred numbers: a channel keeps the number the scanner gave it
-  /// (its LCN or major number) while no other channel has it, else it gets the lowest free number
-  /// from the recommended start. A channel numbered once keeps its number on later calls.
+  /// Gives new channels free preferred numbers: a channel gets its LCN, else the number the scanner
+  /// gave it, while no other channel has it, else the lowest free number from the recommended
+  /// start. A service numbered once (the same source, SID, TSID, ONID and physical channel, even
+  /// when found again on another mux) keeps its number on later calls.
   /// </summary>
   public class ChannelNumberHelper
   {
     private static ChannelNumberHelper instance;
     private int recommendedStartingNumber = 1;
-    private Dictionary<Channel, int> numbered = new Dictionary<Channel, int>();
+    private Dictionary<string, int> numbered = new Dictionary<string, int>();
 
     public static ChannelNumberHelper GetInstance()
     {
@@ -29,7 +30,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
     public void CheckChannelNumber(Channel channel)
     {
       int number;
-      if (numbered.TryGetValue(channel, out number))
+      string key = channel.SourceType + ":" + channel.SID + ":" + channel.TSID + ":" + channel.ONID + ":" + channel.ChannelNumber + (channel.SID == 0 ? ":" + channel.Frequency : "");
+      if (numbered.TryGetValue(key, out number))
       {
         channel.PreferredNumber = number;
         return;
@@ -41,10 +43,9 @@ namespace MivoLin.MultiMedia.DeviceScanning
         if (existing.PreferredMinor == 0 && (channel.ID == 0 || existing.ID != channel.ID))
           used.Add(existing.PreferredNumber);
       }
-      foreach (KeyValuePair<Channel, int> other in numbered)
-        used.Add(other.Value);
+      used.UnionWith(numbered.Values);
 
-      number = channel.PreferredNumber;
+      number = channel.LCN != 0 ? channel.LCN : channel.PreferredNumber;
       if (number <= 0 || used.Contains(number))
       {
         number = recommendedStartingNumber;
@@ -52,7 +53,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
           number++;
       }
       channel.PreferredNumber = number;
-      numbered[channel] = number;
+      numbered[key] = number;
     }
   }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
 using System.Xml;
 using MivoLin.Core;
 
@@ -55,15 +57,15 @@ namespace MivoLin.MultiMedia.DeviceScanning
       return scanning;
     }
 
-    public virtual List<Channel> CheckForChannels()
-    {
-      throw new NotImplementedException("scans: CheckForChannels of " + GetType().Name);
-    }
+    /// <summary>
+    /// Polled while scanning: the channels found since the last call.
+    /// </summary>
+    public abstract List<Channel> CheckForChannels();
 
-    protected virtual string GetServiceType()
-    {
-      throw new NotImplementedException("scans: GetServiceType of " + GetType().Name);
-    }
+    /// <summary>
+    /// The source type of the channels found, also that of the hidden services.
+    /// </summary>
+    protected abstract string GetServiceType();
 
     public virtual bool SupportUpFrontSaving()
     {
@@ -86,19 +88,78 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
     /// <summary>
     /// Saves a hidden service holding the current step's tuning and returns its id, which
-    /// TVServer.StartScanningTransponder tunes.
+    /// TVServer.StartScanningTransponder tunes. It is a privitiaServices row without a channel,
+    /// named after the board, with the analogue (Analog, FM) or digital row of the tuning.
     /// </summary>
     protected int CreateFakeService()
     {
-      throw new NotImplementedException("scans: CreateFakeService");
+      string type = GetServiceType();
+      DatabaseHelper helper = DatabaseHelper.GetInstance();
+      DbConnection cnn = helper.GetDatabaseConnection();
+      try
+      {
+        Sql(cnn, "insert into privitiaServices (source_friendly_name, service_type, freq_actual, freq_nominal, country, channel, auxiliary_data, last_used) values (?, ?, ?, ?, ?, ?, ?, ?)",
+          FakeServiceName(), type, GetFreqActual(), GetOffset(), GetCountryCode(), GetChannelNumber(), "", DateTime.Now).ExecuteNonQuery();
+        int id = Convert.ToInt32(Sql(cnn, "select @@identity").ExecuteScalar());
+        if (type == "Analog" || type == "FM")
+        {
+          object max = Sql(cnn, "select max(id) from privitiaServiceAnalogue").ExecuteScalar();
+          Sql(cnn, "insert into privitiaServiceAnalogue (id, parent_id, broadcast_source, video_format, tuner_format, use_blaster, audio_input, last_used) values (?, ?, ?, 0, ?, 0, 0, ?)",
+            Convert.IsDBNull(max) || max == null ? 1 : Convert.ToInt32(max) + 1, id, GetBroadcastSource(), GetTunerFormat(), DateTime.Now).ExecuteNonQuery();
+        }
+        else
+        {
+          Sql(cnn, "insert into privitiaServiceDigital (parent_id, service_id, transport_id, orig_network_id, satellite_source_id, spectral_inversion, provider, symbol_rate, signal_polarization, fec, modulation, roll_off, pilot, last_used) values (?, 0, 0, 0, ?, 0, '', ?, ?, ?, ?, ?, ?, ?)",
+            id, GetSatelliteSourceID(), GetSymbolRate(), GetPolarization(), GetFEC(), GetModulation(), GetRollOff(), GetPilot(), DateTime.Now).ExecuteNonQuery();
+        }
+        return id;
+      }
+      finally
+      {
+        helper.FreeDatabaseConnection(cnn);
+      }
     }
 
     /// <summary>
-    /// Deletes the hidden services of this and earlier scans; safe to call again.
+    /// Deletes the hidden services of this and earlier scans of the board; safe to call again.
     /// </summary>
     protected void RemoveFakeServices()
     {
-      throw new NotImplementedException("scans: RemoveFakeServices");
+      DatabaseHelper helper = DatabaseHelper.GetInstance();
+      DbConnection cnn = helper.GetDatabaseConnection();
+      try
+      {
+        string hidden = "(select id from privitiaServices where source_friendly_name = ?)";
+        Sql(cnn, "delete from privitiaServiceDigital where parent_id in " + hidden, FakeServiceName()).ExecuteNonQuery();
+        Sql(cnn, "delete from privitiaServiceAnalogue where parent_id in " + hidden, FakeServiceName()).ExecuteNonQuery();
+        Sql(cnn, "delete from privitiaServices where source_friendly_name = ?", FakeServiceName()).ExecuteNonQuery();
+      }
+      catch (Exception ex)
+      {
+        Logger.Error("Unexpected error removing the scan services: " + ex.ToString());
+      }
+      finally
+      {
+        helper.FreeDatabaseConnection(cnn);
+      }
+    }
+
+    private string FakeServiceName()
+    {
+      return "Scan of board " + board.BoardID;
+    }
+
+    private static DbCommand Sql(DbConnection cnn, string sql, params object[] values)
+    {
+      DbCommand cmd = cnn.CreateCommand();
+      cmd.CommandText = sql;
+      foreach (object value in values)
+      {
+        DbParameter parameter = DatabaseHelper.GetInstance().GetDatabaseParameter("@p" + cmd.Parameters.Count, DbType.Object);
+        parameter.Value = value;
+        cmd.Parameters.Add(parameter);
+      }
+      return cmd;
     }
 
     /// <summary>
@@ -117,11 +178,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
     }
 
     /// <summary>
-    /// The wait time of this board's model for the scan type, else the given default.
+    /// The wait time of this board's model for the scan type, from the setting
+    /// /Settings/Device[@model="model number"]/ScanWait{scanType} (ms), else the given default.
     /// </summary>
     protected int GetDeviceSpecificWaitTime(string scanType, int defaultWaitTime)
     {
-      throw new NotImplementedException("scans: GetDeviceSpecificWaitTime");
+      string xpath = "/Settings/Device[@model=\"" + board.ModelNo + "\"]/ScanWait" + scanType;
+      return int.Parse(SystemSettings.GetInstance().GetSetting(xpath, defaultWaitTime.ToString()));
     }
   }
 }

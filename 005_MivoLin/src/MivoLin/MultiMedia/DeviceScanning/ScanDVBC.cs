@@ -32,9 +32,43 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private DateTime tunedSince;
     private TVServer nativeHelper;
 
+    /// <summary>
+    /// Scans the transponders of the default DVB-C country and region of cable.xml
+    /// (/cable/country[@name]/region[@name]/transponder[@frequency kHz, @symbol_rate kS/s or
+    /// AUTO, @modulation 16QAM..640QAM or AUTO]).
+    /// </summary>
     public ScanDVBC(Board board) : base(board)
     {
-      throw new NotImplementedException("S2 DVB-C scan: cable frequency list");
+      SystemSettings settings = SystemSettings.GetInstance();
+      cableDoc = new XmlDocument();
+      cableDoc.XmlResolver = null;
+      cableDoc.Load(settings.GetDataDirectory() + "cable.xml");
+      string region = "/cable/country[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCCountry", "All Countries")
+        + "\"]/region[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCRegion", "All Regions") + "\"]";
+      XmlNode regionNode = cableDoc.SelectSingleNode(region) ?? cableDoc.SelectSingleNode("/cable/country/region");
+      scanNodes = regionNode.SelectNodes("transponder");
+      MaxPhysicalChannel = scanNodes.Count;
+      scanFrequencies = new int[MaxPhysicalChannel];
+      scanSymbolRate = new int[MaxPhysicalChannel];
+      scanModulation = new int[MaxPhysicalChannel];
+      for (int i = 0; i < MaxPhysicalChannel; i++)
+      {
+        XmlElement node = (XmlElement)scanNodes[i];
+        scanFrequencies[i] = int.Parse(node.GetAttribute("frequency"));
+        scanSymbolRate[i] = LookupSymbolRate(node.GetAttribute("symbol_rate"));
+        scanModulation[i] = LookupModulation(node.GetAttribute("modulation"));
+      }
+      maxWaitTime = GetDeviceSpecificWaitTime("DVBC", int.Parse(settings.GetSetting("/Settings/ScanWaitDVBC", "5000")));
+      extraWaitLCN = int.Parse(settings.GetSetting("/Settings/ScanWaitLCN", "3000"));
+      lcnWaitUntil = DateTime.MinValue;
+      alreadyGot = new List<string>();
+      // One hidden service per transponder, keyed by its index (Start makes its own for the first).
+      physicalChannelServiceIDMap = new Dictionary<int, int>();
+      for (scanFrequencyIndex = 1; scanFrequencyIndex < MaxPhysicalChannel; scanFrequencyIndex++)
+      {
+        physicalChannelServiceIDMap[scanFrequencyIndex] = CreateFakeService();
+      }
+      scanFrequencyIndex = 0;
     }
 
     public override bool SupportUpFrontSaving()

@@ -64,9 +64,66 @@ namespace MivoLin.MultiMedia.DeviceScanning
         {
         }
 
+        /// <summary>
+        /// frequency 0 scans the transponders of the default DVB-T country and region of
+        /// terrestrial.xml (/terrestrial/country[@name]/region[@name, offset="1" for offset
+        /// scanning]/transponder[@frequency kHz, @bandwidth MHz]); else that one frequency (kHz).
+        /// </summary>
         public ScanDVBT(Board board, int frequency) : base(board)
         {
-            throw new NotImplementedException("S1 DVB-T scan: terrestrial frequency list");
+            SystemSettings settings = SystemSettings.GetInstance();
+            singleFrequency = frequency;
+            terrestrialDoc = new XmlDocument();
+            terrestrialDoc.XmlResolver = null;
+            string fileName = settings.GetDataDirectory() + "terrestrial.xml";
+            if (System.IO.File.Exists(fileName))
+                terrestrialDoc.Load(fileName);
+            else
+                terrestrialDoc.LoadXml(UtilityHelper.LoadSatelliteDat(settings.GetDataDirectory() + "terrestrial.dat"));
+
+            if (frequency == 0)
+            {
+                string region = "/terrestrial/country[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTCountry", "All Countries")
+                    + "\"]/region[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTRegion", "All Regions") + "\"]";
+                XmlNode regionNode = terrestrialDoc.SelectSingleNode(region) ?? terrestrialDoc.SelectSingleNode("/terrestrial/country/region");
+                scanNodes = regionNode.SelectNodes("transponder");
+                needsOffsetScanning = ((XmlElement)regionNode).GetAttribute("offset") == "1";
+                scanFrequencies = new int[scanNodes.Count];
+                scanBandwidth = new int[scanNodes.Count];
+                for (int i = 0; i < scanNodes.Count; i++)
+                {
+                    scanFrequencies[i] = int.Parse(scanNodes[i].Attributes["frequency"].InnerText);
+                    scanBandwidth[i] = int.Parse(scanNodes[i].Attributes["bandwidth"].InnerText);
+                }
+            }
+            else
+            {
+                XmlNode known = terrestrialDoc.SelectSingleNode("//transponder[@frequency=\"" + frequency + "\"]/@bandwidth");
+                scanFrequencies = new int[] { frequency };
+                scanBandwidth = new int[] { known == null ? 8 : int.Parse(known.Value) };
+            }
+            MaxPhysicalChannel = scanFrequencies.Length;
+
+            maxWaitTime = GetDeviceSpecificWaitTime("DVBT", int.Parse(settings.GetSetting("/Settings/ScanWaitDVBT", "5000")));
+            minWaitTime = GetDeviceSpecificWaitTime("DVBTMin", 0);
+            extraWaitLCN = int.Parse(settings.GetSetting("/Settings/ScanWaitLCN", "3000"));
+            alreadyGot = new List<string>();
+            physicalChannelServiceIDMap = new Dictionary<int, int>();
+
+            // One hidden service per tuning step: each frequency, and with offset scanning each
+            // frequency plus and minus the carrier offset too.
+            for (int i = 0; i < MaxPhysicalChannel; i++)
+            {
+                this.frequency = scanFrequencies[i];
+                bandwidth = scanBandwidth[i];
+                int offset = bandwidth == 7 ? 125 : 166;
+                foreach (int step in needsOffsetScanning ? new int[] { 0, offset, -offset } : new int[] { 0 })
+                {
+                    storedOffsetSize = step;
+                    physicalChannelServiceIDMap[this.frequency + step] = CreateFakeService();
+                }
+            }
+            storedOffsetSize = 0;
         }
 
         /// <summary>
