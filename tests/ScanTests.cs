@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Xml;
 using MivoLin.Core;
@@ -19,7 +21,7 @@ namespace MivoLin.Tests
 	/// test data directory, with the stand-in TV server.
 	/// </summary>
 	[Collection("install")]
-	public class ScanTests
+	public class ScanTests : IDisposable
 	{
 		const string Devices = @"<Devices>
   <Device name='Scan TC' model='501' serial='5001' tuners='1'><Source type='DVB-T2'/><Source type='DVB-C'/><Source type='FM'/></Device>
@@ -83,6 +85,10 @@ namespace MivoLin.Tests
     <Service sid='1' name='City Access' type='1' major='84' minor='1'><Stream pid='33' type='2'/></Service>
     <Service sid='2' name='Stopped' type='1' running='3'/>
   </Mux>
+  <Mux source='DCR' channel='10'>
+    <Service sid='3' name='Cable One' type='1' lcn='702'/>
+    <Service sid='4' name='Premium' type='1' lcn='750' encrypted='1'/>
+  </Mux>
   <Mux source='Analog Tuner' channel='3' frequency='61250000' quality='60'/>
   <Mux source='FM' frequency='98100000' quality='70'/>
   <Mux source='FM' frequency='101500000' quality='50'/>
@@ -104,6 +110,14 @@ namespace MivoLin.Tests
 				settings.SetSetting("/Settings/ScanWait" + wait, "20");
 			// QAM reads nothing in the first second after tuning.
 			settings.SetSetting("/Settings/ScanWaitQAM", "1100");
+		}
+
+		/// <summary>
+		/// The settings set here were not saved: back to those of the settings file.
+		/// </summary>
+		public void Dispose()
+		{
+			SystemSettings.GetInstance().Reload();
 		}
 
 		/// <summary>
@@ -333,6 +347,34 @@ namespace MivoLin.Tests
 			Assert.Equal(new[] { 98100000, 101500000 }, found.Select(c => c.Frequency));
 			Assert.Equal(new[] { "FM 101.50 MHz 10150", "FM 98.10 MHz 9810" }, Saved(board));
 			Assert.Equal(0, HiddenServices());
+		}
+
+		[Fact]
+		public void DcrScanTakesTheNetworkTunersLineupFromItsAddress()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Process server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestInstall.RepoRoot, "build", "bin", "StandInServer.exe") + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
+			try
+			{
+				Write("devices.xml", Devices.Replace("</Devices>", "<Device name='Scan DCR' model='504' serial='5004' address='127.0.0.1:" + port + "'><Source type='DCR'/></Device></Devices>"));
+				new TVServer().InitMivoLin();
+				for (int i = 0; i < 100 && !server.StandardOutput.ReadLine().StartsWith("Stand-in web server"); i++)
+				{
+				}
+				Board board = Board(5004);
+				List<string> statuses = new List<string>();
+				List<Channel> found = RunScanner(new ScanDCR(board), board, statuses);
+				Assert.Equal(new[] { "Scan Complete" }, statuses);
+				Assert.Equal(new[] { "Cable One 702 False", "Premium 750 True" }, found.Select(c => c.PreferredName + " " + c.SID + " " + c.Encrypted));
+				Assert.Equal(new[] { "Cable One 702", "Premium 750" }, Saved(board));
+			}
+			finally
+			{
+				server.Kill();
+			}
 		}
 
 		[Fact]

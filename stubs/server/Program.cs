@@ -109,6 +109,7 @@ namespace StandInServer
 			new MovieDatabase(),
 			new TvDatabase(),
 			new Images(),
+			new Lineup(),
 		};
 
 		static void Main(string[] args)

@@ -140,6 +140,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
             lineupChannels.Add(ch);
           }
           Logger.Debug("ScanDCR.Start() got " + unprotectedChannels.Count + " channels from lineup.xml");
+          status1 = translatedTextScanComplete;
         }
         catch (Exception ex)
         {
