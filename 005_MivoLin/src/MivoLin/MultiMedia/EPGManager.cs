@@ -263,6 +263,7 @@ namespace MivoLin.MultiMedia
                     deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=0 and onid=0 and tsid = " + channel.ID; 
                     deleteCommand.ExecuteNonQuery();
                     deleteCommand.Dispose();    
+                    ForgetStoredEvents(channel.ID, 0);
                 }
                 else if (channel.EpgSource.StartsWith("GN:"))
                 {
@@ -277,6 +278,7 @@ namespace MivoLin.MultiMedia
                     deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=" + channel.SID + " and onid=" + channel.ONID + " and tsid = " + channel.TSID;
                     deleteCommand.ExecuteNonQuery();
                     deleteCommand.Dispose();
+                    ForgetStoredEvents(channel.TSID, channel.SID);
                 }
             }
             catch (Exception ex)
@@ -284,6 +286,17 @@ namespace MivoLin.MultiMedia
                 Logger.Error("Unexpected error in DeleteEventsForChannel(): " + ex.ToString());
             }
             helper.FreeDatabaseConnection(connection);
+        }
+
+        /// <summary>
+        /// Drops the "already stored" cache entries of deleted events, so that they are stored again.
+        /// </summary>
+        private void ForgetStoredEvents(int tsid, int sid)
+        {
+            if (tsidLists.ContainsKey(tsid))
+            {
+                ((Hashtable)tsidLists[tsid]).Remove(sid);
+            }
         }
 
         public bool HasTitanChannels()
@@ -1484,9 +1497,7 @@ namespace MivoLin.MultiMedia
                 count = Convert.ToInt32(query.ExecuteScalar());
 
                 query.Dispose();
-                // This method closes its own connection instead of returning it through
-                // FreeDatabaseConnection.
-                connection.Close();
+                helper.FreeDatabaseConnection(connection);
             }
             catch (Exception ex)
             {

@@ -37,7 +37,7 @@ namespace MivoLin.MultiMedia
 				  }
 
 				  cmd.Dispose();
-				  dbConn.Close();
+				  dbh.FreeDatabaseConnection(dbConn);
 			  }
 			  catch (Exception exc)
 			  {
@@ -72,7 +72,7 @@ namespace MivoLin.MultiMedia
           }
         }
         cmd.Dispose();
-        dbConn.Close();
+        dbh.FreeDatabaseConnection(dbConn);
       }
       catch (Exception exc)
       {

@@ -159,6 +159,7 @@ namespace MivoLin.MultiMedia
         }
 
         Logger.Debug("EPGUpdater@exit");
+        RecordUpdate(true);
         return true;
       }
       catch (Exception exc)
@@ -182,10 +183,48 @@ namespace MivoLin.MultiMedia
         this.controller.Stop();
         this.controller = null;
       }
+      RecordUpdate(false);
+    }
+
+    /// <summary>
+    /// Writes the run into privitiaEpgUpdates, which EPGUpdateStatus reads: a run that starts
+    /// ends any open one and adds a row without end_time; a run that ends sets it.
+    /// </summary>
+    private static void RecordUpdate(bool starting)
+    {
+      DatabaseHelper dbh = DatabaseHelper.GetInstance();
+      DbConnection conn = dbh.GetDatabaseConnection();
+      try
+      {
+        DbCommand cmd = conn.CreateCommand();
+        cmd.CommandText = "update privitiaEpgUpdates set end_time = ? where end_time is null";
+        DbParameter now = dbh.GetDatabaseParameter("@now", System.Data.DbType.DateTime);
+        now.Value = DateTime.UtcNow;
+        cmd.Parameters.Add(now);
+        cmd.ExecuteNonQuery();
+        if (starting)
+        {
+          cmd.CommandText = "insert into privitiaEpgUpdates (start_time) values (?)";
+          cmd.ExecuteNonQuery();
+        }
+        cmd.Dispose();
+      }
+      catch (Exception ex)
+      {
+        Logger.Error("Unexpected error recording the EPG update: " + ex.ToString());
+      }
+      dbh.FreeDatabaseConnection(conn);
     }
 
     private void UpdateXMLTV()
     {
+      // Without a guide file of the last 7 days the stored listings are kept.
+      if (!XmltvHelper.HasXmltv())
+      {
+        Logger.Error("No recent XMLTV file: XMLTV listings not updated");
+        hasXmltvChannels = false;
+        return;
+      }
       DatabaseHelper dbh = DatabaseHelper.GetInstance();
       DbConnection conn = dbh.GetDatabaseConnection();
       try
@@ -207,6 +246,7 @@ namespace MivoLin.MultiMedia
               cmd.Parameters.Add(param);
               cmd.ExecuteNonQuery();
               cmd.Dispose();
+              EPGManager.GetInstance().DeleteEventsForChannel(channel);
             }
             catch (Exception ex)
             {
@@ -219,7 +259,7 @@ namespace MivoLin.MultiMedia
       {
       }
 
-      conn.Close();
+      dbh.FreeDatabaseConnection(conn);
 
       XmltvHelper.UpdateXMLTV();
       // Clearing the flag lets IsComplete move past the XMLTV stage.
@@ -660,7 +700,10 @@ namespace MivoLin.MultiMedia
         // Only this stage can report completion while its flag is still set; once the flag is
         // cleared, later calls go on to the next stage.
         if (this.virtualHeadEndUpdateComplete)
+        {
+          RecordUpdate(false);
           return true;
+        }
         return false;
       }
 
@@ -747,6 +790,7 @@ namespace MivoLin.MultiMedia
             }
           }
           this.tempFiles = new List<string>();
+          RecordUpdate(false);
           return true;
         }
 
@@ -794,6 +838,7 @@ namespace MivoLin.MultiMedia
             callback.EPGUpdateState("Failed to start device", "Not doing EPG update at this time");
           }
           MivoLin.Core.Logger.Error("Failed to start device");
+          RecordUpdate(false);
           return true;
         }
       }
@@ -827,6 +872,7 @@ namespace MivoLin.MultiMedia
             }
             this.tunedSince = DateTime.MinValue;
             this.channels.Clear();
+            RecordUpdate(false);
             return true;
           }
           

@@ -321,11 +321,11 @@ namespace MivoLin.MultiMedia
                 timeZoneAbbreviationMap["CST"] = "(GMT-06:00) Central Time (US & Canada)";
                 timeZoneAbbreviationMap["PST"] = "(GMT-08:00) Pacific Time (US & Canada); Tijuana";
                 timeZoneAbbreviationMap["GMT"] = "(GMT) Greenwich Mean Time : Dublin, Edinburgh, Lisbon, London";
-                timeZoneAbbreviationMap["UTC"] = "(GMT) Greenwich Mean Time : Dublin, Edinburgh, Lisbon, London";
+                timeZoneAbbreviationMap["UTC"] = "(UTC) Coordinated Universal Time";
                 timeZoneAbbreviationMap["NZT"] = "(GMT+12:00) Auckland, Wellington";
                 timeZoneAbbreviationMap["MST"] = "(GMT-07:00) Mountain Time (US & Canada)";
                 timeZoneAbbreviationMap["EST"] = "(GMT-05:00) Eastern Time (US & Canada)";
-                timeZoneAbbreviationMap["WET"] = "(GMT+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna";
+                timeZoneAbbreviationMap["WET"] = "(GMT) Greenwich Mean Time : Dublin, Edinburgh, Lisbon, London";
             }
 
             string datepart = dateSource;

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MivoLin.Core;
+using MivoLin.MultiMedia;
+using Xunit;
+
+namespace MivoLin.Tests
+{
+	[Collection("install")]
+	public class EPGTests
+	{
+		private static readonly DateTime tomorrow = DateTime.UtcNow.Date.AddDays(1);
+
+		public EPGTests()
+		{
+			TestInstall.Ensure();
+		}
+
+		private static Channel NewChannel(string epgSource, int sid = 0)
+		{
+			Channel channel = new Channel { SourceType = "DVB-T", PreferredName = epgSource, Description = "", SID = sid, TSID = 7000 + sid, ONID = 9018, Frequency = 650000, EpgSource = epgSource };
+			channel.Save();
+			return Channel.GetAllChannels().Last(c => c.EpgSource == epgSource);
+		}
+
+		private static EPGEvent Event(Channel channel, int eventID, DateTime start, int minutes, string title, string groupID = "", string gnID = "")
+		{
+			return new EPGEvent { channelID = channel.ID, tsid = channel.TSID, onid = channel.ONID, sid = channel.SID, eventID = eventID, startTime = start, endTime = start.AddMinutes(minutes), name = title, description = "", subtitle = "", groupID = groupID, gnID = gnID, genre1 = "", genre2 = "", artworkURL = "" };
+		}
+
+		private static object Scalar(string sql, params object[] values)
+		{
+			DatabaseHelper helper = DatabaseHelper.GetInstance();
+			DbConnection cnn = helper.GetDatabaseConnection();
+			DbCommand cmd = cnn.CreateCommand();
+			cmd.CommandText = sql;
+			foreach (object value in values)
+			{
+				DbParameter p = helper.GetDatabaseParameter("@p", System.Data.DbType.Object);
+				p.Value = value;
+				cmd.Parameters.Add(p);
+			}
+			object result = cmd.ExecuteScalar();
+			helper.FreeDatabaseConnection(cnn);
+			return result;
+		}
+
+		/// <summary>Runs a guide update as the host does: Start, then IsComplete until it is done.</summary>
+		private static void RunUpdate(string filter)
+		{
+			EPGUpdater updater = EPGUpdater.GetInstance();
+			Assert.True(updater.Start(IntPtr.Zero, null, filter));
+			DateTime until = DateTime.Now.AddSeconds(60);
+			while (!updater.IsComplete())
+			{
+				Assert.True(DateTime.Now < until, "update did not complete");
+				Thread.Sleep(50);
+			}
+		}
+
+		private static string Log()
+		{
+			return File.ReadAllText(Path.Combine(TestInstall.DataDirectory, "mivolin.log"));
+		}
+
+		private static string XmltvTime(DateTime utc)
+		{
+			return utc.ToString("yyyyMMddHHmmss") + " +0000";
+		}
+
+		[Fact]
+		public void XmltvImportFillsTheMatchedChannelInUtcAndASecondImportReplacesIt()
+		{
+			Channel matched = NewChannel("xmltv:one.example");
+			Channel other = NewChannel("xmltv:unlisted.example");
+			string file = Path.Combine(TestInstall.DataDirectory, "guide-e1.xml");
+			SystemSettings.GetInstance().SetSetting("/Settings/XmltvFilename", file);
+			File.WriteAllText(file, "<tv><channel id=\"one.example\"><display-name>One</display-name></channel>"
+				+ "<programme channel=\"one.example\" start=\"" + tomorrow.AddHours(20).ToString("yyyyMMddHHmm") + "00 +0100\" stop=\"" + XmltvTime(tomorrow.AddHours(20)) + "\">"
+				+ "<title>Evening\nNews</title><desc>Short.</desc><desc>The longer description.</desc></programme>"
+				+ "<programme channel=\"two.example\" start=\"" + XmltvTime(tomorrow) + "\" stop=\"" + XmltvTime(tomorrow.AddHours(1)) + "\"><title>Elsewhere</title></programme></tv>");
+
+			RunUpdate("XMLTV");
+
+			EPGEvent news = EPGManager.GetInstance().GetListingsForChannel(matched).Single();
+			Assert.Equal(new object[] { "EveningNews", "The longer description.", tomorrow.AddHours(19), tomorrow.AddHours(20), matched.ID, 0, 0 },
+				new object[] { news.name, news.description, news.startTime, news.endTime, news.tsid, news.sid, news.onid });
+			Assert.Empty(EPGManager.GetInstance().GetListingsForChannel(other));
+
+			File.WriteAllText(file, "<tv><programme channel=\"one.example\" start=\"" + XmltvTime(tomorrow.AddHours(19)) + "\" stop=\"" + XmltvTime(tomorrow.AddHours(20)) + "\"><title>Replacement</title><sub-title>Part 2</sub-title></programme></tv>");
+			RunUpdate("XMLTV");
+			EPGEvent replacement = EPGManager.GetInstance().GetListingsForChannel(matched).Single();
+			Assert.Equal(new[] { "Replacement", "Part 2" }, new[] { replacement.name, replacement.description });
+
+			File.Delete(file);
+			RunUpdate("XMLTV");
+			Assert.Equal("Replacement", EPGManager.GetInstance().GetListingsForChannel(matched).Single().name);
+			Assert.Contains("No recent XMLTV file", Log());
+			matched.Delete();
+			other.Delete();
+		}
+
+		[Fact]
+		public void NowNextWhatsOnAndListingsInAWindowComeFromTheStoredEvents()
+		{
+			Channel channel = NewChannel("default", 7101);
+			DateTime now = DateTime.UtcNow;
+			DateTime hour = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0);
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { Event(channel, 1, hour, 60, "Now"), Event(channel, 2, hour.AddHours(1), 30, "Next"), Event(channel, 3, hour.AddHours(10), 30, "Later") });
+
+			Assert.Equal(new[] { "Now", "Next" }, EPGManager.GetInstance().GetNowNext(channel, now).Select(e => e.name));
+			EPGEvent onNow = EPGManager.GetInstance().GetWhatsOnNow(channel)[channel.PreferredNumber];
+			Assert.Equal(new object[] { "Now", hour, channel.ID }, new object[] { onNow.name, onNow.startTime, onNow.channelID });
+			Assert.Equal(new[] { "Next", "Later" }, EPGManager.GetInstance().GetListingsForChannel(channel, hour.AddHours(1), hour.AddHours(11)).Select(e => e.name));
+			Assert.Equal("Later", EPGManager.GetInstance().GetEpgEventByOID(EPGManager.GetInstance().GetListingsForChannel(channel).Last().eventID).name);
+			Assert.True(EPGManager.GetInstance().GetListingCount() >= 3);
+			channel.Delete();
+		}
+
+		[Fact]
+		public void SearchAndOtherAiringsFindEventsByGroupTitleAndGuideID()
+		{
+			Channel channel = NewChannel("GN:S100");
+			DateTime start = tomorrow.AddHours(8);
+			EPGEvent first = Event(channel, 1, start, 60, "Film Night", "SH1", "EP1");
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { first, Event(channel, 2, start.AddHours(2), 60, "Film Night", "SH1", "EP2"), Event(channel, 3, start.AddHours(4), 60, "Film Night", "SH1", "EP1"), Event(channel, 4, start.AddHours(6), 60, "Quiz", "SH2", "EP3") });
+
+			Assert.Equal(3, EPGManager.GetInstance().GetListingsForChannel(channel, start, start.AddDays(1), "GN:SH1").Count);
+			Assert.Equal(new[] { "Quiz" }, EPGManager.GetInstance().GetListingsForChannel(channel, start, start.AddDays(1), "quiz").Select(e => e.name));
+			Assert.Equal(3, EPGManager.GetInstance().GetOtherAirings(first, true).Count);
+			Assert.Equal(new[] { start, start.AddHours(4) }, EPGManager.GetInstance().GetOtherAirings(first, false).Select(e => e.startTime));
+			first.groupID = "";
+			Assert.Equal(3, EPGManager.GetInstance().GetOtherAirings(first, true).Count);
+			Assert.Equal("EP3", EPGManager.GetInstance().GetGNIDForGroup("SH2"));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void ArtworkIsSetForAShowGroupAndDeleteEmptiesTheChannel()
+		{
+			Channel channel = NewChannel("GN:S200");
+			DateTime start = tomorrow.AddHours(9);
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { Event(channel, 1, start, 30, "Cartoons", "SH3", "EP4"), Event(channel, 2, start.AddHours(1), 30, "Talk", "SH4", "EP5") });
+
+			EPGManager.GetInstance().UpdateArtwork(new EPGEvent { groupID = "SH3" }, "http://127.0.0.1/art/SH3.png");
+			Assert.Equal(new[] { "http://127.0.0.1/art/SH3.png", "" }, EPGManager.GetInstance().GetListingsForChannel(channel).Select(e => e.artworkURL));
+
+			EPGManager.GetInstance().DeleteEventsForChannel(channel);
+			Assert.Empty(EPGManager.GetInstance().GetListingsForChannel(channel));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void RatingRegionTableIsStored()
+		{
+			string rrt = "<RRT><rating_region>5</rating_region><version>2</version><rating_region_name>Test Region</rating_region_name>"
+				+ "<dimension><dimension_name>Age</dimension_name><graduated_scale>1</graduated_scale>"
+				+ "<value><abbrev_rating_value>G</abbrev_rating_value><rating_value>General</rating_value></value>"
+				+ "<value><abbrev_rating_value>M</abbrev_rating_value><rating_value>Mature</rating_value></value></dimension>"
+				+ "<dimension><dimension_name>Violence</dimension_name><graduated_scale>0</graduated_scale></dimension></RRT>";
+			EPGManager.GetInstance().SetRRTXml(rrt);
+			EPGManager.GetInstance().SetRRTXml(rrt);
+
+			Assert.Equal("Test Region", Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2"));
+			Assert.Equal(2L, Scalar("select count(*) from privitiaRatingDimension where rating_region = 5"));
+			Assert.Equal("Mature", Scalar("select rating_value from privitiaRatingDimensionValues where rating_region = 5 and rating_dimension = 1 and rating_dimension_value = 2"));
+		}
+
+		[Fact]
+		public void UpdateStatusIsInProgressDuringARunOnly()
+		{
+			Channel channel = NewChannel("xmltv:status.example");
+			string file = Path.Combine(TestInstall.DataDirectory, "guide-e10.xml");
+			SystemSettings.GetInstance().SetSetting("/Settings/XmltvFilename", file);
+			File.WriteAllText(file, "<tv><programme channel=\"status.example\" start=\"" + XmltvTime(tomorrow) + "\" stop=\"" + XmltvTime(tomorrow.AddHours(1)) + "\"><title>Status</title></programme></tv>");
+			Thread.Sleep(1000);
+
+			EPGUpdater updater = EPGUpdater.GetInstance();
+			Assert.True(updater.Start(IntPtr.Zero, null, "XMLTV"));
+			Assert.True(EPGUpdateStatus.UpdateInProgress());
+			while (!updater.IsComplete())
+				Thread.Sleep(50);
+			Assert.False(EPGUpdateStatus.UpdateInProgress());
+			Assert.Equal("Status", EPGManager.GetInstance().GetListingsForChannel(channel).Single().name);
+			channel.Delete();
+		}
+
+		[Fact]
+		public void AStoredEventIsSkippedUntilItsChannelIsRefreshed()
+		{
+			Channel channel = NewChannel("default", 7102);
+			EPGEvent news = Event(channel, 9, tomorrow.AddHours(18), 30, "News");
+			EPGEvent nextDay = Event(channel, 9, tomorrow.AddHours(42), 30, "News");
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { news, Event(channel, 9, tomorrow.AddHours(18), 30, "News") });
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { news, nextDay });
+			Assert.Equal(2, EPGManager.GetInstance().GetListingsForChannel(channel).Count);
+
+			EPGManager.GetInstance().DeleteEventsForChannel(channel);
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { news });
+			Assert.Single(EPGManager.GetInstance().GetListingsForChannel(channel));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void ListingsInAWindowAreTheEventsOverlappingIt()
+		{
+			Channel channel = NewChannel("default", 7103);
+			DateTime midnight = tomorrow.AddDays(1);
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { Event(channel, 1, midnight.AddHours(-1), 60, "Before"), Event(channel, 2, midnight.AddMinutes(-30), 60, "Across"), Event(channel, 3, midnight.AddHours(1), 60, "After") });
+
+			Assert.Equal(new[] { "Across" }, EPGManager.GetInstance().GetListingsForChannel(channel, midnight, midnight.AddHours(1)).Select(e => e.name));
+			Assert.Empty(EPGManager.GetInstance().GetNowNext(channel, midnight.AddHours(2)));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void XmltvTimesAreReadInTheirZoneOrOffset()
+		{
+			Func<string, DateTime> utc = text => XmltvHelper.ParseToLocalTime(text).ToUniversalTime();
+			Assert.Equal(new DateTime(2030, 7, 1, 11, 0, 0), utc("20300701120000 +0100"));
+			Assert.Equal(new DateTime(2030, 7, 1, 17, 30, 0), utc("203007011200 -05:30"));
+			Assert.Equal(new DateTime(2030, 7, 1, 16, 0, 0), utc("20300701120000 EST"));
+			Assert.Equal(new DateTime(2030, 1, 1, 17, 0, 0), utc("20300101120000 EST"));
+			Assert.Equal(new DateTime(2030, 7, 1, 10, 0, 0), utc("20300701120000 CET"));
+			Assert.Equal(new DateTime(2030, 7, 1, 11, 0, 0), utc("20300701120000 GMT"));
+			Assert.Equal(new DateTime(2030, 7, 1, 12, 0, 0), utc("20300701120000 UTC"));
+			Assert.Equal(new DateTime(2030, 1, 1, 12, 0, 0), utc("20300101120000 WET"));
+			Assert.Equal(new DateTime(2030, 1, 1, 12, 0, 0), XmltvHelper.ParseToLocalTime("20300101120000"));
+			Assert.Throws<FormatException>(() => XmltvHelper.ParseToLocalTime("2030010112"));
+		}
+	}
+}
