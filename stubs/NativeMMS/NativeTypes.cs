@@ -1,5 +1,7 @@
-// Stand-in for NativeMMS's native types (DirectShow and TV-server interfaces, Win32 handles and the
-// BDA tuning enums). The pointer types are only held, never looked into; temporary: signatures only.
+// Stand-in for NativeMMS's native types: DirectShow and TV-server interfaces and Win32 handles,
+// only held through pointers, and the BDA tuning enums (values as the callers' literals imply).
+// EPGCallback and IHCWStream carry what the stand-in needs: the service whose guide is read, and
+// the lease a stream runs under.
 
 public struct IGraphBuilder
 {
@@ -15,10 +17,14 @@ public struct HBITMAP__
 
 public struct EPGCallback
 {
+	public int tsid;
+	public int onid;
+	public int sid;
 }
 
 public struct IHCWStream
 {
+	public uint leaseKey;
 }
 
 namespace NativeMMS
@@ -57,9 +63,13 @@ namespace NativeMMS
 		BDA_MOD_NBC_8PSK = 32
 	}
 
+	/// <summary>
+	/// Service types of capture channels, as MivoLin.Core.ServiceType numbers them: a set-top box
+	/// captured to a transport stream is multimedia, the analogue picture is analogue TV.
+	/// </summary>
 	public enum BroadcastServiceType
 	{
-		NBIP_STB_SERVICE,
-		NBIP_SERVICE_TYPE_ANALOGTV
+		NBIP_SERVICE_TYPE_ANALOGTV = 0,
+		NBIP_STB_SERVICE = 4121
 	}
 }
