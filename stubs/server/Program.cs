@@ -109,6 +109,8 @@ namespace StandInServer
 			new MovieDatabase(),
 			new TvDatabase(),
 			new Images(),
+			new Viaway(),
+			new VirtualHeadEnd(),
 		};
 
 		static void Main(string[] args)

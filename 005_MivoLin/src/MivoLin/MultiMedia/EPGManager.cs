@@ -133,7 +133,7 @@ namespace MivoLin.MultiMedia
 
                 //Load previously stored listings into the "already stored" hashtable
                 DbCommand command2 = connection.CreateCommand();
-                command2.CommandText = "select tsid, sid, event_id from privitiaServiceEvents order by tsid, sid";
+                command2.CommandText = "select tsid, sid, event_id, start_time from privitiaServiceEvents order by tsid, sid";
                 DbDataReader reader2 = command2.ExecuteReader();
 
                 // The rows come ordered by tsid then sid. The nested tables are built by detecting
@@ -147,7 +147,8 @@ namespace MivoLin.MultiMedia
                 {
                     int tsid = reader2.GetInt32(reader2.GetOrdinal("tsid"));
                     int sid = reader2.GetInt32(reader2.GetOrdinal("sid"));
-                    int eventID = reader2.GetInt32(reader2.GetOrdinal("event_id"));
+                    DateTime start = reader2.GetDateTime(reader2.GetOrdinal("start_time"));
+                    string eventID = reader2.GetInt32(reader2.GetOrdinal("event_id")) + ":" + start.DayOfYear + ":" + start.Hour;
 
                     if (tsid != lastTSID)
                     {
@@ -166,8 +167,8 @@ namespace MivoLin.MultiMedia
                         lastTSIDList[sid] = lastSIDList;
                     }
 
-                    // Each event id is counted once per sid, so totalEvents counts distinct ids
-                    // rather than rows.
+                    // Each event key (the id, day and hour that HasEvent looks up) is counted once
+                    // per sid, so totalEvents counts distinct keys rather than rows.
                     if (!lastSIDList.ContainsKey(eventID))
                     {
                         lastSIDList[eventID] = true;
@@ -1074,9 +1075,10 @@ namespace MivoLin.MultiMedia
                                                         foreach (Channel channel in ProgramDataLibrary[currentStation])
                                                         {
                                                             EPGEvent newEpgEvent = new EPGEvent();
-                                                            // Each channel copy gets its own id. tsid is set to
-                                                            // the channel ID with sid and onid 0, so the lookup
-                                                            // key for these events has the form "ID:0:0".
+                                                            // Each channel copy gets its own id and names its
+                                                            // channel. tsid is set to the channel ID with sid
+                                                            // and onid 0.
+                                                            newEpgEvent.channelID = channel.ID;
                                                             newEpgEvent.eventID = count++;
                                                             newEpgEvent.sid = 0;
                                                             newEpgEvent.onid = 0;

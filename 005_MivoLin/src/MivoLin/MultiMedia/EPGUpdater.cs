@@ -101,6 +101,9 @@ namespace MivoLin.MultiMedia
         this.hasXmltvChannels = false;
         this.graceNoteUpdateRunning = false;
         this.xmltvUpdateRunning = false;
+        this.viawayUpdateRunning = false;
+        this.virtualHeadEndUpdateRunning = false;
+        this.virtualHeadEndUpdateComplete = false;
 
         Logger.Debug("EPGUpdater@2");
         string typeFilter = "DVB";
@@ -424,9 +427,9 @@ namespace MivoLin.MultiMedia
       }
       catch (Exception exc)
       {
-        Logger.Debug("Unexpected error getting Viaway listings: " + exc.ToString());
+        Logger.Debug("Unexpected error getting VirtualHeadEnd listings: " + exc.ToString());
       }
-      hasViawayChannels = false;
+      hasVirtualHeadEndChannels = false;
     }
 
     private int count;
@@ -560,6 +563,7 @@ namespace MivoLin.MultiMedia
       if (!EPGManager.GetInstance().HasGraceNoteChannels())
       {
         Logger.Debug("No GraceNote channels. Not fetching listings.");
+        hasGraceNoteChannels = false;
         return;
       }
 
