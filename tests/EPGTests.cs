@@ -1,28 +1,90 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using MivoLin.Core;
 using MivoLin.MultiMedia;
+using MivoLin.MultiMedia.EPG;
+using MivoLin.MultiMedia.Wizard;
 using Xunit;
 
 namespace MivoLin.Tests
 {
-	[Collection("install")]
-	public class EPGTests
+	/// <summary>
+	/// The stand-in web server (build/bin/StandInServer.exe) on a free port, with the guide clients'
+	/// base URLs pointed at it while the tests of a class run.
+	/// </summary>
+	public class GuideServer : IDisposable
 	{
-		private static readonly DateTime tomorrow = DateTime.UtcNow.Date.AddDays(1);
+		public readonly string Url;
+		private readonly Process server;
 
-		public EPGTests()
+		public GuideServer()
 		{
 			TestInstall.Ensure();
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestInstall.RepoRoot, "build", "bin", "StandInServer.exe") + "\" " + Url.Split(':')[2]) { UseShellExecute = false, RedirectStandardOutput = true });
+			server.BeginOutputReadLine();
+			for (int i = 0; i < 100 && !Answers(); i++)
+				Thread.Sleep(100);
+			Point(Url);
+			SystemSettings.GetInstance().SetSetting("/Settings/GraceNoteID", "none");
+			SystemSettings.GetInstance().SetSetting("/Settings/TitanTVZipCode", "10001");
+		}
+
+		/// <summary>Points the clients at a base URL (a dead one stands for an unreachable service).</summary>
+		public static void Point(string url)
+		{
+			SystemSettings settings = SystemSettings.GetInstance();
+			settings.SetSetting("/Settings/TitanTVServiceUrl", url + "/dataservice.asmx");
+			settings.SetSetting("/Settings/GraceNoteListingsUrl", url + "/epg.svc");
+			settings.SetSetting("/Settings/GraceNoteApiUrl", url + "/webapi/xml/1.0/");
+			settings.SetSetting("/Settings/ViawayServiceUrl", url + "/viaway");
+			settings.SetSetting("/Settings/VirtualHeadEndUrl", url + "/headend");
+		}
+
+		private bool Answers()
+		{
+			try
+			{
+				new WebClient().DownloadString(Url + "/viaway/lineups?zip=0");
+				return true;
+			}
+			catch (WebException)
+			{
+				return false;
+			}
+		}
+
+		public void Dispose()
+		{
+			server.Kill();
+		}
+	}
+
+	[Collection("install")]
+	public class EPGTests : IClassFixture<GuideServer>
+	{
+		private static readonly DateTime tomorrow = DateTime.UtcNow.Date.AddDays(1);
+		private readonly GuideServer server;
+
+		public EPGTests(GuideServer server)
+		{
+			TestInstall.Ensure();
+			this.server = server;
 		}
 
 		private static Channel NewChannel(string epgSource, int sid = 0)
 		{
-			Channel channel = new Channel { SourceType = "DVB-T", PreferredName = epgSource, Description = "", SID = sid, TSID = 7000 + sid, ONID = 9018, Frequency = 650000, EpgSource = epgSource };
+			Channel channel = new Channel { SourceType = "DVB-T", PreferredName = epgSource, Description = "", SID = sid, TSID = 7000 + sid, ONID = sid == 0 ? 0 : 9018, Frequency = 650000, EpgSource = epgSource };
 			channel.Save();
 			return Channel.GetAllChannels().Last(c => c.EpgSource == epgSource);
 		}
@@ -215,6 +277,82 @@ namespace MivoLin.Tests
 			Assert.Equal(new[] { "Across" }, EPGManager.GetInstance().GetListingsForChannel(channel, midnight, midnight.AddHours(1)).Select(e => e.name));
 			Assert.Empty(EPGManager.GetInstance().GetNowNext(channel, midnight.AddHours(2)));
 			channel.Delete();
+		}
+
+		[Fact]
+		public void ListingsDownloadFillsSevenDaysOfTheStationChannels()
+		{
+			Channel titan = NewChannel("Titan:20201");
+			EPGManager.GetInstance().StartTitanDownloader("4002");
+			DateTime lastDay = DateTime.Now.Date.ToUniversalTime().AddDays(6);
+			for (int i = 0; i < 300 && !EPGManager.GetInstance().GetListingsForChannel(titan).Any(e => e.startTime >= lastDay); i++)
+				Thread.Sleep(100);
+
+			List<EPGEvent> events = EPGManager.GetInstance().GetListingsForChannel(titan);
+			Assert.Equal(7, events.Select(e => e.startTime.Date).Distinct().Count());
+			Assert.Contains(events, e => e.name == "Midnight Express Run" && e.description == "A courier has one night to cross the country.");
+			titan.Delete();
+		}
+
+		[Fact]
+		public void GuideUpdateFillsGuideChannelsWithRanksEpisodesAndArtwork()
+		{
+			Channel channel = NewChannel("GN:20102");
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "true");
+			RunUpdate("XMLTV");
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "false");
+
+			List<EPGEvent> events = EPGManager.GetInstance().GetListingsForChannel(channel);
+			Assert.True(events.Count > 7 * 24);
+			EPGEvent cooking = events.First(e => e.name == "Kitchen Masters");
+			Assert.Equal(new object[] { 7, "Cooking", server.Url + "/images/show/103.png" }, new object[] { cooking.rank, cooking.genre1, cooking.artworkURL });
+			Assert.NotEqual(0L, Scalar("select count(*) from privitiaServiceEvents where channel_id = ? and season > 0 and episode > 0", channel.ID));
+			string artwork = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("Kitchen Masters"))).Replace("-", "");
+			Assert.True(File.Exists(Path.Combine(TestInstall.DataDirectory, "Artwork", artwork + ".png")));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void GuideLookupsGiveProvidersLineupsNumbersAndStations()
+		{
+			GraceNoteHelper guide = GraceNoteHelper.GetInstance();
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "true");
+			Assert.Equal(new[] { "4001", "4002" }, guide.GetProviders("10001").Select(p => p.providerID));
+			Assert.Equal("GN:20101", guide.GetATSCMajorMinorMap("4001")["7.1"]);
+			Assert.Equal("GN:20101", guide.GetLineup("4002").Single(c => c.PreferredNumber == 507).EpgSource);
+			Channel dvb = new Channel { SourceType = "DVB-T", PreferredName = "Kanal Eins", Description = "", ONID = 8468, TSID = 4100, SID = 4164, EpgSource = "default" };
+			guide.AttemptGraceNoteMapping(dvb);
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "false");
+			Assert.Equal("GN:30101", Channel.GetChannelByOID(dvb.ID).EpgSource);
+			Assert.Equal("Scores and highlights of the day.", guide.DownloadDescriptionForShow("105"));
+			dvb.Delete();
+		}
+
+		[Fact]
+		public void ViawayAndVirtualHeadEndChannelsGetTheirListings()
+		{
+			string reason;
+			Assert.Equal(new[] { "Local Broadcast (Antenna)", "Metro Digital Cable" }, ViawayHelper.GetInstance().GetLineupsForZipcode("10001", out reason).Select(l => l.ToString()));
+			string xml;
+			Assert.Equal("VW:20102", ViawayHelper.GetInstance().GetChannelsForLineup("4001", out xml).Single(c => c.FormattedPreferredNumber == "7.2").EpgSource);
+			Channel viaway = NewChannel("VW:20101");
+			Channel headEnd = NewChannel("VH:20301");
+			TestInstall.Sql("insert into privitiaBoards (friendly_name, description, model_no, serial_no) values ('Headend', 'DLNA', 43692, 4242)");
+			TestInstall.Sql("insert into privitiaBoardSources (board_id, device_source_id, source_type) select max(id), 1, 'DLNA' from privitiaBoards");
+			headEnd.CreateMapping(Board.GetAllBoards().Last());
+
+			RunUpdate("XMLTV");
+			Assert.Contains(EPGManager.GetInstance().GetListingsForChannel(viaway), e => e.name == "Harbour Lights" && e.subtitle.StartsWith("Episode "));
+			int headEndCount = EPGManager.GetInstance().GetListingsForChannel(headEnd).Count;
+			Assert.True(headEndCount > 7 * 4);
+
+			GuideServer.Point("http://127.0.0.1:1");
+			RunUpdate("XMLTV");
+			GuideServer.Point(server.Url);
+			Assert.Equal(headEndCount, EPGManager.GetInstance().GetListingsForChannel(headEnd).Count);
+			Assert.Contains("Unexpected error getting the Viaway listings of station 20101", Log());
+			viaway.Delete();
+			headEnd.Delete();
 		}
 
 		[Fact]

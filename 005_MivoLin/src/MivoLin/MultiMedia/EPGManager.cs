@@ -1306,11 +1306,8 @@ namespace MivoLin.MultiMedia
             int added = 0;
             int skipped = 0;
 
-            //Initialize lookup table from scratch
-            if (channelLookup.Count == 0)
-            {
-                LoadKeys();
-            }
+            //Initialize lookup table from scratch, with the channels saved since the last batch
+            LoadKeys();
 
             //Create the database transaction and command that we'll be using for inserts
             DbTransaction transaction = null;

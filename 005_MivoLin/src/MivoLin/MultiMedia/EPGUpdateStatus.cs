@@ -71,6 +71,7 @@ namespace MivoLin.MultiMedia
               updateInProgress = true;
           }
         }
+        dbDR.Close();
         cmd.Dispose();
         dbh.FreeDatabaseConnection(dbConn);
       }

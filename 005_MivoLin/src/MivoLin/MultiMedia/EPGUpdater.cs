@@ -301,7 +301,7 @@ namespace MivoLin.MultiMedia
           if (gid == "")
             gid = EPGUpdater.GetMD5(topShow.name);
 
-          string fullPath = SystemSettings.GetInstance().GetDataDirectory() + "artwork\\" + gid + ".png";
+          string fullPath = SystemSettings.GetInstance().GetDataDirectory() + "Artwork\\" + gid + ".png";
           // Artwork already on disk is not downloaded again.
           if (System.IO.File.Exists(fullPath))
             continue;

@@ -336,7 +336,7 @@ namespace MivoLin.MultiMedia.Wizard
 		{
 			string result = null;
 			returnURL = null;
-			string artworkFolder = SystemSettings.GetInstance().GetDataDirectory()+"artwork\\";
+			string artworkFolder = SystemSettings.GetInstance().GetDataDirectory()+"Artwork\\";
 			string file = artworkFolder + groupID + ".png";
 			try
 			{
