@@ -356,6 +356,26 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void BroadcastScanStoresTheEventsSentOnTheChannelsMux()
+		{
+			string air = Path.Combine(TestInstall.DataDirectory, "air.xml");
+			File.WriteAllText(air, File.ReadAllText(air).Replace("</Air>", "<Mux source=\"DVB-T\" frequency=\"858000\" tsid=\"4321\" onid=\"4322\"><Service sid=\"77\" name=\"Guide One\" type=\"1\"><Stream pid=\"701\" type=\"2\"/></Service>"
+				+ "<Event sid=\"77\" start=\"18:00\" minutes=\"60\" title=\"Evening Guide\"/><Event sid=\"78\" start=\"18:00\" minutes=\"60\" title=\"Elsewhere\"/></Mux></Air>"));
+			ServiceFactory.GetInstance(IntPtr.Zero).CheckForNewDevices();
+			// Numbered first, so that the scan tunes its mux before the other tests' channels.
+			Channel channel = new Channel { SourceType = "DVB-T", PreferredName = "Guide One", Description = "", SID = 77, TSID = 4321, ONID = 4322, Frequency = 858000, ServiceType = 1, EpgSource = "default", PreferredNumber = -1 };
+			channel.Save(Board.GetAllBoards().First(b => b.Present && b.SupportsDVBT));
+			SystemSettings.GetInstance().SetSetting("/Settings/EITSecondsPerFreq", "1");
+
+			RunUpdate("DVB-T");
+
+			List<EPGEvent> events = EPGManager.GetInstance().GetListingsForChannel(channel);
+			Assert.Equal(8, events.Count);
+			Assert.Equal(new object[] { "Evening Guide", tomorrow.AddHours(18) }, new object[] { events[2].name, events[2].startTime });
+			channel.Delete();
+		}
+
+		[Fact]
 		public void XmltvTimesAreReadInTheirZoneOrOffset()
 		{
 			Func<string, DateTime> utc = text => XmltvHelper.ParseToLocalTime(text).ToUniversalTime();
