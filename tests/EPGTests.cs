@@ -232,8 +232,19 @@ namespace MivoLin.Tests
 			Assert.Equal("Mature", Scalar("select rating_value from privitiaRatingDimensionValues where rating_region = 5 and rating_dimension = 1 and rating_dimension_value = 2"));
 		}
 
+		/// <summary>The host's progress display.</summary>
+		private class Progress : IEPGUpdaterProgressCallback
+		{
+			public readonly List<string> States = new List<string>();
+
+			public void EPGUpdateState(string status1, string status2)
+			{
+				States.Add(status1 + " / " + status2);
+			}
+		}
+
 		[Fact]
-		public void UpdateStatusIsInProgressDuringARunOnly()
+		public void UpdateStatusIsInProgressDuringARunOnlyAndProgressIsReported()
 		{
 			Channel channel = NewChannel("xmltv:status.example");
 			string file = Path.Combine(TestInstall.DataDirectory, "guide-e10.xml");
@@ -242,11 +253,13 @@ namespace MivoLin.Tests
 			Thread.Sleep(1000);
 
 			EPGUpdater updater = EPGUpdater.GetInstance();
-			Assert.True(updater.Start(IntPtr.Zero, null, "XMLTV"));
+			Progress progress = new Progress();
+			Assert.True(updater.Start(IntPtr.Zero, progress, "XMLTV"));
 			Assert.True(EPGUpdateStatus.UpdateInProgress());
 			while (!updater.IsComplete())
 				Thread.Sleep(50);
 			Assert.False(EPGUpdateStatus.UpdateInProgress());
+			Assert.Contains("Updating listings for XMLTV channels / Please wait...", progress.States);
 			Assert.Equal("Status", EPGManager.GetInstance().GetListingsForChannel(channel).Single().name);
 			channel.Delete();
 		}
@@ -280,8 +293,11 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
-		public void ListingsDownloadFillsSevenDaysOfTheStationChannels()
+		public void ListingsServiceGivesProvidersLineupsAndSevenDaysOfTheStationChannels()
 		{
+			DataService service = new DataService();
+			Assert.Equal("digital_cable", service.RequestProvidersZip("YOUR_APPLICATION_ID", "10001").Provider.Single(p => p.ProviderId == "4002").ServiceType);
+			Assert.Equal(504, service.RequestLineupData2("49757", "4002").Stations.Single(st => st.station_id == 20201).rf_channel);
 			Channel titan = NewChannel("Titan:20201");
 			EPGManager.GetInstance().StartTitanDownloader("4002");
 			DateTime lastDay = DateTime.Now.Date.ToUniversalTime().AddDays(6);
