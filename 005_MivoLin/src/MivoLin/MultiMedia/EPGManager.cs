@@ -133,7 +133,7 @@ namespace MivoLin.MultiMedia
 
                 //Load previously stored listings into the "already stored" hashtable
                 DbCommand command2 = connection.CreateCommand();
-                command2.CommandText = "select tsid, sid, event_id, start_time from privitiaServiceEvents order by tsid, sid";
+                command2.CommandText = "select tsid, sid, event_id from privitiaServiceEvents order by tsid, sid";
                 DbDataReader reader2 = command2.ExecuteReader();
 
                 // The rows come ordered by tsid then sid. The nested tables are built by detecting
@@ -147,8 +147,7 @@ namespace MivoLin.MultiMedia
                 {
                     int tsid = reader2.GetInt32(reader2.GetOrdinal("tsid"));
                     int sid = reader2.GetInt32(reader2.GetOrdinal("sid"));
-                    DateTime start = reader2.GetDateTime(reader2.GetOrdinal("start_time"));
-                    string eventID = reader2.GetInt32(reader2.GetOrdinal("event_id")) + ":" + start.DayOfYear + ":" + start.Hour;
+                    int eventID = reader2.GetInt32(reader2.GetOrdinal("event_id"));
 
                     if (tsid != lastTSID)
                     {
@@ -167,8 +166,8 @@ namespace MivoLin.MultiMedia
                         lastTSIDList[sid] = lastSIDList;
                     }
 
-                    // Each event key (the id, day and hour that HasEvent looks up) is counted once
-                    // per sid, so totalEvents counts distinct keys rather than rows.
+                    // Each event id is counted once per sid, so totalEvents counts distinct ids
+                    // rather than rows.
                     if (!lastSIDList.ContainsKey(eventID))
                     {
                         lastSIDList[eventID] = true;
@@ -176,6 +175,18 @@ namespace MivoLin.MultiMedia
                     }
                 }
                 reader2.Close();
+
+                // HasEvent looks stored events up by id, day and hour, so those keys are loaded too.
+                DbCommand keysCommand = connection.CreateCommand();
+                keysCommand.CommandText = "select tsid, sid, event_id, start_time from privitiaServiceEvents";
+                DbDataReader keysReader = keysCommand.ExecuteReader();
+                while (keysReader.Read())
+                {
+                    Hashtable sidTable = (Hashtable)((Hashtable)tsidLists[keysReader.GetInt32(0)])[keysReader.GetInt32(1)];
+                    DateTime start = keysReader.GetDateTime(3);
+                    sidTable[keysReader.GetInt32(2) + ":" + start.DayOfYear + ":" + start.Hour] = true;
+                }
+                keysReader.Close();
                 Logger.Debug("total EPG events loaded from DB: " + this.totalEvents);
 
                 //Create a command for inserting new EPG objects
