@@ -30,6 +30,19 @@ namespace MivoLin.MultiMedia.Wizard
             return "Digital DVB-C Setup";
         }
 
+        /// <summary>
+        /// The scanner reads the chosen country and region back from the settings.
+        /// </summary>
+        public override void NextPage()
+        {
+            base.NextPage();
+            Core.SystemSettings settings = Core.SystemSettings.GetInstance();
+            settings.SetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCCountry", comboBoxCountry.Text);
+            settings.SetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCRegion", comboBoxRegion.Text);
+            settings.Save();
+            ((WizardForm)Parent.Parent).AddPage(new DVBCScanPage2(board, checkBoxEnableEncrypted.Checked));
+        }
+
         private void DVBSScanPage1_Load(object sender, EventArgs e)
         {
             RecursivelyTranslate(this);

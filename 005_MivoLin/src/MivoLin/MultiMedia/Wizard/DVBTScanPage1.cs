@@ -55,6 +55,21 @@ namespace MivoLin.MultiMedia.Wizard
             return "Digital DVB-T Setup";
         }
 
+        /// <summary>
+        /// The scanner reads the chosen country and region (untranslated) back from the settings.
+        /// </summary>
+        public override void NextPage()
+        {
+            base.NextPage();
+            Core.SystemSettings settings = Core.SystemSettings.GetInstance();
+            settings.SetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTCountry", reverseTranslationCountry[comboBoxCountry.Text]);
+            string region;
+            reverseTranslationRegion.TryGetValue(comboBoxRegion.Text, out region);
+            settings.SetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTRegion", region ?? "");
+            settings.Save();
+            ((WizardForm)Parent.Parent).AddPage(new DVBTScanPage2(board, checkBoxEnableEncrypted.Checked));
+        }
+
         private void DVBSScanPage1_Load(object sender, EventArgs e)
         {
             RecursivelyTranslate(this); 

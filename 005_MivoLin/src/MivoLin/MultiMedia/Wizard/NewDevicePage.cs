@@ -13,7 +13,7 @@ namespace MivoLin.MultiMedia.Wizard
 {
     /// <summary>
     /// Wizard page that names the detected device and offers one checkbox per reception type it
-    /// supports. NewDevicePage_Load fills the eight designer checkboxes in order. The Tag string on
+    /// supports. NewDevicePage_Load fills the checkboxes in order. The Tag string on
     /// each box is what GetSetupTypes later maps to a SetupType.
     /// </summary>
     public class NewDevicePage : WizardPage
@@ -31,6 +31,11 @@ namespace MivoLin.MultiMedia.Wizard
         private CheckBox checkBox6;
         private CheckBox checkBox7;
         private CheckBox checkBox8;
+        /// <summary>
+        /// Up to twelve options can apply at once, so four boxes beside the designer's first four
+        /// hold the options past the eighth.
+        /// </summary>
+        private List<CheckBox> moreCheckBoxes = new List<CheckBox>();
         /// <summary>
         /// Only SETUP_DVBT has an explicit value (0). The rest follow in declaration order, so
         /// inserting a member renumbers every member after it.
@@ -84,6 +89,7 @@ namespace MivoLin.MultiMedia.Wizard
             checkBoxes.Add(checkBox6);
             checkBoxes.Add(checkBox7);
             checkBoxes.Add(checkBox8);
+            checkBoxes.AddRange(moreCheckBoxes);
             foreach (CheckBox c in checkBoxes)
             {
                 // Tags are compared as exact, case-sensitive strings and must match the values
@@ -166,10 +172,10 @@ namespace MivoLin.MultiMedia.Wizard
         private bool HasExternalInputs()
         {
             // Drop the file name, then its folder, then append "tvserver". For example,
-            // C:\App\bin\Wizard.dll gives C:\App\tvserver. Backslash separators are assumed.
+            // C:\App\bin\Wizard.dll gives C:\App\tvserver.
             string path = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             if (File.Exists(path + "\\GenUSB.ini"))
@@ -204,8 +210,8 @@ namespace MivoLin.MultiMedia.Wizard
         private bool IsCompositeSvideoOnly()
         {
             string path = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            path = path.Substring(0, path.LastIndexOf("\\"));
-            path = path.Substring(0, path.LastIndexOf("\\"));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
+            path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
             Logger.Debug("Checking if device is SVideo-Only.... (" + path + ")");
@@ -283,6 +289,15 @@ namespace MivoLin.MultiMedia.Wizard
             checkBoxes.Add(checkBox6);
             checkBoxes.Add(checkBox7);
             checkBoxes.Add(checkBox8);
+            for (int i = 0; i < 4; i++)
+            {
+                CheckBox box = new CheckBox();
+                box.AutoSize = true;
+                box.Location = new System.Drawing.Point(checkBoxes[i].Left + 190, checkBoxes[i].Top);
+                Controls.Add(box);
+                moreCheckBoxes.Add(box);
+            }
+            checkBoxes.AddRange(moreCheckBoxes);
 
             int count = 0;
             bool isAudioType = false;
@@ -493,7 +508,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
 
             // Unused boxes are hidden, and GetSetupTypes relies on Visible to skip them. With a
-            // count of zero all eight are hidden and nothing is checked.
+            // count of zero all are hidden and nothing is checked.
             for (; count < checkBoxes.Count; ++count)
             {
                 checkBoxes[count].Visible = false;
