@@ -83,7 +83,13 @@ namespace MivoLin.Tests
 				.Replace("</Devices>", "<Device name=\"Test New\" model=\"4003\" serial=\"3\"><Source type=\"FM\"/></Device></Devices>"));
 			using (Process example = Start("MivoLinExample.exe"))
 			{
-				Assert.Contains("New device: Test New (board ", example.StandardOutput.ReadToEnd());
+				string line;
+				while ((line = example.StandardOutput.ReadLine()) != null && !line.StartsWith("New device: Test New (board "))
+				{
+				}
+				Assert.NotNull(line);
+				// The setup wizards of the new boards stay open: this test does not pass them.
+				example.Kill();
 				example.WaitForExit();
 			}
 
