@@ -166,6 +166,8 @@ namespace MivoLin.MultiMedia.Wizard
         {
             // Unticked channels are dropped. A channel whose key is already known is not saved
             // again; instead the stored Channel, not the scanned one, gets the mapping.
+            ChannelSuite suiteDigitalTV = ChannelSuite.GetSuiteDigitalTV();
+            ChannelSuite suiteDigitalRadio = ChannelSuite.GetSuiteDigitalRadio();
             foreach (System.Windows.Forms.ListViewItem lvi in listViewChannels.Items)
             {
                 if (lvi.Checked)
@@ -176,6 +178,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
                         Logger.Debug("Creating new channel in DB: " + newChan.PreferredNumber + "  " + newChan.PreferredName);
                         newChan.Save(at);
+                        (newChan.Description.ToLower().Contains("radio") ? suiteDigitalRadio : suiteDigitalTV).Channels.Add(newChan);
                     }
                     //This was a re-scan, so don't create a duplicate channel in the channel table... but make sure to set the tuner mapping.
                     else
@@ -186,6 +189,7 @@ namespace MivoLin.MultiMedia.Wizard
                     }
                 }
             }
+            ChannelSuite.SaveSuites(new List<ChannelSuite>() { SortSuite(suiteDigitalTV), SortSuite(suiteDigitalRadio) }, false);
         }
 
 
