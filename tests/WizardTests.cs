@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MivoLin.Core;
 using MivoLin.MultiMedia.Wizard;
+using NativeMMS;
 using Xunit;
 
 namespace MivoLin.Tests
@@ -20,13 +22,14 @@ namespace MivoLin.Tests
 			TestInstall.Ensure();
 		}
 
+		/// <summary>A device plugged in (the only one), as the TV server makes it a board.</summary>
 		private static Board NewBoard(string name, params string[] sources)
 		{
-			TestInstall.Sql("insert into privitiaBoards (friendly_name, description, model_no, serial_no) values (?, ?, 8, ?)", name, name, new Random().Next(1, 1 << 30));
-			int id = Board.GetAllBoards().Max(b => b.BoardID);
-			for (int i = 0; i < sources.Length; i++)
-				TestInstall.Sql("insert into privitiaBoardSources (board_id, device_source_id, source_type) values (?, ?, ?)", id, i + 1, sources[i]);
-			return Board.GetAllBoards().Single(b => b.BoardID == id);
+			int serial = new Random().Next(1, 1 << 30);
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "devices.xml"), "<Devices><Device name=\"" + name + "\" model=\"8\" serial=\"" + serial + "\">"
+				+ string.Concat(sources.Select(s => "<Source type=\"" + s + "\"/>")) + "</Device></Devices>");
+			new TVServer().CheckAvailableBoards();
+			return Board.GetAllBoards().Single(b => b.SerialNo == serial && b.ModelNo == 8);
 		}
 
 		private static void Pump(Func<bool> until, int seconds = 20)
@@ -81,17 +84,64 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void ScanPagesSaveTheTickedChannelsInTheirSuitesAndTheWizardEnds()
+		{
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"ATSC\" channel=\"27\" tsid=\"51\"><Service sid=\"3\" name=\"WXYZ-DT\" type=\"1\" major=\"9\" minor=\"1\"/>"
+				+ "<Service sid=\"4\" name=\"WXYZ-2\" type=\"1\" major=\"9\" minor=\"2\"/></Mux><Mux source=\"QAM\" channel=\"85\" tsid=\"52\"><Service sid=\"7\" name=\"Town TV\" type=\"1\" running=\"4\"/>"
+				+ "<Service sid=\"8\" name=\"Town FM\" type=\"2\" running=\"4\"/></Mux></Air>");
+			Board board = NewBoard("ATSC and QAM", "ATSC", "QAM");
+			WizardForm form = Open(board, "Digital ATSC", "Digital QAM");
+			Find<NumericUpDown>(form, "numericUpDownStartCh").Value = 27;
+			Find<NumericUpDown>(form, "numericUpDownStopCh").Value = 28;
+			form.ClickNext();
+			Button next = Find<Button>(form, "buttonNext");
+			Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+			ListView found = Find<ListView>(Page(form), "listViewChannels");
+			Assert.Equal(2, found.Items.Count);
+			found.Items[1].Checked = false;
+			form.ClickNext();
+
+			Find<ComboBox>(Page(form), "comboBoxFrequencies").SelectedIndex = 3;
+			Find<NumericUpDown>(Page(form), "numericUpDownStartCh").Value = 84;
+			Find<NumericUpDown>(Page(form), "numericUpDownStopCh").Value = 85;
+			form.ClickNext();
+			Assert.IsType<QAMScanPage2>(Page(form));
+			Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+			form.ClickNext();
+			Assert.IsType<CompletedDevicePage>(Page(form));
+			form.ClickNext();
+			Assert.False(form.Visible);
+
+			List<Channel> saved = Channel.GetAllChannels().Where(c => c.HasMapping(board)).ToList();
+			Assert.Equal(new[] { "Town FM", "Town TV", "WXYZ-DT" }, saved.Select(c => c.PreferredName).OrderBy(n => n));
+			Channel town = saved.Single(c => c.PreferredName == "Town TV");
+			Assert.Equal(new[] { 85, 1, 23 }, new[] { town.ChannelNumber, town.SymbolRate, town.Modulation });
+			Assert.Equal(new[] { "Town TV", "WXYZ-DT" }, ChannelSuite.GetSuiteDigitalTV().Channels.Where(c => saved.Exists(x => x.ID == c.ID)).Select(c => c.PreferredName).OrderBy(n => n));
+			Assert.Equal(new[] { "Town FM" }, ChannelSuite.GetSuiteDigitalRadio().Channels.Where(c => saved.Exists(x => x.ID == c.ID)).Select(c => c.PreferredName));
+		}
+
+		[Fact]
 		public void TerrestrialAndCableFirstPagesStoreTheRegionAndQueueTheScan()
 		{
 			SystemSettings settings = SystemSettings.GetInstance();
-			WizardForm form = Open(NewBoard("T and C", "DVB-T", "DVB-C"), "Digital DVB-T", "Digital DVB-C");
-			Assert.IsType<DVBTScanPage1>(Page(form));
-			ComboBox country = Find<ComboBox>(form, "comboBoxCountry");
-			country.SelectedIndex = country.Items.Count - 1;
-			form.ClickNext();
-			Assert.IsType<DVBTScanPage2>(Page(form));
-			Assert.Equal(country.Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTCountry"));
-			Assert.Equal(Find<ComboBox>(form, "comboBoxRegion").Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTRegion"));
+			Board board = NewBoard("T and C", "DVB-T", "DVB-C");
+			WizardForm form = new WizardForm(board, true);
+			form.Show();
+			foreach (string kind in new[] { "DVBT", "DVBC" })
+			{
+				WizardPage first = kind == "DVBT" ? (WizardPage)new DVBTScanPage1(board) : new DVBCScanPage1(board);
+				form.SetPage(first);
+				Pump(() => false, 1);
+				ComboBox country = Find<ComboBox>(first, "comboBoxCountry");
+				country.SelectedIndex = country.Items.Count - 1;
+				form.ClickNext();
+
+				Assert.IsType(kind == "DVBT" ? typeof(DVBTScanPage2) : typeof(DVBCScanPage2), Page(form));
+				Assert.Equal(country.Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/Default" + kind + "Country"));
+				Assert.Equal(Find<ComboBox>(first, "comboBoxRegion").Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/Default" + kind + "Region"));
+				Pump(() => Find<Label>(Page(form), "labelStatus").Text.StartsWith("Scanning"));
+				Page(form).LeavePage();
+			}
 			form.Close();
 		}
 	}
