@@ -167,7 +167,6 @@ namespace MivoLin.MultiMedia.Wizard
 			this.numericUpDownStartCh.Minimum = 2;
 			this.numericUpDownStartCh.Name = "numericUpDownStartCh";
 			this.numericUpDownStartCh.Size = new System.Drawing.Size(45, 20);
-			this.numericUpDownStartCh.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.numericUpDownStartCh.Value = 2;
 			this.numericUpDownStartCh.ValueChanged += new System.EventHandler(this.numericUpDownStartCh_ValueChanged);
 			this.numericUpDownStopCh.Location = new System.Drawing.Point(127, 47);
@@ -175,7 +174,6 @@ namespace MivoLin.MultiMedia.Wizard
 			this.numericUpDownStopCh.Minimum = 2;
 			this.numericUpDownStopCh.Name = "numericUpDownStopCh";
 			this.numericUpDownStopCh.Size = new System.Drawing.Size(45, 20);
-			this.numericUpDownStopCh.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.numericUpDownStopCh.Value = 69;
 			this.numericUpDownStopCh.ValueChanged += new System.EventHandler(this.numericUpDownStopCh_ValueChanged);
 			this.buttonLookup.Location = new System.Drawing.Point(199, 97);
