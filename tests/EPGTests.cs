@@ -98,14 +98,7 @@ namespace MivoLin.Tests
 		{
 			DatabaseHelper helper = DatabaseHelper.GetInstance();
 			DbConnection cnn = helper.GetDatabaseConnection();
-			DbCommand cmd = cnn.CreateCommand();
-			cmd.CommandText = sql;
-			foreach (object value in values)
-			{
-				DbParameter p = helper.GetDatabaseParameter("@p", System.Data.DbType.Object);
-				p.Value = value;
-				cmd.Parameters.Add(p);
-			}
+			DbCommand cmd = helper.CreateCommand(cnn, sql, values);
 			object result = cmd.ExecuteScalar();
 			helper.FreeDatabaseConnection(cnn);
 			return result;

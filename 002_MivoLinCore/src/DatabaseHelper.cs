@@ -79,7 +79,7 @@ namespace MivoLin.Core
 		/// <summary>
 		/// A command whose '?' placeholders take the values given, in order.
 		/// </summary>
-		internal DbCommand CreateCommand(DbConnection cnn, string sql, params object[] values)
+		public DbCommand CreateCommand(DbConnection cnn, string sql, params object[] values)
 		{
 			DbCommand cmd = cnn.CreateCommand();
 			cmd.CommandText = sql;

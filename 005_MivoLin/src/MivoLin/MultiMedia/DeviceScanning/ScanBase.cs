@@ -151,15 +151,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
     private static DbCommand Sql(DbConnection cnn, string sql, params object[] values)
     {
-      DbCommand cmd = cnn.CreateCommand();
-      cmd.CommandText = sql;
-      foreach (object value in values)
-      {
-        DbParameter parameter = DatabaseHelper.GetInstance().GetDatabaseParameter("@p" + cmd.Parameters.Count, DbType.Object);
-        parameter.Value = value;
-        cmd.Parameters.Add(parameter);
-      }
-      return cmd;
+      return DatabaseHelper.GetInstance().CreateCommand(cnn, sql, values);
     }
 
     /// <summary>
