@@ -110,6 +110,8 @@ namespace StandInServer
 			new TvDatabase(),
 			new Images(),
 			new Lineup(),
+			new Viaway(),
+			new VirtualHeadEnd(),
 		};
 
 		static void Main(string[] args)

@@ -175,6 +175,18 @@ namespace MivoLin.MultiMedia
                     }
                 }
                 reader2.Close();
+
+                // HasEvent looks stored events up by id, day and hour, so those keys are loaded too.
+                DbCommand keysCommand = connection.CreateCommand();
+                keysCommand.CommandText = "select tsid, sid, event_id, start_time from privitiaServiceEvents";
+                DbDataReader keysReader = keysCommand.ExecuteReader();
+                while (keysReader.Read())
+                {
+                    Hashtable sidTable = (Hashtable)((Hashtable)tsidLists[keysReader.GetInt32(0)])[keysReader.GetInt32(1)];
+                    DateTime start = keysReader.GetDateTime(3);
+                    sidTable[keysReader.GetInt32(2) + ":" + start.DayOfYear + ":" + start.Hour] = true;
+                }
+                keysReader.Close();
                 Logger.Debug("total EPG events loaded from DB: " + this.totalEvents);
 
                 //Create a command for inserting new EPG objects
@@ -263,6 +275,7 @@ namespace MivoLin.MultiMedia
                     deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=0 and onid=0 and tsid = " + channel.ID; 
                     deleteCommand.ExecuteNonQuery();
                     deleteCommand.Dispose();    
+                    ForgetStoredEvents(channel.ID, 0);
                 }
                 else if (channel.EpgSource.StartsWith("GN:"))
                 {
@@ -277,6 +290,7 @@ namespace MivoLin.MultiMedia
                     deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=" + channel.SID + " and onid=" + channel.ONID + " and tsid = " + channel.TSID;
                     deleteCommand.ExecuteNonQuery();
                     deleteCommand.Dispose();
+                    ForgetStoredEvents(channel.TSID, channel.SID);
                 }
             }
             catch (Exception ex)
@@ -284,6 +298,17 @@ namespace MivoLin.MultiMedia
                 Logger.Error("Unexpected error in DeleteEventsForChannel(): " + ex.ToString());
             }
             helper.FreeDatabaseConnection(connection);
+        }
+
+        /// <summary>
+        /// Drops the "already stored" cache entries of deleted events, so that they are stored again.
+        /// </summary>
+        private void ForgetStoredEvents(int tsid, int sid)
+        {
+            if (tsidLists.ContainsKey(tsid))
+            {
+                ((Hashtable)tsidLists[tsid]).Remove(sid);
+            }
         }
 
         public bool HasTitanChannels()
@@ -1061,9 +1086,10 @@ namespace MivoLin.MultiMedia
                                                         foreach (Channel channel in ProgramDataLibrary[currentStation])
                                                         {
                                                             EPGEvent newEpgEvent = new EPGEvent();
-                                                            // Each channel copy gets its own id. tsid is set to
-                                                            // the channel ID with sid and onid 0, so the lookup
-                                                            // key for these events has the form "ID:0:0".
+                                                            // Each channel copy gets its own id and names its
+                                                            // channel. tsid is set to the channel ID with sid
+                                                            // and onid 0.
+                                                            newEpgEvent.channelID = channel.ID;
                                                             newEpgEvent.eventID = count++;
                                                             newEpgEvent.sid = 0;
                                                             newEpgEvent.onid = 0;
@@ -1291,11 +1317,8 @@ namespace MivoLin.MultiMedia
             int added = 0;
             int skipped = 0;
 
-            //Initialize lookup table from scratch
-            if (channelLookup.Count == 0)
-            {
-                LoadKeys();
-            }
+            //Initialize lookup table from scratch, with the channels saved since the last batch
+            LoadKeys();
 
             //Create the database transaction and command that we'll be using for inserts
             DbTransaction transaction = null;
@@ -1484,9 +1507,7 @@ namespace MivoLin.MultiMedia
                 count = Convert.ToInt32(query.ExecuteScalar());
 
                 query.Dispose();
-                // This method closes its own connection instead of returning it through
-                // FreeDatabaseConnection.
-                connection.Close();
+                helper.FreeDatabaseConnection(connection);
             }
             catch (Exception ex)
             {

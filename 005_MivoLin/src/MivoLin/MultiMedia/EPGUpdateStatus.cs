@@ -37,7 +37,7 @@ namespace MivoLin.MultiMedia
 				  }
 
 				  cmd.Dispose();
-				  dbConn.Close();
+				  dbh.FreeDatabaseConnection(dbConn);
 			  }
 			  catch (Exception exc)
 			  {
@@ -71,8 +71,9 @@ namespace MivoLin.MultiMedia
               updateInProgress = true;
           }
         }
+        dbDR.Close();
         cmd.Dispose();
-        dbConn.Close();
+        dbh.FreeDatabaseConnection(dbConn);
       }
       catch (Exception exc)
       {
