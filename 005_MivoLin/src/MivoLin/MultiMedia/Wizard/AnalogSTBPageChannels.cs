@@ -26,8 +26,8 @@ namespace MivoLin.MultiMedia.Wizard
         private int inputInstance;
         private bool titanLineup = false;
         /// <summary>
-        /// Existing channels keyed as SourceType:PreferredNumber; a ticked channel already there is
-        /// mapped rather than saved again.
+        /// Existing channels keyed as SourceType:PreferredNumber:PreferredMinor; a ticked channel
+        /// already there is mapped rather than saved again.
         /// </summary>
         private Dictionary<string, Channel> channelHash = new Dictionary<string, Channel>();
 
@@ -102,7 +102,7 @@ namespace MivoLin.MultiMedia.Wizard
 
             foreach (Channel ch in Channel.GetAllChannels())
             {
-                channelHash[ch.SourceType + ":" + ch.PreferredNumber] = ch;
+                channelHash[ch.SourceType + ":" + ch.PreferredNumber + ":" + ch.PreferredMinor] = ch;
             }
 
             try
@@ -110,7 +110,9 @@ namespace MivoLin.MultiMedia.Wizard
                 foreach (Channel chan in GetLineup())
                 {
                     SetUpSetTopBoxChannel(chan);
-                    ListViewItem item = new ListViewItem(new String[] { chan.PreferredNumber.ToString(), chan.PreferredName });
+                    // A lineup numbering major.minor ("7.1") shows both parts.
+                    string number = chan.PreferredNumber + (chan.PreferredMinor > 0 ? "." + chan.PreferredMinor : "");
+                    ListViewItem item = new ListViewItem(new String[] { number, chan.PreferredName });
                     item.Tag = chan;
                     item.Checked = true;
                     listViewChannels.Items.Add(item);
@@ -180,7 +182,7 @@ namespace MivoLin.MultiMedia.Wizard
                 if (item.Checked)
                 {
                     Channel chan = (Channel)item.Tag;
-                    string key = chan.SourceType + ":" + chan.PreferredNumber;
+                    string key = chan.SourceType + ":" + chan.PreferredNumber + ":" + chan.PreferredMinor;
                     if (!channelHash.ContainsKey(key))
                     {
                         Logger.Debug("Creating new channel in DB: " + chan.PreferredNumber + "\t" + chan.PreferredName);
