@@ -154,7 +154,8 @@ namespace MivoLin.MultiMedia.Wizard
       // page is left.
       if (timer1.Enabled)
       {
-        scanner.Stop();
+        if (scanner != null)
+          scanner.Stop();
         timer1.Stop();
       }
     }
