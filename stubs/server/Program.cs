@@ -1,7 +1,7 @@
 // Stand-in web server: stands in for the outside web services that the product's clients call and that
 // can't be reached here (the listings data service, the guide's JSON listings and XML API, the movie and
-// TV artwork databases and their images). It listens on 127.0.0.1 and computes every answer from the
-// request and its data files (stubs/server/data/, copied to build/bin/standin-data/).
+// TV artwork databases and their images, a UPnP media server). It listens on 127.0.0.1 and computes every
+// answer from the request and its data files (stubs/server/data/, copied to build/bin/standin-data/).
 // Start: mono build/bin/StandInServer.exe [port (default 8090)] [data folder]; see README.
 using System;
 using System.Collections.Generic;
@@ -109,6 +109,7 @@ namespace StandInServer
 			new MovieDatabase(),
 			new TvDatabase(),
 			new Images(),
+			new MediaServer(),
 		};
 
 		static void Main(string[] args)
@@ -116,6 +117,7 @@ namespace StandInServer
 			int port = args.Length > 0 ? int.Parse(args[0]) : 8090;
 			string folder = args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin-data");
 			Guide.Load(System.IO.Path.Combine(folder, "guide.xml"));
+			MediaServer.Load(System.IO.Path.Combine(folder, "mediaserver.xml"));
 
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
