@@ -56,7 +56,7 @@ namespace MivoLin.MultiMedia.Wizard
       // 
       this.label1.Location = new System.Drawing.Point(13, 11);
       this.label1.Name = "label1";
-      this.label1.Size = new System.Drawing.Size(390, 26);
+      this.label1.Size = new System.Drawing.Size(390, 32);
       this.label1.TabIndex = 0;
       this.label1.Text = "The device's CableCARD must be activated by your cable provider before its channels can be received.";
       // 
@@ -80,9 +80,9 @@ namespace MivoLin.MultiMedia.Wizard
       // 
       // label3
       // 
-      this.label3.Location = new System.Drawing.Point(13, 78);
+      this.label3.Location = new System.Drawing.Point(13, 80);
       this.label3.Name = "label3";
-      this.label3.Size = new System.Drawing.Size(390, 26);
+      this.label3.Size = new System.Drawing.Size(390, 32);
       this.label3.TabIndex = 3;
       this.label3.Text = "Call your cable provider to activate it, then press 'Next' to search for its channels.";
       // 
