@@ -110,6 +110,8 @@ namespace StandInServer
 			new TvDatabase(),
 			new Images(),
 			new Lineup(),
+			new Viaway(),
+			new VirtualHeadEnd(),
 			new MediaServer(),
 		};
 
