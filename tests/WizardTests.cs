@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using MivoLin.Core;
+using MivoLin.MultiMedia.Wizard;
+using NativeMMS;
+using Xunit;
+
+namespace MivoLin.Tests
+{
+	/// <summary>
+	/// The setup wizard as the host opens it, driven through its own buttons (under xvfb-run).
+	/// </summary>
+	[Collection("install")]
+	public class WizardTests
+	{
+		public WizardTests()
+		{
+			TestInstall.Ensure();
+		}
+
+		/// <summary>A device plugged in (the only one), as the TV server makes it a board.</summary>
+		private static Board NewBoard(string name, params string[] sources)
+		{
+			int serial = new Random().Next(1, 1 << 30);
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "devices.xml"), "<Devices><Device name=\"" + name + "\" model=\"8\" serial=\"" + serial + "\">"
+				+ string.Concat(sources.Select(s => "<Source type=\"" + s + "\"/>")) + "</Device></Devices>");
+			new TVServer().CheckAvailableBoards();
+			return Board.GetAllBoards().Single(b => b.SerialNo == serial && b.ModelNo == 8);
+		}
+
+		private static void Pump(Func<bool> until, int seconds = 20)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			do
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			} while (!until() && DateTime.Now < end);
+		}
+
+		private static T Find<T>(Control root, string name) where T : Control
+		{
+			return (T)root.Controls.Find(name, true).Single();
+		}
+
+		private static WizardPage Page(WizardForm form)
+		{
+			return Find<Panel>(form, "pagePanel").Controls.Cast<WizardPage>().Single(p => p.Visible);
+		}
+
+		/// <summary>Ticks the offered types whose labels are given, then presses Next.</summary>
+		private static WizardForm Open(Board board, params string[] types)
+		{
+			WizardForm form = new WizardForm(board, true);
+			form.Show();
+			Pump(() => false, 1);
+			foreach (CheckBox box in Page(form).Controls.OfType<CheckBox>())
+				box.Checked = types.Contains(box.Text);
+			form.ClickNext();
+			Pump(() => false, 1);
+			return form;
+		}
+
+		[Fact]
+		public void NewDevicePageOffersEveryTypeOfTheBoard()
+		{
+			Board board = NewBoard("Every Type", "DVB-T", "DVB-C", "DVB-S", "ATSC", "ATSC-MH", "QAM", "Analog Tuner", "Composite1", "FM", "DCR", "DLNA");
+			WizardForm form = new WizardForm(board, true);
+			form.Show();
+			Pump(() => false, 1);
+			NewDevicePage page = (NewDevicePage)Page(form);
+			List<CheckBox> offered = page.Controls.OfType<CheckBox>().Where(c => c.Visible).ToList();
+			offered.ForEach(c => c.Checked = true);
+
+			Assert.Equal(new[] { NewDevicePage.SetupType.SETUP_DVBT, NewDevicePage.SetupType.SETUP_DVBC, NewDevicePage.SetupType.SETUP_DVBS, NewDevicePage.SetupType.SETUP_ATSC,
+				NewDevicePage.SetupType.SETUP_ATSC_MH, NewDevicePage.SetupType.SETUP_QAM, NewDevicePage.SetupType.SETUP_ANALOG_TUNER, NewDevicePage.SetupType.SETUP_ANALOG_EXTERNALS,
+				NewDevicePage.SetupType.SETUP_FM_RADIO, NewDevicePage.SetupType.SETUP_DCR, NewDevicePage.SetupType.SETUP_DLNA }, page.GetSetupTypes().ToArray());
+			Assert.True(Board.GetAllBoards().Single(b => b.BoardID == board.BoardID).WizardShown);
+			form.Close();
+		}
+
+		[Fact]
+		public void ScanPagesSaveTheTickedChannelsInTheirSuitesAndTheWizardEnds()
+		{
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"ATSC\" channel=\"27\" tsid=\"51\"><Service sid=\"3\" name=\"WXYZ-DT\" type=\"1\" major=\"9\" minor=\"1\"/>"
+				+ "<Service sid=\"4\" name=\"WXYZ-2\" type=\"1\" major=\"9\" minor=\"2\"/></Mux><Mux source=\"QAM\" channel=\"85\" tsid=\"52\"><Service sid=\"7\" name=\"Town TV\" type=\"1\" running=\"4\"/>"
+				+ "<Service sid=\"8\" name=\"Town FM\" type=\"2\" running=\"4\"/></Mux></Air>");
+			Board board = NewBoard("ATSC and QAM", "ATSC", "QAM");
+			WizardForm form = Open(board, "Digital ATSC", "Digital QAM");
+			Find<NumericUpDown>(form, "numericUpDownStartCh").Value = 27;
+			Find<NumericUpDown>(form, "numericUpDownStopCh").Value = 28;
+			form.ClickNext();
+			Button next = Find<Button>(form, "buttonNext");
+			Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+			ListView found = Find<ListView>(Page(form), "listViewChannels");
+			Assert.Equal(2, found.Items.Count);
+			found.Items[1].Checked = false;
+			form.ClickNext();
+
+			Find<ComboBox>(Page(form), "comboBoxFrequencies").SelectedIndex = 3;
+			Find<NumericUpDown>(Page(form), "numericUpDownStartCh").Value = 84;
+			Find<NumericUpDown>(Page(form), "numericUpDownStopCh").Value = 85;
+			form.ClickNext();
+			Assert.IsType<QAMScanPage2>(Page(form));
+			Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+			form.ClickNext();
+			Assert.IsType<CompletedDevicePage>(Page(form));
+			form.ClickNext();
+			Assert.False(form.Visible);
+
+			List<Channel> saved = Channel.GetAllChannels().Where(c => c.HasMapping(board)).ToList();
+			Assert.Equal(new[] { "Town FM", "Town TV", "WXYZ-DT" }, saved.Select(c => c.PreferredName).OrderBy(n => n));
+			Channel town = saved.Single(c => c.PreferredName == "Town TV");
+			Assert.Equal(new[] { 85, 1, 23 }, new[] { town.ChannelNumber, town.SymbolRate, town.Modulation });
+			Assert.Equal(new[] { "Town TV", "WXYZ-DT" }, ChannelSuite.GetSuiteDigitalTV().Channels.Where(c => saved.Exists(x => x.ID == c.ID)).Select(c => c.PreferredName).OrderBy(n => n));
+			Assert.Equal(new[] { "Town FM" }, ChannelSuite.GetSuiteDigitalRadio().Channels.Where(c => saved.Exists(x => x.ID == c.ID)).Select(c => c.PreferredName));
+		}
+
+		[Fact]
+		public void TerrestrialAndCableFirstPagesStoreTheRegionAndQueueTheScan()
+		{
+			SystemSettings settings = SystemSettings.GetInstance();
+			Board board = NewBoard("T and C", "DVB-T", "DVB-C");
+			WizardForm form = new WizardForm(board, true);
+			form.Show();
+			foreach (string kind in new[] { "DVBT", "DVBC" })
+			{
+				WizardPage first = kind == "DVBT" ? (WizardPage)new DVBTScanPage1(board) : new DVBCScanPage1(board);
+				form.SetPage(first);
+				Pump(() => false, 1);
+				ComboBox country = Find<ComboBox>(first, "comboBoxCountry");
+				country.SelectedIndex = country.Items.Count - 1;
+				form.ClickNext();
+
+				Assert.IsType(kind == "DVBT" ? typeof(DVBTScanPage2) : typeof(DVBCScanPage2), Page(form));
+				Assert.Equal(country.Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/Default" + kind + "Country"));
+				Assert.Equal(Find<ComboBox>(first, "comboBoxRegion").Text, settings.GetSetting("/Settings/Region[@name=\"Default\"]/Default" + kind + "Region"));
+				Pump(() => Find<Label>(Page(form), "labelStatus").Text.StartsWith("Scanning"));
+				Page(form).LeavePage();
+			}
+			form.Close();
+		}
+	}
+}
