@@ -220,14 +220,11 @@ namespace ManagedUPnP
 		}
 
 		/// <summary>
-		/// The setting's URLs. The product references this library, so the setting is read through
-		/// the product's settings class by name.
+		/// The setting's URLs.
 		/// </summary>
 		private static string[] DescriptionUrls()
 		{
-			Type settings = Type.GetType("MivoLin.Core.SystemSettings, MivoLinCore", true);
-			object instance = settings.GetMethod("GetInstance").Invoke(null, null);
-			string urls = (string)settings.GetMethod("GetSetting", new Type[] { typeof(string), typeof(string) }).Invoke(instance, new object[] { "/Settings/MediaServerUrls", "" });
+			string urls = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/MediaServerUrls", "");
 			return urls.Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
