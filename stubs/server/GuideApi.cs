@@ -86,8 +86,7 @@ namespace StandInServer
 					Provider lineup = Guide.FindProvider(id);
 					foreach (Channel c in lineup == null ? new List<Channel>() : lineup.Channels)
 					{
-						// The client reads CHANNEL_NUM as a whole number: a broadcast lineup's 7.1 is channel 7.
-						Add(AddStation(r, response, c.Station), "CHANNEL_NUM", c.Number.Split('.')[0]);
+						Add(AddStation(r, response, c.Station), "CHANNEL_NUM", c.Number);
 					}
 					break;
 				case "TVCHANNEL_LOOKUP:DVBIDS":
