@@ -74,6 +74,8 @@ namespace MivoLin.Tests
 			Assert.Equal(new[] { 501, 502, 503 }, saved.Select(c => c.SID));
 			Assert.Equal(new[] { highest + 1, 900, highest + 2 }, saved.Select(c => c.PreferredNumber));
 			Assert.All(saved, c => Assert.True(c.HasMapping(board)));
+			Channel.SaveChannels(board, new List<Channel> { saved[0] });
+			Assert.Equal(highest + 1, Channel.GetChannelByOID(saved[0].ID).PreferredNumber);
 
 			Channel.DeleteList(saved);
 			Assert.DoesNotContain(Channel.GetAllChannels(), c => c.PreferredName.StartsWith("Scan "));
@@ -120,6 +122,9 @@ namespace MivoLin.Tests
 			string folder = SystemSettings.GetInstance().GetSetting("/Settings/RecordingDirectory");
 			File.WriteAllBytes(Path.Combine(folder, "orphan.ts"), new byte[1000001]);
 			File.WriteAllBytes(Path.Combine(folder, "livetv-1.ts"), new byte[1000001]);
+			// A finished recording, named as the TV server names it: the setting, then the name.
+			new ScheduledRecording { Channel = 7, Name = folder + "done.ts", Reason = "", Conversion = "", Status = ScheduledRecording.STATUS_COMPLETED, StartTime = DateTime.UtcNow, EndTime = DateTime.UtcNow }.Save();
+			File.WriteAllBytes(folder + "done.ts", new byte[1000001]);
 			Assert.Equal(1, ScheduledRecording.CheckForOrphans());
 			Assert.Contains(ScheduledRecording.GetReadyRecordings(), r => r.Name.EndsWith("orphan.ts") && r.Status == ScheduledRecording.STATUS_COMPLETED);
 			Assert.Equal(0, ScheduledRecording.CheckForOrphans());

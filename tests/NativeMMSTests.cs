@@ -106,9 +106,10 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
-		public void LiveTVHoldsTheTunerUntilARecordingTakesIt()
+		public void LiveTVHoldsTheTunerUntilARecordingFindsNoOtherTuner()
 		{
-			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "devices.xml"), "<Devices><Device name=\"Test Stick\" model=\"77\" serial=\"78\" tuners=\"1\"><Source type=\"DVB-T\"/></Device></Devices>");
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "devices.xml"), "<Devices><Device name=\"Test Stick\" model=\"77\" serial=\"78\" tuners=\"1\"><Source type=\"DVB-T\"/></Device>"
+				+ "<Device name=\"Other Stick\" model=\"77\" serial=\"79\" tuners=\"1\"><Source type=\"DVB-T\"/></Device></Devices>");
 			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"DVB-T\" frequency=\"506000\" tsid=\"9\" onid=\"9\"><Service sid=\"5\" name=\"Five\" type=\"1\"><Stream pid=\"33\" type=\"2\"/></Service></Mux></Air>");
 			TVServer server = new TVServer();
 			server.InitMivoLin();
@@ -124,8 +125,11 @@ namespace MivoLin.Tests
 
 			TVServer recorder = new TVServer();
 			string recording = Path.Combine(TestInstall.DataDirectory, "recordings", "five.ts");
+			channel.CreateMapping(Board.GetAllBoards().Find(b => b.SerialNo == 79));
 			recorder.StartRecordingStreamToFile(77, recording, null);
 			Assert.True(File.Exists(recording));
+			Assert.Null(server.RenewLease());
+			new TVServer().StartRecordingStreamToFile(77, recording + ".2", null);
 			Assert.Equal("The tuner was taken for recording", server.RenewLease());
 			Assert.Contains("<Status>Recording</Status>", server.GetServerStatus());
 			server.ShutdownMivoLin();

@@ -70,10 +70,10 @@ namespace MivoLin.Tests
 			return Segment(0x10, y < 0 ? new byte[] { 5, (byte)(state << 2) } : new byte[] { 5, (byte)(state << 2), 0, 0xFF, (byte)(x >> 8), (byte)x, (byte)(y >> 8), (byte)y });
 		}
 
-		/// <summary>Region 0: 12x4, filled, 4-bit, CLUT 0, fill code, object 0 at (0,0).</summary>
-		static byte[] Region(int fillCode)
+		/// <summary>Region 0: 12x4, filled, 4-bit (or the depth given), CLUT 0, fill code, object 0 at (0,0).</summary>
+		static byte[] Region(int fillCode, int depth = 2)
 		{
-			return Segment(0x11, 0, 0x08, 0, 12, 0, 4, 0x08, 0, 0, (byte)(fillCode << 4), 0, 0, 0, 0, 0, 0);
+			return Segment(0x11, 0, 0x08, 0, 12, 0, 4, (byte)(depth << 2), 0, 0, (byte)(fillCode << 4), 0, 0, 0, 0, 0, 0);
 		}
 
 		/// <summary>CLUT 0, full range: 1 white, 2 red, 3 (Y 16) dark.</summary>
@@ -91,6 +91,15 @@ namespace MivoLin.Tests
 		static readonly string[] Rows = { "111111222222", "111111111111", "212121212121", "000002222222" };
 
 		static readonly byte[] DisplaySet = Join(Page(2), Region(0), Clut, Object, Segment(0x80));
+
+		/// <summary>
+		/// The same rows in a 2-bit region from 2-bit/pixel code strings: 0: runs of 3-10; 2: a
+		/// 2-to-4-bit map table, then single pixels; 1: a run of 12-27; 3: one and two pixels 0, then
+		/// a run of 3-10.
+		/// </summary>
+		static readonly byte[] TwoBitDisplaySet = Join(Page(2), Region(0, 1), Clut, Segment(0x13, 0, 0, 0x00, 0, 14, 0, 11,
+			0x10, 0x2D, 0x2E, 0x00, 0xF0, 0x20, 0x07, 0x8F, 0x10, 0x99, 0x99, 0x99, 0x00, 0xF0,
+			0x10, 0x08, 0x10, 0x00, 0xF0, 0x10, 0x10, 0x41, 0x32, 0x00, 0xF0), Segment(0x80));
 
 		static List<byte[]> Packets(int pid, byte[] pes, long pcr = -1)
 		{
@@ -123,7 +132,7 @@ namespace MivoLin.Tests
 		/// subtitles (0x103) with one display set at 0.2 s, and teletext (0x104) with a subtitle page
 		/// 888 and an initial page 100.
 		/// </summary>
-		static string MakeFile(string name)
+		static string MakeFile(string name, byte[] displaySet = null)
 		{
 			const long start = 900000;
 			byte[] pat = { 0, 0x00, 0xB0, 13, 0, 1, 0xC1, 0, 0, 0, 1, 0xE1, 0x00, 0, 0, 0, 0 };
@@ -139,7 +148,7 @@ namespace MivoLin.Tests
 			using (FileStream output = File.Create(file))
 			{
 				List<byte[]> packets = Packets(0, pat).Concat(Packets(0x100, pmt)).Concat(Packets(0x101, new byte[0], start))
-					.Concat(Packets(0x101, Pes(0xE0, start + 9000, captions))).Concat(Packets(0x103, SubtitlePes(start + 18000, DisplaySet)))
+					.Concat(Packets(0x101, Pes(0xE0, start + 9000, captions))).Concat(Packets(0x103, SubtitlePes(start + 18000, displaySet ?? DisplaySet)))
 					.Concat(Packets(0x101, new byte[0], start + 10 * 90000)).ToList();
 				foreach (byte[] packet in packets)
 					output.Write(packet, 0, 188);
@@ -240,6 +249,7 @@ namespace MivoLin.Tests
 			Assert.Equal(1, controller.GetAudioStream());
 			controller.SetVolume(30);
 			Assert.Equal(30, controller.GetVolume());
+			controller.HasCCAvailable();
 			controller.Stop();
 		}
 
@@ -263,6 +273,19 @@ namespace MivoLin.Tests
 			playback.HideClosedCaptions();
 			Assert.False(Captioned(playback.CaptureScreenshot()));
 			playback.Stop();
+			Country("United States");
+		}
+
+		[Fact]
+		public void TwoBitSubtitleShowsTheRowsOfItsFourBitTwinAndStopReturns()
+		{
+			Country("United Kingdom");
+			PlaybackServices playback = new PlaybackServices(Window());
+			playback.StartPlayback(MakeFile("twobit.ts", TwoBitDisplaySet));
+			playback.SelectSubtitle(playback.GetSubtitleStreams().Find(s => s.Description == "DVB Subtitle (PID=259 eng)"));
+			Assert.True(Wait(() => Pixels(playback.CaptureScreenshot(), 100, 400)[0] == Rows[0]));
+			Assert.Equal(Rows, Pixels(playback.CaptureScreenshot(), 100, 400));
+			Assert.True(System.Threading.Tasks.Task.Run(() => playback.Stop()).Wait(5000));
 			Country("United States");
 		}
 

@@ -222,11 +222,11 @@ namespace MivoLin.Tests
 				LanguageServices languages = Language("de", "true");
 				Assert.Equal("Weiter ->", languages.GetTranslation("Next ->"));
 				Assert.Equal("Abbrechen", languages.GetTranslation("Cancel"));
-				Assert.Equal("Say \"hi\" & go", languages.GetTranslation("Say \"hi\" & go"));
+				Assert.Equal("Say \"hi\" & <go>", languages.GetTranslation("Say \"hi\" & <go>"));
 
 				XmlDocument saved = new XmlDocument();
 				saved.Load(TestInstall.DataDirectory + "languages/de.xml");
-				Assert.Equal("Say \"hi\" & go", saved.DocumentElement.LastChild.Attributes["translated"].Value);
+				Assert.Equal("Say \"hi\" & <go>", saved.DocumentElement.LastChild.Attributes["translated"].Value);
 				using (StreamReader log = new StreamReader(new FileStream(TestInstall.DataDirectory + "languages/translations.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
 					Assert.Contains("original=\"Cancel\" translated=\"Abbrechen\"", log.ReadToEnd());
 			}
@@ -322,6 +322,9 @@ namespace MivoLin.Tests
 				extend.SetSetting("/Settings/Streaming/Port", "9000");
 				extend.Save();
 				Assert.Contains("<Port>9000</Port>", File.ReadAllText(file));
+				File.WriteAllText(file, "<Settings><Streaming><Port>8082</Port></Streaming></Settings>");
+				extend.Reload();
+				Assert.Equal("8082", extend.GetSetting("/Settings/Streaming/Port"));
 			}
 			finally
 			{

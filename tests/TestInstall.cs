@@ -24,7 +24,7 @@ namespace MivoLin.Tests
 			CopyTree(Path.Combine(RepoRoot, "data"), DataDirectory);
 			Directory.CreateDirectory(Path.Combine(DataDirectory, "recordings"));
 			string master = Path.Combine(DataDirectory, "settings-master-dont-edit.xml");
-			File.WriteAllText(master, File.ReadAllText(master).Replace(@".\data\recordings\", Path.Combine(DataDirectory, "recordings")));
+			File.WriteAllText(master, File.ReadAllText(master).Replace("./data/", DataDirectory));
 
 			string registry = Path.Combine(DataDirectory, "registry", "LocalMachine", "software", "norrinix");
 			WriteKey(Path.Combine(registry, "wintv7"), "DataDirectory", DataDirectory, "CountryOverride", "United States", "PRIVITIA.xcodeprofile", "");

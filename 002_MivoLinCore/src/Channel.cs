@@ -1085,9 +1085,7 @@ namespace MivoLin.Core
 
 						anotherCmd = cnn.CreateCommand();
 						anotherCmd.Transaction = transaction;
-						// On update every existing channel gets the current counter value, not its
-						// own preferred number, and the counter is not advanced.
-						anotherCmd.CommandText = "update privitiaChannels set preferred_number=" + startingPreferredNumber + ", preferred_minor=" + channel.preferredMinor + ", preferred_name=?, epg_source=? where id = " + channel.id;
+						anotherCmd.CommandText = "update privitiaChannels set preferred_number=" + channel.preferredNumber + ", preferred_minor=" + channel.preferredMinor + ", preferred_name=?, epg_source=? where id = " + channel.id;
 						anotherCmd.Parameters.Add(helper.GetDatabaseParameter("@preferred_name", System.Data.DbType.String));
 						anotherCmd.Parameters.Add(helper.GetDatabaseParameter("@epg_source", System.Data.DbType.String));
 						anotherCmd.Parameters[0].Value = channel.preferredName;

@@ -412,10 +412,10 @@ namespace NativeMMS
 
 		/// <summary>
 		/// Takes a tuner of the board's device for the source (first a free one, else, for a
-		/// recording or a scan, one used for live TV), after ending the caller's previous lease.
-		/// Null when the device is not plugged in or every tuner is busy.
+		/// recording or a scan, one used for live TV, unless only a free one will do), after ending
+		/// the caller's previous lease. Null when the device is not plugged in or every tuner is busy.
 		/// </summary>
-		internal static Lease Take(uint previousKey, Board board, BoardSource source, string use, int channel, string file, int scheduled)
+		internal static Lease Take(uint previousKey, Board board, BoardSource source, string use, int channel, string file, int scheduled, bool freeOnly = false)
 		{
 			Device device = LoadDevices().Find(d => d.Model == board.ModelNo && d.Serial == board.SerialNo);
 			if (device == null)
@@ -429,7 +429,7 @@ namespace NativeMMS
 					tuner++;
 				if (tuner == device.Tuners)
 				{
-					Lease taken = use == LiveTV ? null : onDevice.Find(l => l.Use == LiveTV);
+					Lease taken = use == LiveTV || freeOnly ? null : onDevice.Find(l => l.Use == LiveTV);
 					if (taken == null)
 						return null;
 					taken.Lost = "The tuner was taken for " + use.ToLower();
@@ -464,7 +464,8 @@ namespace NativeMMS
 		}
 
 		/// <summary>
-		/// Tunes a tuner of a board mapped to the channel and starts its stream file.
+		/// Tunes a tuner of a board mapped to the channel (a free one on any such board first) and
+		/// starts its stream file.
 		/// </summary>
 		internal static Lease StartStream(uint previousKey, Channel channel, string use, string file, int scheduled, out string error)
 		{
@@ -475,12 +476,13 @@ namespace NativeMMS
 				error = "No such channel";
 				return null;
 			}
+			for (int pass = 0; pass < 2; pass++)
 			foreach (Board board in Board.GetAllBoards())
 			{
 				BoardSource source = board.Sources.Find(s => Band(s.SourceType) == Band(channel.SourceType));
 				if (!board.Present || source == null || !channel.HasMapping(board))
 					continue;
-				Lease lease = Take(0, board, source, use, channel.ID, file, scheduled);
+				Lease lease = Take(0, board, source, use, channel.ID, file, scheduled, pass == 0);
 				if (lease == null)
 					continue;
 				StreamFile stream = new StreamFile(file, channel);

@@ -44,8 +44,7 @@ namespace MivoLin.MultiMedia
 
         public void Reload()
         {
-            // The cache is not cleared here, so xpaths already read keep returning their old
-            // values after a reload.
+            settingsCache.Clear();
             settingsDocument = new XmlDocument();
             settingsDocument.XmlResolver = null;
 

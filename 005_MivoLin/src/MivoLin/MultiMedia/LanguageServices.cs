@@ -186,6 +186,7 @@ namespace MivoLin.MultiMedia
                     // escaped a second time.
                     string newEntry = text.Replace("&", "&amp;");
                     newEntry = newEntry.Replace("\"", "&quot;");
+                    newEntry = newEntry.Replace("<", "&lt;").Replace(">", "&gt;");
                     myDocFrag.InnerXml = "<Translation original=\"" + newEntry + "\" translated=\"" + newEntry + "\"/>";
                     XmlNode myRoot = translationDocument.DocumentElement;
                     myRoot.InsertAfter(myDocFrag, myRoot.LastChild);

@@ -640,11 +640,10 @@ namespace MivoLin.MultiMedia
     public bool HasCCAvailable()
     {
       // Goes two directory levels above the executing module and looks in tvserver there. For
-      // C:\A\B\x.dll this gives C:\A\tvserver. A path with fewer than two backslashes makes
-      // Substring throw ArgumentOutOfRangeException.
+      // C:\A\B\x.dll this gives C:\A\tvserver.
       string path = System.Reflection.Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-      path = path.Substring(0, path.LastIndexOf("\\"));
-      path = path.Substring(0, path.LastIndexOf("\\"));
+      path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
+      path = path.Substring(0, path.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 
       path += "\\" + "tvserver";
       string usbFile = path + "\\" + "GenUSB.ini";

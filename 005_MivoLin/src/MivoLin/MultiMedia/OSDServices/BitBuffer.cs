@@ -7,6 +7,7 @@ namespace MivoLin.MultiMedia.OSDServices
         private int nibble_offset;
         private int index;
         private bool byteAligned=true;
+        private int twoBitOffset = 0;
         public BitBuffer (byte[] data)
         {
             this.data = data;
@@ -18,7 +19,7 @@ namespace MivoLin.MultiMedia.OSDServices
 
         public bool IsByteAligned()
         {
-            return byteAligned;
+            return byteAligned && twoBitOffset == 0;
         }
 
         public bool HasMoreData()
@@ -71,6 +72,19 @@ namespace MivoLin.MultiMedia.OSDServices
                 index++;
                 byteAligned = true;
                 
+            }
+            return value;
+        }
+
+        public int GetTwoBits()
+        {
+            // The high pair of the current nibble first; the low pair then moves on to the next nibble.
+            int nibble = byteAligned ? (data[index] & 0xf0) >> 4 : data[index] & 0x0f;
+            int value = twoBitOffset == 0 ? nibble >> 2 : nibble & 0x3;
+            twoBitOffset ^= 1;
+            if (twoBitOffset == 0)
+            {
+                GetNibble();
             }
             return value;
         }

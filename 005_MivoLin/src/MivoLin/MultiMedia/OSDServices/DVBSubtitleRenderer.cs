@@ -277,6 +277,62 @@ namespace MivoLin.MultiMedia.OSDServices
                     switch (code)
                     {
                         case 0x10: //2-bit/pixel_code_string
+                            {
+                                int color = 0;
+                                int repeat = 0;
+                                int numBits = bits.GetTwoBits();
+                                if (numBits != 0)
+                                {
+                                    color = numBits;
+                                    repeat = 1;
+                                }
+                                else
+                                {
+                                    numBits = bits.GetTwoBits();
+                                    if ((numBits & 0x2) != 0)
+                                    {
+                                        repeat = ((numBits & 0x1) << 2 | bits.GetTwoBits()) + 3;
+                                        color = bits.GetTwoBits();
+                                    }
+                                    else if ((numBits & 0x1) != 0)
+                                    {
+                                        repeat = 1;
+                                    }
+                                    else
+                                    {
+                                        numBits = bits.GetTwoBits();
+                                        if (numBits == 0)
+                                        {
+                                            while (!bits.IsByteAligned())
+                                            {
+                                                bits.GetTwoBits();
+                                            }
+                                            line_end = true;
+                                        }
+                                        else if (numBits == 1)
+                                        {
+                                            repeat = 2;
+                                        }
+                                        else if (numBits == 2)
+                                        {
+                                            repeat = (bits.GetTwoBits() << 2 | bits.GetTwoBits()) + 12;
+                                            color = bits.GetTwoBits();
+                                        }
+                                        else
+                                        {
+                                            repeat = (bits.GetTwoBits() << 6 | bits.GetTwoBits() << 4 | bits.GetTwoBits() << 2 | bits.GetTwoBits()) + 29;
+                                            color = bits.GetTwoBits();
+                                        }
+                                    }
+                                }
+                                for (int i = 0; i < repeat; i++)
+                                {
+                                    if (bufPos < regBuff.Length)
+                                    {
+                                        regBuff[bufPos++] = (byte)color;
+                                    }
+                                }
+                            }
                             break;
 
                         case 0x11: //4-bit/pixel_code_string
@@ -402,9 +458,14 @@ namespace MivoLin.MultiMedia.OSDServices
                             }
                             break;
 
-                        case 0x20:
-                        case 0x21:
-                        case 0x22:
+                        case 0x20: //2_to_4-bit_map-table
+                        case 0x21: //2_to_8-bit_map-table
+                        case 0x22: //4_to_8-bit_map-table
+                            for (int i = code == 0x20 ? 2 : code == 0x21 ? 4 : 16; i > 0; i--)
+                            {
+                                bits.GetByte();
+                            }
+                            code = bits.GetByte();
                             break;
 
                         case 0xF0:
