@@ -209,20 +209,46 @@ namespace MivoLin.Tests
 			channel.Delete();
 		}
 
+		/// <summary>Adds a device of one ATSC tuner and, per physical channel, a mux of one service sending the tables.</summary>
+		private static Board AtscDevice(uint serial, string tables, params int[] channels)
+		{
+			string devices = Path.Combine(TestInstall.DataDirectory, "devices.xml"), air = Path.Combine(TestInstall.DataDirectory, "air.xml");
+			File.WriteAllText(devices, File.ReadAllText(devices).Replace("</Devices>", "<Device name=\"ATSC " + serial + "\" model=\"61\" serial=\"" + serial + "\" tuners=\"1\"><Source type=\"ATSC\"/></Device></Devices>"));
+			foreach (int rf in channels)
+				File.WriteAllText(air, File.ReadAllText(air).Replace("</Air>", "<Mux source=\"ATSC\" channel=\"" + rf + "\" tsid=\"60" + rf + "\"><Service sid=\"1\" name=\"ATSC " + rf + "\" type=\"1\"/>" + tables + "</Mux></Air>"));
+			ServiceFactory.GetInstance(IntPtr.Zero).CheckForNewDevices();
+			return Board.GetAllBoards().Find(b => b.SerialNo == serial);
+		}
+
 		[Fact]
-		public void RatingRegionTableIsStored()
+		public void RatingRegionTableOfAPlayedRecordingIsStored()
 		{
 			string rrt = "<RRT><rating_region>5</rating_region><version>2</version><rating_region_name>Test Region</rating_region_name>"
 				+ "<dimension><dimension_name>Age</dimension_name><graduated_scale>1</graduated_scale>"
 				+ "<value><abbrev_rating_value>G</abbrev_rating_value><rating_value>General</rating_value></value>"
 				+ "<value><abbrev_rating_value>M</abbrev_rating_value><rating_value>Mature</rating_value></value></dimension>"
 				+ "<dimension><dimension_name>Violence</dimension_name><graduated_scale>0</graduated_scale></dimension></RRT>";
-			EPGManager.GetInstance().SetRRTXml(rrt);
+			Board board = AtscDevice(64, rrt, 45);
+			Channel channel = new Channel { SourceType = "ATSC", PreferredName = "Rated", Description = "", SID = 1, TSID = 6045, ServiceType = 1, PreferredNumber = 945 };
+			channel.Save(board);
+			string file = Path.Combine(TestInstall.DataDirectory, "recordings", "rated.ts");
+			NativeMMS.TVServer recorder = new NativeMMS.TVServer();
+			recorder.StartRecordingStreamToFile(945, file, null);
+			recorder.StopRecordingStream();
+
+			VideoController player = ServiceFactory.GetInstance(IntPtr.Zero).PlayFile(IntPtr.Zero, file);
+			for (int i = 0; i < 120 && !(Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2") is string); i++)
+			{
+				player.GetDuration();
+				Thread.Sleep(100);
+			}
+			player.Stop();
+			Assert.Equal("Test Region", Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2"));
 			EPGManager.GetInstance().SetRRTXml(rrt);
 
-			Assert.Equal("Test Region", Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2"));
 			Assert.Equal(2L, Scalar("select count(*) from privitiaRatingDimension where rating_region = 5"));
 			Assert.Equal("Mature", Scalar("select rating_value from privitiaRatingDimensionValues where rating_region = 5 and rating_dimension = 1 and rating_dimension_value = 2"));
+			channel.Delete();
 		}
 
 		/// <summary>The host's progress display.</summary>
@@ -364,6 +390,54 @@ namespace MivoLin.Tests
 			headEnd.Delete();
 		}
 
+		/// <summary>The channels of the antenna lineup, saved as the set-top box page saves them.</summary>
+		private static List<Channel> ViawayChannels()
+		{
+			string xml;
+			List<Channel> channels = ViawayHelper.GetInstance().GetChannelsForLineup("4001", out xml);
+			foreach (Channel channel in channels)
+			{
+				channel.SourceType = channel.Description = "Analog";
+				channel.Save();
+			}
+			return channels;
+		}
+
+		[Fact]
+		public void ViawayUpdateReplacesItsStationsListingsAndKeepsTheGuideServicesListings()
+		{
+			Channel guide = NewChannel("GN:20102");
+			Channel viaway = ViawayChannels()[0];
+			EPGEvent stale = Event(viaway, 1, tomorrow.AddHours(2), 30, "Stale");
+			stale.tsid = int.Parse(viaway.EpgSource.Substring(3));
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { stale });
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "true");
+			RunUpdate("XMLTV");
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "false");
+
+			Assert.NotEmpty(EPGManager.GetInstance().GetListingsForChannel(guide));
+			List<EPGEvent> events = EPGManager.GetInstance().GetListingsForChannel(viaway);
+			Assert.DoesNotContain(events, e => e.name == "Stale");
+			Assert.Contains(events, e => e.name == "City Morning News");
+			guide.Delete();
+			viaway.Delete();
+		}
+
+		[Fact]
+		public void ViawayUpdateGivesEveryStationItsListingsOnEachRun()
+		{
+			// Six stations, five of them downloaded at once.
+			List<Channel> channels = ViawayChannels();
+			foreach (string station in new[] { "30101", "30102" })
+				channels.Add(NewChannel("VW:" + station));
+			for (int run = 0; run < 10; run++)
+			{
+				RunUpdate("XMLTV");
+				Assert.All(channels, c => Assert.NotEmpty(EPGManager.GetInstance().GetListingsForChannel(c)));
+			}
+			channels.ForEach(c => c.Delete());
+		}
+
 		[Fact]
 		public void BroadcastScanStoresTheEventsSentOnTheChannelsMux()
 		{
@@ -382,6 +456,21 @@ namespace MivoLin.Tests
 			Assert.Equal(8, events.Count);
 			Assert.Equal(new object[] { "Evening Guide", tomorrow.AddHours(18) }, new object[] { events[2].name, events[2].startTime });
 			channel.Delete();
+		}
+
+		[Fact]
+		public void BroadcastScanTunesEachAtscMuxThatTheChannelScanFound()
+		{
+			Board board = AtscDevice(62, "<Event sid=\"1\" start=\"18:00\" minutes=\"60\" title=\"Evening\"/>", 41, 43);
+			List<Channel> found = ScanTests.RunScanner(new MivoLin.MultiMedia.DeviceScanning.ScanATSC(board, new List<int> { 41, 43 }), board);
+			// Numbered first, so that the guide scan tunes their muxes before the other tests' channels.
+			found.ForEach(c => { c.PreferredNumber = -2; c.Save(); });
+			SystemSettings.GetInstance().SetSetting("/Settings/EITSecondsPerFreq", "1");
+
+			RunUpdate("ATSC");
+
+			Assert.Equal(new[] { 8, 8 }, found.Select(c => EPGManager.GetInstance().GetListingsForChannel(c).Count));
+			found.ForEach(c => c.Delete());
 		}
 
 		[Fact]

@@ -192,7 +192,7 @@ namespace MivoLin.Tests
 		/// <summary>
 		/// Runs a scanner as the wizard's pages do, until it ends by itself, and saves what it found.
 		/// </summary>
-		static List<Channel> RunScanner(ScanBase scanner, Board board, List<string> statuses = null)
+		internal static List<Channel> RunScanner(ScanBase scanner, Board board, List<string> statuses = null)
 		{
 			List<Channel> found = new List<Channel>();
 			scanner.Start();
@@ -317,7 +317,7 @@ namespace MivoLin.Tests
 
 			Assert.Equal(new[] { "Channel 3 3", "Composite 90", "Fixed 12 12" }, Saved(board));
 			List<Channel> saved = Channel.GetAllChannels().FindAll(c => c.HasMapping(board));
-			Assert.Equal("Analog:3:0", saved.Where(c => c.PreferredName == "Channel 3").Select(c => c.SourceType + ":" + c.ChannelNumber + ":" + c.BroadcastSource).Single());
+			Assert.Equal("Analog:3:0:61250000", saved.Where(c => c.PreferredName == "Channel 3").Select(c => c.SourceType + ":" + c.ChannelNumber + ":" + c.BroadcastSource + ":" + c.Frequency).Single());
 			Assert.Equal("Composite:2", saved.Where(c => c.PreferredName == "Composite").Select(c => c.SourceType + ":" + c.AudioInput).Single());
 			Assert.Equal(0, HiddenServices());
 		}

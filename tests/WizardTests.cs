@@ -121,6 +121,42 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void InternetAssistedAtscScanGivesTheChannelsTheGuideSourceOfTheZipsAntennaLineup()
+		{
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"ATSC\" channel=\"7\" tsid=\"2010\"><Service sid=\"1\" name=\"WAAA-DT\" type=\"1\" major=\"7\" minor=\"1\"/></Mux></Air>");
+			SystemSettings settings = SystemSettings.GetInstance();
+			string wait = settings.GetSetting("/Settings/ScanWaitATSC");
+			settings.SetSetting("/Settings/ScanWaitATSC", "20");
+			using (new GuideServer())
+			using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 100 })
+			{
+				// The user presses OK on the message that tells how many channels the lookup found.
+				answer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList().ForEach(f => f.Close());
+				answer.Start();
+				foreach (string[] guide in new[] { new[] { "true", "default", "GN:20101" }, new[] { "false", "viaway", "VW:20101" } })
+				{
+					settings.SetSetting("/Settings/IEIT", guide[0]);
+					settings.SetSetting("/Settings/EPGSystem", guide[1]);
+					Board board = NewBoard("Assisted ATSC", "ATSC");
+					WizardForm form = Open(board, "Digital ATSC");
+					Find<TextBox>(form, "textBoxZipCode").Text = "10001";
+					Find<Button>(form, "buttonLookup").PerformClick();
+					form.ClickNext();
+					Button next = Find<Button>(form, "buttonNext");
+					Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+					form.ClickNext();
+					form.Close();
+					Channel saved = Channel.GetAllChannels().Single(c => c.HasMapping(board));
+					Assert.Equal(guide[2], saved.EpgSource);
+					saved.Delete();
+				}
+			}
+			settings.SetSetting("/Settings/IEIT", "false");
+			settings.SetSetting("/Settings/EPGSystem", "default");
+			settings.SetSetting("/Settings/ScanWaitATSC", wait);
+		}
+
+		[Fact]
 		public void TerrestrialAndCableFirstPagesStoreTheRegionAndQueueTheScan()
 		{
 			SystemSettings settings = SystemSettings.GetInstance();

@@ -4,8 +4,9 @@
 // and its PMT (streams, languages, subtitling and teletext descriptors), the duration from the
 // span of its PCR (or PTS) clock, the DVB subtitle PES packets of a PID as the position reaches
 // their PTS, and the closed captions (CEA-608 field 1, in the video's "GA94" user data) drawn into
-// the caller's bitmap. A PAT or PMT section is read from a single packet. Teletext pages are not
-// decoded (no caller shows them): GetTeletextPageData returns null.
+// the caller's bitmap. The guide tables (events, rating regions) are those that the air file sends
+// on the mux whose transport stream id the PAT gives. A PAT or PMT section is read from a single
+// packet. Teletext pages are not decoded (no caller shows them): GetTeletextPageData returns null.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,6 +38,11 @@ namespace NativeMMS
 			videoRenderer.AddRendererToGraph(this.hwnd);
 			stream = new TransportStream(filename);
 			SID = stream.Sid;
+			// The demux reads the tables sent with the stream: those of the mux its PAT names.
+			pEPGCallback = (EPGCallback*)Marshal.AllocHGlobal(sizeof(EPGCallback));
+			pEPGCallback->tsid = stream.Tsid;
+			pEPGCallback->onid = -1;
+			pEPGCallback->sid = SID;
 			storedFourCC = stream.VideoCodec();
 			clearColor = videoRenderer.GetClearColor();
 			TransportStream.Stream audio = stream.Streams.Find(s => s.Kind == "audio");
@@ -142,6 +148,9 @@ namespace NativeMMS
 			if (pGB != null)
 				Marshal.FreeHGlobal((IntPtr)pGB);
 			pGB = null;
+			if (pEPGCallback != null)
+				Marshal.FreeHGlobal((IntPtr)pEPGCallback);
+			pEPGCallback = null;
 		}
 
 		unsafe public EPGEvent GetNow()
@@ -278,7 +287,7 @@ namespace NativeMMS
 		}
 
 		readonly string file;
-		public int Sid, PcrPid = -1;
+		public int Sid, Tsid, PcrPid = -1;
 		public List<Stream> Streams = new List<Stream>();
 		long firstClock = -1, lastClock = -1, measuredLength = -1;
 
@@ -298,7 +307,8 @@ namespace NativeMMS
 				int section = payload + 1 + packet[payload];
 				if (pid == 0 && pmtPid < 0 && section + 8 < 188 && packet[section] == 0)
 				{
-					// The first program of the PAT (program 0 names the NIT).
+					// The transport stream, and the first program of the PAT (program 0 names the NIT).
+					Tsid = packet[section + 3] << 8 | packet[section + 4];
 					int end = Math.Min(188 - 4, section + 3 + ((packet[section + 1] & 0x0F) << 8 | packet[section + 2]) - 4);
 					for (int p = section + 8; p + 4 <= end && pmtPid < 0; p += 4)
 					{

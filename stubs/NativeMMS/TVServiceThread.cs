@@ -235,7 +235,7 @@ namespace NativeMMS
 		}
 
 		/// <summary>
-		/// The mux that carries the transport stream (tsid, onid), or null.
+		/// The mux that carries the transport stream (tsid, onid; onid -1 for any network), or null.
 		/// </summary>
 		internal static XmlElement FindMux(int tsid, int onid)
 		{
@@ -244,7 +244,7 @@ namespace NativeMMS
 				return null;
 			foreach (XmlElement mux in air.SelectNodes("/Air/Mux[@tsid]"))
 			{
-				if (Number(mux, "tsid") == tsid && Number(mux, "onid") == onid)
+				if (Number(mux, "tsid") == tsid && (onid < 0 || Number(mux, "onid") == onid))
 					return mux;
 			}
 			return null;

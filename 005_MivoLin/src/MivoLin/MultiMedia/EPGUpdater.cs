@@ -546,12 +546,12 @@ namespace MivoLin.MultiMedia
       string errorString = "";
       Dictionary<string, System.Collections.Generic.List<MivoLin.Core.EPGEvent>> listings = MivoLin.MultiMedia.EPG.ViawayHelper.GetInstance().GetListingsForStations(channelID, out errorString);
 
-      // Only the first channel mapped to a station ID has its events replaced.
       Channel c = this.needingListings[channelID][0];
 
-      EPGManager.GetInstance().DeleteEventsForChannel(this.needingListings[channelID][0]);
       lock (this.locker)
       {
+        // The station's events are replaced: they carry the station as tsid, with onid and sid 0.
+        EPGManager.GetInstance().DeleteEventsForChannel(new Channel { TSID = int.Parse(channelID) });
         Logger.Debug("saving " + listings[channelID].Count + " listings for channel: " + c.PreferredNumber + " - " + c.PreferredName);
         EPGManager.GetInstance().AddNewEpgEvents(listings[channelID].ToArray());
         this.totalListings += listings[channelID].Count;

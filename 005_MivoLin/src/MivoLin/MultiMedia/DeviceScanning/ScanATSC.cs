@@ -45,6 +45,15 @@ namespace MivoLin.MultiMedia.DeviceScanning
       return channelIndex < rfChannelList.Count ? rfChannelList[channelIndex] : 0;
     }
 
+    /// <summary>
+    /// The centre frequency (kHz) of the physical channel tuned, in the ATSC band plan.
+    /// </summary>
+    public override int GetFreqActual()
+    {
+      int channel = GetChannelNumber();
+      return (channel <= 4 ? 57 + 6 * (channel - 2) : channel <= 6 ? 79 + 6 * (channel - 5) : channel <= 13 ? 177 + 6 * (channel - 7) : 473 + 6 * (channel - 14)) * 1000;
+    }
+
     public override bool Start()
     {
       RemoveFakeServices();
@@ -151,6 +160,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
       }
       channel.SID = sid;
       channel.TSID = tsid;
+      channel.Frequency = GetFreqActual();
       channel.ServiceType = serviceType;
       channel.Encrypted = node.SelectSingleNode("Encrypted") != null && node.SelectSingleNode("Encrypted").InnerText == "1";
       string description = serviceType == 2 ? languageServices.GetTranslation("Digital Radio") : serviceType == 25 ? "H.264" : serviceType == 31 ? "HEVC" : "MPEG2";

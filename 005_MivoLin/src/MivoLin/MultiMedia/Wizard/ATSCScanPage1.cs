@@ -5,6 +5,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MivoLin.Core;
+using MivoLin.MultiMedia.EPG;
 
 namespace MivoLin.MultiMedia.Wizard
 {
@@ -42,9 +43,20 @@ namespace MivoLin.MultiMedia.Wizard
 		{
 			base.NextPage();
 
-			// A lookup result takes priority over the range. It comes with no guide provider, so
-			// the scan page maps no guide sources.
-			if (rfChannelList != null)
+			// A lookup result takes priority over the range. With the guide service or Viaway, the
+			// zip code's antenna lineup gives the scanned channels their guide sources.
+			if (rfChannelList != null && SystemSettings.GetInstance().GetSetting("/Settings/IEIT", "false") == "true")
+			{
+				GraceNoteProvider provider = GraceNoteHelper.GetInstance().GetProviders(textBoxZipCode.Text).Find(p => p.providerType == "broadcast");
+				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, provider));
+			}
+			else if (rfChannelList != null && SystemSettings.GetInstance().GetSetting("/Settings/EPGSystem", "default").ToLower() == "viaway")
+			{
+				string reason;
+				EPGLineup lineup = ViawayHelper.GetInstance().GetLineupsForZipcode(textBoxZipCode.Text, out reason).Find(l => l.providerType == "broadcast");
+				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, lineup));
+			}
+			else if (rfChannelList != null)
 			{
 				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, (GraceNoteProvider)null));
 			}
