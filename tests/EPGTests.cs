@@ -236,14 +236,15 @@ namespace MivoLin.Tests
 			recorder.StartRecordingStreamToFile(945, file, null);
 			recorder.StopRecordingStream();
 
+			string regionName = "select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2";
 			VideoController player = ServiceFactory.GetInstance(IntPtr.Zero).PlayFile(IntPtr.Zero, file);
-			for (int i = 0; i < 120 && !(Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2") is string); i++)
+			for (int i = 0; i < 120 && !(Scalar(regionName) is string); i++)
 			{
 				player.GetDuration();
 				Thread.Sleep(100);
 			}
 			player.Stop();
-			Assert.Equal("Test Region", Scalar("select rating_region_name from privitiaRatingRegion where rating_region = 5 and version = 2"));
+			Assert.Equal("Test Region", Scalar(regionName));
 			EPGManager.GetInstance().SetRRTXml(rrt);
 
 			Assert.Equal(2L, Scalar("select count(*) from privitiaRatingDimension where rating_region = 5"));

@@ -45,20 +45,23 @@ namespace MivoLin.MultiMedia.Wizard
 
 			// A lookup result takes priority over the range. With the guide service or Viaway, the
 			// zip code's antenna lineup gives the scanned channels their guide sources.
-			if (rfChannelList != null && SystemSettings.GetInstance().GetSetting("/Settings/IEIT", "false") == "true")
+			if (rfChannelList != null)
 			{
-				GraceNoteProvider provider = GraceNoteHelper.GetInstance().GetProviders(textBoxZipCode.Text).Find(p => p.providerType == "broadcast");
-				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, provider));
-			}
-			else if (rfChannelList != null && SystemSettings.GetInstance().GetSetting("/Settings/EPGSystem", "default").ToLower() == "viaway")
-			{
-				string reason;
-				EPGLineup lineup = ViawayHelper.GetInstance().GetLineupsForZipcode(textBoxZipCode.Text, out reason).Find(l => l.providerType == "broadcast");
-				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, lineup));
-			}
-			else if (rfChannelList != null)
-			{
-				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, (GraceNoteProvider)null));
+				if (SystemSettings.GetInstance().GetSetting("/Settings/IEIT", "false") == "true")
+				{
+					GraceNoteProvider provider = GraceNoteHelper.GetInstance().GetProviders(textBoxZipCode.Text).Find(p => p.providerType == "broadcast");
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, provider));
+				}
+				else if (SystemSettings.GetInstance().GetSetting("/Settings/EPGSystem", "default").ToLower() == "viaway")
+				{
+					string reason;
+					EPGLineup lineup = ViawayHelper.GetInstance().GetLineupsForZipcode(textBoxZipCode.Text, out reason).Find(l => l.providerType == "broadcast");
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, lineup));
+				}
+				else
+				{
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, (GraceNoteProvider)null));
+				}
 			}
 			else
 			{
