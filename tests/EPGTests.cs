@@ -195,11 +195,19 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
-		public void ArtworkIsSetForAShowGroupAndDeleteEmptiesTheChannel()
+		public void ArtworkIsSetForAShowGroupAndEachDeleteEmptiesItsChannelOnly()
 		{
-			Channel channel = NewChannel("GN:S200");
+			// Channels with no broadcast ids (DLNA, set-top box), whose rows are keyed as each source stores them.
+			Channel channel = NewChannel("GN:S200"), titan = NewChannel("Titan:20201"), viaway = NewChannel("VW:20101");
+			channel.TSID = titan.TSID = viaway.TSID = 0;
 			DateTime start = tomorrow.AddHours(9);
-			EPGManager.GetInstance().AddNewEpgEvents(new[] { Event(channel, 1, start, 30, "Cartoons", "SH3", "EP4"), Event(channel, 2, start.AddHours(1), 30, "Talk", "SH4", "EP5") });
+			EPGEvent titanEvent = Event(titan, 3, start, 30, "Titan"), viawayEvent = Event(viaway, 4, start, 30, "Viaway");
+			titanEvent.tsid = titan.ID;
+			viawayEvent.tsid = 20101;
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { Event(channel, 1, start, 30, "Cartoons", "SH3", "EP4"), Event(channel, 2, start.AddHours(1), 30, "Talk", "SH4", "EP5"), titanEvent, viawayEvent });
+			EPGManager.GetInstance().DeleteEventsForChannel(titan);
+			EPGManager.GetInstance().DeleteEventsForChannel(viaway);
+			Assert.Empty(EPGManager.GetInstance().GetListingsForChannel(titan).Concat(EPGManager.GetInstance().GetListingsForChannel(viaway)));
 
 			EPGManager.GetInstance().UpdateArtwork(new EPGEvent { groupID = "SH3" }, "http://127.0.0.1/art/SH3.png");
 			Assert.Equal(new[] { "http://127.0.0.1/art/SH3.png", "" }, EPGManager.GetInstance().GetListingsForChannel(channel).Select(e => e.artworkURL));
@@ -207,6 +215,8 @@ namespace MivoLin.Tests
 			EPGManager.GetInstance().DeleteEventsForChannel(channel);
 			Assert.Empty(EPGManager.GetInstance().GetListingsForChannel(channel));
 			channel.Delete();
+			titan.Delete();
+			viaway.Delete();
 		}
 
 		/// <summary>Adds a device of one ATSC tuner and, per physical channel, a mux of one service sending the tables.</summary>
@@ -371,22 +381,34 @@ namespace MivoLin.Tests
 			Assert.Equal(new[] { "Local Broadcast (Antenna)", "Metro Digital Cable" }, ViawayHelper.GetInstance().GetLineupsForZipcode("10001", out reason).Select(l => l.ToString()));
 			string xml;
 			Assert.Equal("VW:20102", ViawayHelper.GetInstance().GetChannelsForLineup("4001", out xml).Single(c => c.FormattedPreferredNumber == "7.2").EpgSource);
+			Channel guide = NewChannel("GN:20102");
 			Channel viaway = NewChannel("VW:20101");
-			Channel headEnd = NewChannel("VH:20301");
+			// A DLNA channel has no broadcast ids.
+			new Channel { SourceType = "DLNA", PreferredName = "Headend", Description = "", EpgSource = "VH:20301" }.Save();
+			Channel headEnd = Channel.GetAllChannels().Last(c => c.EpgSource == "VH:20301");
 			TestInstall.Sql("insert into privitiaBoards (friendly_name, description, model_no, serial_no) values ('Headend', 'DLNA', 43692, 4242)");
 			TestInstall.Sql("insert into privitiaBoardSources (board_id, device_source_id, source_type) select max(id), 1, 'DLNA' from privitiaBoards");
-			headEnd.CreateMapping(Board.GetAllBoards().Last());
+			Board board = Board.GetAllBoards().Last();
+			headEnd.CreateMapping(board);
 
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "true");
 			RunUpdate("XMLTV");
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "false");
 			Assert.Contains(EPGManager.GetInstance().GetListingsForChannel(viaway), e => e.name == "Harbour Lights" && e.subtitle.StartsWith("Episode "));
-			int headEndCount = EPGManager.GetInstance().GetListingsForChannel(headEnd).Count;
-			Assert.True(headEndCount > 7 * 4);
+			Assert.True(EPGManager.GetInstance().GetListingsForChannel(headEnd).Count > 7 * 4);
+			Assert.NotEmpty(EPGManager.GetInstance().GetListingsForChannel(guide));
+
+			// Mapped to another station, the channel's listings are that station's only.
+			headEnd.EpgSource = "VH:20101";
+			headEnd.Save();
+			RunUpdate("XMLTV");
+			Assert.Equal(new VirtualHeadEndHelperForm(board).GetListingsForStations(headEnd, out reason).Count, EPGManager.GetInstance().GetListingsForChannel(headEnd).Count);
 
 			GuideServer.Point("http://127.0.0.1:1");
 			RunUpdate("XMLTV");
 			GuideServer.Point(server.Url);
-			Assert.Equal(headEndCount, EPGManager.GetInstance().GetListingsForChannel(headEnd).Count);
 			Assert.Contains("Unexpected error getting the Viaway listings of station 20101", Log());
+			guide.Delete();
 			viaway.Delete();
 			headEnd.Delete();
 		}

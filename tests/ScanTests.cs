@@ -317,9 +317,23 @@ namespace MivoLin.Tests
 
 			Assert.Equal(new[] { "Channel 3 3", "Composite 90", "Fixed 12 12" }, Saved(board));
 			List<Channel> saved = Channel.GetAllChannels().FindAll(c => c.HasMapping(board));
-			Assert.Equal("Analog:3:0:61250000", saved.Where(c => c.PreferredName == "Channel 3").Select(c => c.SourceType + ":" + c.ChannelNumber + ":" + c.BroadcastSource + ":" + c.Frequency).Single());
+			Assert.Equal("Analog:3:0", saved.Where(c => c.PreferredName == "Channel 3").Select(c => c.SourceType + ":" + c.ChannelNumber + ":" + c.BroadcastSource).Single());
 			Assert.Equal("Composite:2", saved.Where(c => c.PreferredName == "Composite").Select(c => c.SourceType + ":" + c.AudioInput).Single());
 			Assert.Equal(0, HiddenServices());
+
+			// Entered by hand on another board, channel 3 is the scanned one mapped there.
+			Board other = Board(5001);
+			MivoLin.MultiMedia.Wizard.AnalogTunerManualSetup manual = new MivoLin.MultiMedia.Wizard.AnalogTunerManualSetup(other, 1, 0, 0, false);
+			using (System.Windows.Forms.Form host = new System.Windows.Forms.Form())
+			{
+				host.Controls.Add(manual);
+				host.Show();
+				manual.Controls.Find("textBoxNumber", true)[0].Text = "3";
+				manual.Controls.Find("textBoxName", true)[0].Text = "Three";
+				((System.Windows.Forms.Button)manual.Controls.Find("buttonAdd", true)[0]).PerformClick();
+				manual.NextPage();
+			}
+			Assert.Equal(new[] { "Channel 3 3" }, Saved(other));
 		}
 
 		[Fact]

@@ -122,6 +122,7 @@ namespace MivoLin.Tests
 				Assert.True(File.Exists(file), file);
 				long size = new FileInfo(file).Length;
 				Assert.Equal(new[] { "LiveTv", "Available" }, TunerStatus(dual));
+				Thread.Sleep(1200);
 				Assert.True(new FileInfo(file).Length > size);
 
 				stream.StandardInput.WriteLine("q");

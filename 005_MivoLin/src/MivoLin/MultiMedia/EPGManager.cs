@@ -267,15 +267,27 @@ namespace MivoLin.MultiMedia
             connection = helper.GetDatabaseConnection();
             try
             {
-                if (channel.EpgSource.ToLower().StartsWith("xmltv"))
+                if (channel.EpgSource.ToLower().StartsWith("xmltv") || channel.EpgSource.ToLower().StartsWith("vh:") || channel.EpgSource.ToLower().StartsWith("titan:"))
                 {
                     DbCommand deleteCommand = connection.CreateCommand();
-                    // Rows for xmltv channels are identified by tsid = channel ID with sid and
-                    // onid both 0.
+                    // Rows for xmltv, virtual head-end and Titan channels are identified by tsid =
+                    // channel ID with sid and onid both 0.
                     deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=0 and onid=0 and tsid = " + channel.ID; 
                     deleteCommand.ExecuteNonQuery();
                     deleteCommand.Dispose();    
                     ForgetStoredEvents(channel.ID, 0);
+                }
+                else if (channel.EpgSource.ToLower().StartsWith("vw:"))
+                {
+                    // Viaway rows carry the station as tsid, with sid and onid 0.
+                    int station = int.Parse(channel.EpgSource.Substring(3));
+                    DbCommand deleteCommand = connection.CreateCommand();
+                    deleteCommand.CommandText = "delete from privitiaServiceEvents where sid=0 and onid=0 and tsid = ?";
+                    deleteCommand.Parameters.Add(helper.GetDatabaseParameter("@tsid", DbType.Int32));
+                    deleteCommand.Parameters[0].Value = station;
+                    deleteCommand.ExecuteNonQuery();
+                    deleteCommand.Dispose();
+                    ForgetStoredEvents(station, 0);
                 }
                 else if (channel.EpgSource.StartsWith("GN:"))
                 {

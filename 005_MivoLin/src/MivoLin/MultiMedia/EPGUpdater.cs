@@ -550,8 +550,7 @@ namespace MivoLin.MultiMedia
 
       lock (this.locker)
       {
-        // The station's events are replaced: they carry the station as tsid, with onid and sid 0.
-        EPGManager.GetInstance().DeleteEventsForChannel(new Channel { TSID = int.Parse(channelID) });
+        EPGManager.GetInstance().DeleteEventsForChannel(c);
         Logger.Debug("saving " + listings[channelID].Count + " listings for channel: " + c.PreferredNumber + " - " + c.PreferredName);
         EPGManager.GetInstance().AddNewEpgEvents(listings[channelID].ToArray());
         this.totalListings += listings[channelID].Count;

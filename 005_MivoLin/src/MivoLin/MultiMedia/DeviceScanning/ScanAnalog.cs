@@ -83,7 +83,6 @@ namespace MivoLin.MultiMedia.DeviceScanning
         return channels;
       string xml = nativeHelper.GetServiceDescription();
       bool present = false;
-      int frequency = 0;
       if (xml != null && xml.Length > 0)
       {
         try
@@ -91,7 +90,6 @@ namespace MivoLin.MultiMedia.DeviceScanning
           XmlDocument doc = new XmlDocument();
           doc.LoadXml(xml);
           present = int.Parse(doc.SelectSingleNode("/ServiceInformation/Present").InnerText) > 0;
-          frequency = int.Parse(doc.SelectSingleNode("/ServiceInformation/Frequency").InnerText);
         }
         catch (Exception ex)
         {
@@ -103,7 +101,6 @@ namespace MivoLin.MultiMedia.DeviceScanning
         Channel ch = new Channel();
         ch.SourceType = GetServiceType();
         ch.ChannelNumber = currentPhysicalChannel;
-        ch.Frequency = frequency;
         ch.PreferredNumber = currentPhysicalChannel;
         ch.PreferredName = languageServices.GetTranslation("Channel") + " " + currentPhysicalChannel;
         ch.Description = "Analog";
