@@ -158,7 +158,9 @@ namespace NativeMMS
 			if (!File.Exists(path))
 				return null;
 			XmlDocument doc = new XmlDocument();
-			doc.Load(path);
+			// Shared for writing: the user may replace the file (plug a device in) while it is read.
+			using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				doc.Load(stream);
 			return doc;
 		}
 
