@@ -267,7 +267,8 @@ namespace MivoLin.MultiMedia
             connection = helper.GetDatabaseConnection();
             try
             {
-                if (channel.EpgSource.ToLower().StartsWith("xmltv") || channel.EpgSource.ToLower().StartsWith("vh:") || channel.EpgSource.ToLower().StartsWith("titan:"))
+                string source = channel.EpgSource.ToLower();
+                if (source.StartsWith("xmltv") || source.StartsWith("vh:") || source.StartsWith("titan:"))
                 {
                     DbCommand deleteCommand = connection.CreateCommand();
                     // Rows for xmltv, virtual head-end and Titan channels are identified by tsid =
@@ -277,7 +278,7 @@ namespace MivoLin.MultiMedia
                     deleteCommand.Dispose();    
                     ForgetStoredEvents(channel.ID, 0);
                 }
-                else if (channel.EpgSource.ToLower().StartsWith("vw:"))
+                else if (source.StartsWith("vw:"))
                 {
                     // Viaway rows carry the station as tsid, with sid and onid 0.
                     int station = int.Parse(channel.EpgSource.Substring(3));
