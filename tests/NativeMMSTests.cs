@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using MivoLin.Core;
 using NativeMMS;
@@ -103,6 +104,19 @@ namespace MivoLin.Tests
 			settings.SetSetting("/Settings/VideoRenderer", "Overlay");
 			Assert.Equal("VideoRendererOverlay", VideoRenderer.CreateVideoRendererHelper(null).GetType().Name);
 			settings.SetSetting("/Settings/VideoRenderer", "EVR");
+		}
+
+		[Fact]
+		public void LnbSetUpFillsASourceWithoutLnbsAndReturns()
+		{
+			TestInstall.Sql("insert into privitiaBoards (friendly_name, description, model_no, serial_no) values ('Dish', 'Dish', 7, ?)", new Random().Next(1, 1 << 30));
+			int id = Board.GetAllBoards().Max(b => b.BoardID);
+			TestInstall.Sql("insert into privitiaBoardSources (board_id, device_source_id, source_type) values (?, 1, 'DVB-S')", id);
+			WinTVPublic.Scanner.ChannelScanDVBS scan = new WinTVPublic.Scanner.ChannelScanDVBS(Board.GetAllBoards().Single(b => b.BoardID == id));
+			scan.Configure_LNB(0, "Astra 19.2E", 9750, 11700, 10600, 1);
+			Assert.True(System.Threading.Tasks.Task.Run(() => scan.Configure_LNBs(BoardSourceDVBS.DiseqcType.None)).Wait(5000));
+			BoardSourceDVBS source = (BoardSourceDVBS)Board.GetAllBoards().Single(b => b.BoardID == id).Sources[0];
+			Assert.Equal(new[] { "Astra 19.2E", "", "", "" }, source.LNBs.Select(l => l.SatelliteName));
 		}
 
 		[Fact]

@@ -290,6 +290,22 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void StopEndsTheSubtitlesSoTheNextFileShowsNone()
+		{
+			Country("United Kingdom");
+			PlaybackServices playback = new PlaybackServices(Window());
+			playback.StartPlayback(MakeFile("stopped.ts"));
+			playback.SelectSubtitle(playback.GetSubtitleStreams().Find(s => s.Description == "DVB Subtitle (PID=259 eng)"));
+			Assert.True(Wait(() => Pixels(playback.CaptureScreenshot(), 100, 400)[0] == Rows[0]));
+			playback.Stop();
+			playback.StartPlayback(MakeFile("next.ts"));
+			Thread.Sleep(700);
+			Assert.Equal(Color.Black.ToArgb(), playback.CaptureScreenshot().GetPixel(100, 400).ToArgb());
+			playback.Stop();
+			Country("United States");
+		}
+
+		[Fact]
 		public void SubtitleListIsNoneThenTheStreamsOfTheFileOrCaptions()
 		{
 			PlaybackServices playback = new PlaybackServices(Window());

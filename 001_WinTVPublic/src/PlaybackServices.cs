@@ -10,6 +10,7 @@ using NativeMMS;
 using System.Threading;
 using System.Windows.Forms;
 using System.IO;
+using System.Security;
 
 namespace WinTVPublic
 {
@@ -50,9 +51,9 @@ namespace WinTVPublic
         foreach (string key in list.Keys)
         {
           // Metadata keys become element names, encoded where they are not legal names (a space
-          // becomes _x0020_); values are not escaped.
+          // becomes _x0020_); values are escaped.
           string name = XmlConvert.EncodeLocalName(key);
-          data += "    <" + name + ">" + list[key] + "</" + name + ">\n";
+          data += "    <" + name + ">" + SecurityElement.Escape(Convert.ToString(list[key])) + "</" + name + ">\n";
         }
         data += "  </Playback>\n";
         data += "  <AudioStreams>\n";
@@ -61,7 +62,7 @@ namespace WinTVPublic
         foreach (string name in controller.GetAudioStreamDescriptions())
         {
           string index = XmlConvert.EncodeLocalName(i++.ToString());
-          data += "    <" + index + ">" + name + "</" + index + ">\n";
+          data += "    <" + index + ">" + SecurityElement.Escape(name) + "</" + index + ">\n";
         }
         data += "  </AudioStreams>\n";
         data += "</MetaData>\n";
@@ -87,7 +88,9 @@ namespace WinTVPublic
     {
       if (controller != null)
       {
-        // Locks on the controller so the subtitle thread cannot draw into it while it stops; the
+        // The subtitle thread ends with the playback it draws into.
+        this.HideClosedCaptions();
+        // Locks on the controller so no caller's OSD is drawn into it while it stops; the
         // field is then nulled so later calls become no-ops.
         lock (controller)
         {

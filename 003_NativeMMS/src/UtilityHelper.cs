@@ -17,7 +17,7 @@ namespace NativeMMS
 		{
 			Hashtable thisTable = new Hashtable(GetMetadataForFile(filename));
 
-			if (thisTable.Contains("Video Codec") && thisTable["Video Codec"] == (object) "H.264")
+			if (thisTable.Contains("Video Codec") && "H.264".Equals(thisTable["Video Codec"]))
 				return true;
 
 			return false;

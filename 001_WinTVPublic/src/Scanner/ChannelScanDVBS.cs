@@ -152,7 +152,6 @@ namespace WinTVPublic.Scanner
             // least four LNBs in the same order.
             if (sourceLNBs.Count < (iIndex + 1))
             {
-              System.Windows.Forms.MessageBox.Show("sourceLNBs.Add()", "Configure_LNBs");
               sourceLNBs.Add(lnbs[iIndex]);
             }
             else

@@ -75,9 +75,9 @@ namespace ZenreLia
                 {
                     Console.Out.WriteLine(channel);
                     // Blocks until 'q' arrives on stdin, keeping the process and its
-                    // lease-renewing timer alive; an end-of-stream read returns -1, which
-                    // Convert.ToChar rejects, so the catch runs and the stream is not stopped.
-                    while (Convert.ToChar(Console.Read()) != 'q')
+                    // lease-renewing timer alive; the end of stdin (-1) stops the stream too.
+                    int key;
+                    while ((key = Console.Read()) != 'q' && key != -1)
                     {
                         Thread.Sleep(500);
                     }

@@ -75,7 +75,10 @@ namespace ZenreLia.Entities
 
         private void HandleTimer(object sender, ElapsedEventArgs e)
         {
-            GetLiveTVStatus();
+            // A tick that runs while StopLiveTV clears the controller renews nothing.
+            var controller = LiveTVControler;
+            if (controller != null)
+                controller.RenewLease();
         }
     }
 

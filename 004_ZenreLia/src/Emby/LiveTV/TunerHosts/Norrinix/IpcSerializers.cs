@@ -75,6 +75,7 @@ namespace Emby.LiveTV.TunerHosts.Norrinix
         public static object DeserializeObject(byte[] bObject)
         {
             BinaryFormatter bf = new BinaryFormatter();
+            bf.Binder = new IpcSerializers();
             using (MemoryStream ms = new MemoryStream(bObject))
             {
                 return bf.Deserialize(ms);
