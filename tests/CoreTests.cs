@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using MivoLin.Core;
@@ -79,6 +80,47 @@ namespace MivoLin.Tests
 
 			Channel.DeleteList(saved);
 			Assert.DoesNotContain(Channel.GetAllChannels(), c => c.PreferredName.StartsWith("Scan "));
+		}
+
+		[Fact]
+		public void ScanResultKeepsNumbersBlasterAndPIDsAndIsRolledBackOnError()
+		{
+			Board board = NewBoard("Tuner C", "DVB-T", "Analog");
+			DvbT("Batch seed", 700).Save();
+			int highest = Channel.GetAllChannels().Max(c => c.PreferredNumber);
+			Channel composite = new Channel { SourceType = "Composite", PreferredName = "Batch input", Description = "" };
+			Channel dvb = DvbT("Batch DVB", 701);
+			dvb.AddPID(new Channel.PID(211, 2));
+			Channel box = new Channel { SourceType = "Analog", PreferredName = "Batch box", Description = "", PreferredNumber = 950, UseBlaster = true };
+			Channel.SaveChannels(board, new List<Channel> { composite, dvb, box });
+
+			Assert.Equal(new[] { highest + 1, highest + 2 }, new[] { composite.PreferredNumber, dvb.PreferredNumber });
+			Assert.Equal(211, Channel.GetChannelByOID(dvb.ID).PIDs.Single().pid);
+			Assert.Equal(950, Channel.GetChannelByOID(box.ID).VideoFormat);
+
+			// A channel with no name fails the batch: the one before it is saved again later.
+			Channel lost = DvbT("Batch lost", 702);
+			Channel.SaveChannels(board, new List<Channel> { lost, DvbT(null, 703) });
+			Channel.SaveChannels(board, new List<Channel> { lost });
+			Assert.Equal("Batch lost", Channel.GetChannelByOID(lost.ID).PreferredName);
+
+			Channel.DeleteList(Channel.GetAllChannels().Where(c => c.PreferredName.StartsWith("Batch ")).ToList());
+		}
+
+		[Fact]
+		public void ChannelsLoadWithTheDataKeyUnderWow6432NodeAndNoInstallKey()
+		{
+			Channel saved = DvbT("Registry check", 801);
+			saved.Save();
+			string registry = Path.Combine(TestInstall.DataDirectory, "registry-wow64");
+			string key = Path.Combine(registry, "LocalMachine", "software", "wow6432node", "norrinix", "wintv7");
+			Directory.CreateDirectory(key);
+			File.Copy(Path.Combine(TestInstall.DataDirectory, "registry", "LocalMachine", "software", "norrinix", "wintv7", "values.xml"), Path.Combine(key, "values.xml"), true);
+			ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenreLia.exe") + " GetChannels -1") { UseShellExecute = false, RedirectStandardOutput = true };
+			info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+			using (Process process = Process.Start(info))
+				Assert.Contains("Registry check", process.StandardOutput.ReadToEnd());
+			saved.Delete();
 		}
 
 		[Fact]

@@ -876,13 +876,16 @@ namespace MivoLin.Core
 
 		public static void SaveChannels(Board board, List<Channel> channels)
 		{
+			DbConnection cnn = null;
+			DbTransaction transaction = null;
+			List<Channel> inserted = new List<Channel>();
 			try
 			{
 				DatabaseHelper helper = DatabaseHelper.GetInstance();
-				DbConnection cnn = helper.GetDatabaseConnection();
+				cnn = helper.GetDatabaseConnection();
 				// All inserts and updates for the list share one transaction. On an exception,
-				// Commit is never reached and the error is only logged.
-				DbTransaction transaction = cnn.BeginTransaction();
+				// it is rolled back, the new channels lose their ids and the error is logged.
+				transaction = cnn.BeginTransaction();
 
 				DbCommand svcCmd = cnn.CreateCommand();
 				svcCmd.Transaction = transaction;
@@ -943,9 +946,9 @@ namespace MivoLin.Core
 						if (channel.preferredNumber == 0)
 						{
 							channel.preferredNumber = 1;
-                            // From this point the running counter restarts at 0, so this channel
-                            // and every later numbered channel continue from 0, 1, 2.
-                            if (channel.sourceType == "Composite") startingPreferredNumber = 0;
+                            // As in Save, a Composite channel takes 0 only while no channel is
+                            // stored; the counter then goes on from 1.
+                            if (channel.sourceType == "Composite" && Convert.IsDBNull(infoCmd.ExecuteScalar())) startingPreferredNumber = 0;
 
 							channel.preferredNumber = startingPreferredNumber;
 							startingPreferredNumber++;
@@ -1006,6 +1009,7 @@ namespace MivoLin.Core
 
 						result = idCmd.ExecuteScalar();
 						channel.id = Convert.ToInt32(result);
+						inserted.Add(channel);
 
 						suiteCmd.Parameters[0].Value = channel.id;
 						suiteCmd.Parameters[0].DbType = System.Data.DbType.Int32;
@@ -1041,9 +1045,9 @@ namespace MivoLin.Core
 							cmd.Dispose();
 
 							int videoSource = channel.videoFormat;
-							// This uses the running counter, which was already incremented, so it
-							// is one higher than the number this channel was given.
-							if (channel.useBlaster) videoSource = startingPreferredNumber;
+							// With the blaster on, video_format holds the preferred number instead
+							// of the video format.
+							if (channel.useBlaster) videoSource = channel.preferredNumber;
 
 							int blaster = 0;
 							if (channel.useBlaster) blaster = 1;
@@ -1074,6 +1078,21 @@ namespace MivoLin.Core
 							dvbcmd.Parameters[2].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
 							dvbcmd.Parameters[2].DbType = System.Data.DbType.DateTime;
 							dvbcmd.ExecuteNonQuery();
+
+							// Now create the PIDS
+							dvbcmd = cnn.CreateCommand();
+							dvbcmd.Transaction = transaction;
+							dvbcmd.CommandText = "insert into privitiaServicePids (parent_id, pid, stream_type) values (?,?,?)";
+							dvbcmd.Parameters.Add(helper.GetDatabaseParameter("@parent_id", System.Data.DbType.Int16));
+							dvbcmd.Parameters.Add(helper.GetDatabaseParameter("@pid", System.Data.DbType.Int16));
+							dvbcmd.Parameters.Add(helper.GetDatabaseParameter("@stream_type", System.Data.DbType.Int16));
+							if (channel.pids != null) foreach (PID pidInfo in channel.pids)
+							{
+								dvbcmd.Parameters[0].Value = channel.serviceID;
+								dvbcmd.Parameters[1].Value = pidInfo.pid;
+								dvbcmd.Parameters[2].Value = pidInfo.streamType;
+								dvbcmd.ExecuteNonQuery();
+							}
 						}
 					}
 					else
@@ -1118,6 +1137,9 @@ namespace MivoLin.Core
 			catch (Exception ex)
 			{
 				Logger.Error("Unexpected error saving channel: " + ex.ToString());
+				if (transaction != null) transaction.Rollback();
+				foreach (Channel channel in inserted) channel.id = 0;
+				if (cnn != null) DatabaseHelper.GetInstance().FreeDatabaseConnection(cnn);
 			}
 		}
 
@@ -1163,12 +1185,12 @@ namespace MivoLin.Core
 			// block. A non-empty profile string makes DLNA channels report service type 4121
 			// below. An empty or missing value leaves that off.
 			RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Norrinix\\WinTV7", false);
-			string profile = (string)key.GetValue("PRIVITIA.xcodeprofile", "");
+			string profile = key == null ? "" : (string)key.GetValue("PRIVITIA.xcodeprofile", "");
 			if (profile != "")
 			{
 				DLNAHackEnabled = true;
 			}
-			key.Close();
+			if (key != null) key.Close();
 
 			try
 			{

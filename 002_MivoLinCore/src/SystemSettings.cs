@@ -13,8 +13,8 @@ namespace MivoLin.Core
 	public class SystemSettings
 	{
 		/// <summary>
-		/// Built eagerly during type initialization, so a missing registry key or master file fails
-		/// the first use of the class rather than a later call.
+		/// Built eagerly during type initialization, so a missing master file fails the first use
+		/// of the class rather than a later call.
 		/// </summary>
 		private static SystemSettings singleton = new SystemSettings();
 
@@ -38,10 +38,9 @@ namespace MivoLin.Core
 				// case-insensitive.
 				rkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Norrinix\\WinTv7", false);
 			}
-			// If neither key exists rkey is still null here and this throws, which aborts the
-			// singleton's creation.
-			dataDirectory = (string)rkey.GetValue("DataDirectory", @"C:\Users\Public\WinTV\");
-			string applicationName = (string)rkey.GetValue("AppName", @"wintv7\wintv7.exe");
+			// If neither key exists the defaults are used, as for missing values.
+			dataDirectory = rkey == null ? @"C:\Users\Public\WinTV\" : (string)rkey.GetValue("DataDirectory", @"C:\Users\Public\WinTV\");
+			string applicationName = rkey == null ? @"wintv7\wintv7.exe" : (string)rkey.GetValue("AppName", @"wintv7\wintv7.exe");
 
 			// Later paths are built by plain concatenation, so the directory must end with a
 			// backslash.
@@ -49,7 +48,7 @@ namespace MivoLin.Core
 			{
 				dataDirectory = dataDirectory + @"\";
 			}
-			rkey.Close();
+			if (rkey != null) rkey.Close();
 
 			string settingsPath = dataDirectory + @"settings.xml";
 			if (!System.IO.File.Exists(settingsPath))
@@ -68,7 +67,7 @@ namespace MivoLin.Core
 			{
 				rkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Wow6432Node\\Norrinix\\radio", false);
 			}
-			installDirectory = (string)rkey.GetValue("TVAppPath", "");
+			installDirectory = rkey == null ? "" : (string)rkey.GetValue("TVAppPath", "");
 			if (installDirectory == "")
 			{
 				// With no TVAppPath value, the folder of this assembly's first module is used
@@ -102,7 +101,7 @@ namespace MivoLin.Core
 				// "C:\Program Files\TV\wintv7\".
 				installDirectory = installDirectory + subPath;
 			}
-			rkey.Close();
+			if (rkey != null) rkey.Close();
 		}
 
 		public static SystemSettings GetInstance()
@@ -637,8 +636,8 @@ namespace MivoLin.Core
 			}
 			// A non-empty CountryOverride value in the registry always wins over the region
 			// lookup.
-			string countryOverride = (string)rkey.GetValue("CountryOverride", "");
-			rkey.Close();
+			string countryOverride = rkey == null ? "" : (string)rkey.GetValue("CountryOverride", "");
+			if (rkey != null) rkey.Close();
 
 			if (countryOverride != "")
 			{
