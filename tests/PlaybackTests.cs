@@ -362,6 +362,26 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void DVBSubtitleEightBitObjectAndTwoByteColourShowUntilAPageListsNoRegions()
+		{
+			Feed feed = new Feed();
+			WinTVPublic.Internal.DVBSubtitleRenderer renderer = new WinTVPublic.Internal.DVBSubtitleRenderer(feed, 0x103, Color.FromArgb(unchecked((int)Clear)));
+			// The rows of Object in 8-bit/pixel code strings (runs of a code, single pixels, a run of
+			// pixel 0), the last row in code 3: dark, a two-byte CLUT entry (Y 4, Cr 8, Cb 8, T 0)
+			// ahead of the full-range 1 and 2.
+			byte[] top = { 0x12, 0x00, 0x86, 1, 0x00, 0x86, 2, 0x00, 0x00, 0xF0, 0x12, 2, 1, 2, 1, 2, 1, 2, 1, 2, 1, 2, 1, 0x00, 0x00, 0xF0 };
+			byte[] bottom = { 0x12, 0x00, 0x8C, 1, 0x00, 0x00, 0xF0, 0x12, 0x00, 0x05, 0x00, 0x87, 3, 0x00, 0x00, 0xF0 };
+			byte[] clut = Segment(0x12, 0, 0, 3, 0x00, 0x12, 0x20, 1, 0x01, 235, 128, 128, 0, 2, 0x01, 81, 240, 90, 0);
+			byte[] eightBit = Segment(0x13, Join(new byte[] { 0, 0, 0x00, 0, (byte)top.Length, 0, (byte)bottom.Length }, top, bottom));
+			feed.Packets.Enqueue(SubtitlePes(90000, Page(2), Region(0, 3), clut, eightBit, Segment(0x80)));
+			Assert.Equal(new[] { Rows[0], Rows[1], Rows[2], "000003333333" }, Pixels(Image(renderer), 100, 400));
+
+			// A normal-case page without regions 100 ms later takes the subtitle down at once.
+			feed.Packets.Enqueue(SubtitlePes(99000, Page(0, 0, -1)));
+			Assert.Equal(Clear, (uint)Image(renderer).GetPixel(100, 400).ToArgb());
+		}
+
+		[Fact]
 		public void AspectRatioModesMapOntoTheRenderersNames()
 		{
 			PlaybackServices playback = new PlaybackServices(Window());

@@ -35,7 +35,8 @@ namespace MivoLin.Tests
 			File.WriteAllText(TestInstall.DataDirectory + "devices.xml", "<Devices>" +
 				"<Device name=\"Norrinix Dual T2\" model=\"1001\" serial=\"300001\" tuners=\"2\"><Source type=\"DVB-T2\"/><Source type=\"DVB-C\"/><Source type=\"FM\"/></Device>" +
 				"<Device name=\"Norrinix ATSC Q\" model=\"1002\" serial=\"300002\"><Source type=\"ATSC\"/></Device>" +
-				"<Device name=\"Single T\" model=\"1004\" serial=\"300004\"><Source type=\"DVB-T\"/></Device></Devices>");
+				"<Device name=\"Single T\" model=\"1004\" serial=\"300004\"><Source type=\"DVB-T\"/></Device>" +
+				"<Device name=\"WinTV-HD-PVR\" model=\"1008\" serial=\"300008\"><Source type=\"Analog Tuner\"/><Source type=\"Composite1\"/><Source type=\"S-Video1\"/></Device></Devices>");
 			factory.CheckForNewDevices();
 			Dictionary<string, Board> boards = new Dictionary<string, Board>();
 			foreach (Board board in Board.GetAllBoards())
@@ -120,6 +121,39 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void AnUnboundedRecurrenceRecordingNowHoldsItsTunerToday()
+		{
+			Board single = Boards()["Single T"];
+			Channel one = NewChannel(single, "DVB-T"), two = NewChannel(single, "DVB-T");
+			DateTime start = DateTime.Today.AddHours(DateTime.Now.Hour).AddMinutes(DateTime.Now.Minute);
+			TestInstall.Sql("insert into privitiaRecurringRecordings (channel, name, recurrence_type, day_mask, start_time, end_time, recurring_start_date, recurring_end_date) values (?, ?, 0, 127, ?, ?, ?, ?)",
+				two.PreferredNumber, "Daily", start, start.AddHours(1), DateTime.Today.AddDays(-7), DateTime.Today.AddDays(30));
+			RecurringRecording daily = RecurringRecording.LoadAll().Last();
+			ScheduledRecording now = Book(two, start, start.AddHours(1));
+			now.Status = ScheduledRecording.STATUS_RECORDING;
+			now.RecurrenceParentID = daily.ID;
+			now.Save();
+
+			List<ScheduledRecording> overlaps = new List<ScheduledRecording>();
+			Assert.False(factory.RecordingPossible(one, start, start.AddMinutes(30), overlaps));
+			Assert.Contains(overlaps, r => r.Name == "Daily");
+			now.Delete();
+			TestInstall.Sql("delete from privitiaRecurringRecordings where id = ?", daily.ID);
+		}
+
+		[Fact]
+		public void AComponentRecordingHoldsTheAnalogTuner()
+		{
+			Board pvr = Boards()["WinTV-HD-PVR"];
+			Channel component = NewChannel(pvr, "Component"), hdmi = NewChannel(pvr, "HDMI");
+			DateTime start = DateTime.Today.AddDays(5).AddHours(20);
+			Assert.True(factory.RecordingPossible(hdmi, start, start.AddHours(1), null));
+			ScheduledRecording booked = Book(component, start, start.AddHours(1));
+			Assert.False(factory.RecordingPossible(hdmi, start, start.AddHours(1), null));
+			booked.Delete();
+		}
+
+		[Fact]
 		public void ScheduledRecordingsReachTheServerAndAreCancelled()
 		{
 			Board single = Boards()["Single T"];
@@ -197,6 +231,13 @@ namespace MivoLin.Tests
 					Assert.Equal(342, poster.Width);
 				Assert.Null(metadata.GetMetadataEntity(new EPGEvent { name = "Nothing Known" }).posterURL);
 				Assert.Equal(series.posterURL, metadata.GetCachedMetadataEntity(new EPGEvent { name = "Harbour Lights" }).posterURL);
+
+				// The movie images at the address read with the first lookup no longer answer: no
+				// poster path is handed back for a download that failed.
+				server.Kill();
+				server.WaitForExit();
+				server = StartServer();
+				Assert.Null(metadata.GetMetadataEntity(new EPGEvent { name = "Midnight Express Run" }).posterURL);
 			}
 			finally
 			{
@@ -305,6 +346,39 @@ namespace MivoLin.Tests
 				}
 			}
 			Assert.False(events.HandleCommand("Record", 7));
+		}
+
+		private class Adder : EventManager.IEventNotificationListerner
+		{
+			public readonly Listener Added = new Listener();
+
+			public void Notify(string eventName, object args)
+			{
+				Thread thread = new Thread(() => EventManager.GetInstance().AddNotifyListener(Added));
+				thread.Start();
+				thread.Join();
+			}
+		}
+
+		[Fact]
+		public void ANoticeReachesEveryListenerWhileAnotherThreadAddsOne()
+		{
+			EventManager events = EventManager.GetInstance();
+			Adder adder = new Adder();
+			Listener after = new Listener();
+			events.AddNotifyListener(adder);
+			events.AddNotifyListener(after);
+			try
+			{
+				events.Notify("ChannelChanged", 5);
+				Assert.Equal(new[] { "ChannelChanged 5" }, after.Heard);
+			}
+			finally
+			{
+				events.RemoveNotifyListener(adder);
+				events.RemoveNotifyListener(after);
+				events.RemoveNotifyListener(adder.Added);
+			}
 		}
 
 		[Fact]

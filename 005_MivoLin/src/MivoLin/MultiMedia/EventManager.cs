@@ -89,9 +89,12 @@ namespace MivoLin.MultiMedia
 
 		public void Notify(string eventName, object args)
 		{
-			// The list is walked without taking its lock, so adding or removing a listener while a
-			// notice is being sent can make the enumeration throw.
-			foreach (IEventNotificationListerner listner in notifyListeners)
+			ArrayList listeners;
+			lock (notifyListeners)
+			{
+				listeners = (ArrayList)notifyListeners.Clone();
+			}
+			foreach (IEventNotificationListerner listner in listeners)
 			{
                 // One failing listener is logged and skipped so the rest still get the notice.
                 try

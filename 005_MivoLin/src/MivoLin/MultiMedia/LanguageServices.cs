@@ -166,10 +166,9 @@ namespace MivoLin.MultiMedia
             string xpath = "/Translations/Translation[@original=\"" + text + "\"]";
             if (text.Contains("\""))
             {
-                // For text containing a quote, only the part before the first quote is matched
-                // with starts-with. For example, Say "hi" matches the first entry whose original
-                // starts with Say and a space.
-                xpath = "/Translations/Translation[starts-with(@original, \"" + text.Substring(0, text.IndexOf("\"")) + "\")]";
+                // For text containing a quote, the quotes are joined in with concat. For example,
+                // Say "hi" is matched as concat("Say ", '"', "hi", '"', "", "").
+                xpath = "/Translations/Translation[@original=concat(\"" + text.Replace("\"", "\", '\"', \"") + "\", \"\")]";
             }
 
             XmlNode resultNode = translationDocument.SelectSingleNode(xpath);

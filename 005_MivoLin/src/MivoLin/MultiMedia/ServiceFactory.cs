@@ -412,7 +412,7 @@ namespace MivoLin.MultiMedia
                                 // stored times are treated as UTC.
                                 if (scheduledRecording.StartTime.Add(duration) > DateTime.Now.ToUniversalTime())
                                 {
-                                    recurring.RecurringStartDate = scheduledRecording.StartTime;
+                                    recurring.RecurringStartDate = scheduledRecording.StartTime.ToLocalTime().Date;
                                     break;
                                 }
                             }
@@ -498,6 +498,10 @@ namespace MivoLin.MultiMedia
                                         else
                                             selected += "1";
                                     }
+                                    if (selected == "Component" || selected == "Analog" || selected == "HDMI") //treat HDMI as component
+                                    {
+                                        selected = "Analog Tuner";
+                                    }
 
                                     bool boardNotAlreadyUsed = true;
                                     foreach (ScheduledRecording existingRecording in reservedBoards.Keys)
@@ -545,8 +549,8 @@ namespace MivoLin.MultiMedia
                         available += "1";
                 }
 
-                // Component and HDMI channels are matched as "Analog Tuner" only here, in the
-                // final check, not when existing recordings reserve tuners.
+                // Component and HDMI channels are matched as "Analog Tuner", as when existing
+                // recordings reserve tuners.
                 if (available == "Component" || available == "Analog" || available == "HDMI") //treat HDMI as component
                 {
                     available = "Analog Tuner";

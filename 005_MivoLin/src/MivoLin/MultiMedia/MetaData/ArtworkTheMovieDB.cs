@@ -65,6 +65,7 @@ namespace MivoLin.MultiMedia.MetaData
 
                     break; //we only check the first entry
                 }
+                return true;
             }
             catch (Exception ex)
             {

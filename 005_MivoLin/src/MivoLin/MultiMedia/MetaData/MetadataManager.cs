@@ -225,7 +225,10 @@ namespace MivoLin.MultiMedia.MetaData
                     {
                         try
                         {
-                            plugin.LookupMetadata(entity);
+                            if (!plugin.LookupMetadata(entity))
+                            {
+                                entity.posterURL = entity.fanartURL = entity.logoURL = null;
+                            }
                         }
                         catch (Exception ex)
                         {
@@ -261,9 +264,11 @@ namespace MivoLin.MultiMedia.MetaData
                             {
                                 Task t = Task.Factory.StartNew(() =>
                                 {
-                                    plugin.DownloadArtwork(results[plugin].posterURL, posterFilename);
-                                    returnEntity.posterURL = posterFilename;
-                                    Logger.Debug("Got poster");
+                                    if (plugin.DownloadArtwork(results[plugin].posterURL, posterFilename))
+                                    {
+                                        returnEntity.posterURL = posterFilename;
+                                        Logger.Debug("Got poster");
+                                    }
                                 });
                                 allTaskes.Add(t);
                                 artworkTasks.Add(t);
@@ -287,9 +292,11 @@ namespace MivoLin.MultiMedia.MetaData
                             {
                                 Task t = Task.Factory.StartNew(() =>
                                 {
-                                    plugin.DownloadArtwork(results[plugin].fanartURL, fanartFilename);
-                                    returnEntity.fanartURL = fanartFilename;
-                                    Logger.Debug("Got fanart");
+                                    if (plugin.DownloadArtwork(results[plugin].fanartURL, fanartFilename))
+                                    {
+                                        returnEntity.fanartURL = fanartFilename;
+                                        Logger.Debug("Got fanart");
+                                    }
                                 });
                                 allTaskes.Add(t);
                             }
@@ -309,9 +316,11 @@ namespace MivoLin.MultiMedia.MetaData
                             {
                                 Task t = Task.Factory.StartNew(() =>
                                 {
-                                    plugin.DownloadArtwork(results[plugin].logoURL, logoFilename);
-                                    returnEntity.logoURL = logoFilename;
-                                    Logger.Debug("Got logo");
+                                    if (plugin.DownloadArtwork(results[plugin].logoURL, logoFilename))
+                                    {
+                                        returnEntity.logoURL = logoFilename;
+                                        Logger.Debug("Got logo");
+                                    }
                                 });
                                 allTaskes.Add(t);
                             }

@@ -28,14 +28,14 @@ namespace MivoLin.MultiMedia.OSDServices
         {
             Graphics gfx = Graphics.FromImage(image);
             gfx.Clear(transparentColor);
+            gfx.Dispose();
             
         }
 
 
         public string CalcHash()
         {
-            //unreliable change detection
-            return Convert.ToString(updated);
+            return Convert.ToString(updated.Ticks);
         }
         public Image GetImage()
         {

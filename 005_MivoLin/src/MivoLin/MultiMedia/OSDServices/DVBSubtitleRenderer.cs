@@ -141,6 +141,7 @@ namespace MivoLin.MultiMedia.OSDServices
             
             Graphics gr = Graphics.FromImage(image);
             gr.Clear(this.transparentColor);            
+            gr.Dispose();
             currentPageCompositionSegment = null;         
         }
 
@@ -148,6 +149,7 @@ namespace MivoLin.MultiMedia.OSDServices
         {
             Graphics gr = Graphics.FromImage(image);
             gr.Clear(this.transparentColor);
+            gr.Dispose();
             if (currentPageCompositionSegment != null)
             {
                 MivoLin.Core.Logger.Debug("Render()");
@@ -412,14 +414,12 @@ namespace MivoLin.MultiMedia.OSDServices
                                 int color = bits.GetByte();
                                 if (color == 0)
                                 {
-                                    bits.GetByte();
                                     int oneBit = bits.GetByte();
                                     color = oneBit;
                                     if ((color & 0x80) == 0)
                                     {
                                         if (color == 0)
                                         {
-                                            oneBit = bits.GetByte();
                                             line_end = true;
                                         }
                                         else
@@ -436,7 +436,7 @@ namespace MivoLin.MultiMedia.OSDServices
                                     }
                                     else
                                     {
-                                        int run = bits.GetByte() & 0x7F;
+                                        int run = color & 0x7F;
                                         int twoBits = bits.GetByte();
                                         for (int i = 0; i < run; i++)
                                         {
@@ -449,7 +449,7 @@ namespace MivoLin.MultiMedia.OSDServices
                                 }
                                 else
                                 {
-                                    int pixel = bits.GetByte();
+                                    int pixel = color;
                                     if (rowLeft++ < rowWidth)
                                     {
                                         regBuff[bufPos++] = (byte)pixel;
@@ -568,14 +568,18 @@ namespace MivoLin.MultiMedia.OSDServices
                                             objects.Clear();
                                         }
                                         
+                                        // Only the regions listed show; a listed one keeps its definition.
+                                        Hashtable previous_regions = page_composition_segment.page_regions;
+                                        page_composition_segment.page_regions = new Hashtable();
                                         while (payload_offset < startOfSegmentOffset + length)
                                         {
                                             int region_id = data[payload_offset++];
                                             payload_offset++; //reserved
                                             RegionSegment reg = null;
-                                            if (page_composition_segment.page_regions.ContainsKey(region_id))
+                                            if (previous_regions.ContainsKey(region_id))
                                             {
-                                                reg = (RegionSegment)page_composition_segment.page_regions[region_id];
+                                                reg = (RegionSegment)previous_regions[region_id];
+                                                page_composition_segment.page_regions[region_id] = reg;
                                             }
                                             else
                                             {
@@ -736,10 +740,10 @@ namespace MivoLin.MultiMedia.OSDServices
                                                 }
                                                 else
                                                 {                                                    
-                                                    int Y_value =  (data[payload_offset] & 0xFC) >> 2;
-                                                    int CR_value = ((data[payload_offset] & 0x03) << 2) | (((data[payload_offset + 1] & 0xC0)) >> 6);
-                                                    int CB_value = (data[payload_offset + 1] & 0x3C) >> 2;
-                                                    byte T_value = (byte)(255 - data[payload_offset++]);
+                                                    int Y_value =  data[payload_offset] & 0xFC;
+                                                    int CR_value = (((data[payload_offset] & 0x03) << 2) | (((data[payload_offset + 1] & 0xC0)) >> 6)) << 4;
+                                                    int CB_value = (data[payload_offset + 1] & 0x3C) << 2;
+                                                    byte T_value = (byte)(255 - ((data[payload_offset + 1] & 0x03) << 6));
                                                     payload_offset += 2;
                                                     byte R_value = (byte)(Y_value + 1.402 * (CR_value - 128));
                                                     byte G_value = (byte)(Y_value - 0.34414 * (CB_value - 128) - 0.71414 * (CR_value - 128));
