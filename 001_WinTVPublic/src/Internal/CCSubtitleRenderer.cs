@@ -32,13 +32,14 @@ namespace WinTVPublic.Internal
     {
       Graphics graph = Graphics.FromImage(image);
       graph.Clear(transparentColor);
+      graph.Dispose();
     }
 
     public string CalcHash()
     {
       // The last update time stands in as the hash; it changes only when new caption data was
       // drawn or the image was cleared.
-      return System.Convert.ToString(updated);
+      return System.Convert.ToString(updated.Ticks);
     }
 
     public override Image GetImage()
