@@ -359,6 +359,48 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void StopDuringTheGuideServiceUpdateEndsItsDownload()
+		{
+			Channel channel = NewChannel("GN:20101");
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "true");
+			EPGUpdater updater = EPGUpdater.GetInstance();
+			Assert.True(updater.Start(IntPtr.Zero, null, "XMLTV"));
+			updater.IsComplete();
+			updater.Stop();
+			for (int i = 0; i < 50 && EPGManager.GetInstance().GetListingsForChannel(channel).Count == 0; i++)
+				Thread.Sleep(100);
+			SystemSettings.GetInstance().SetSetting("/Settings/IEIT", "false");
+			Assert.Empty(EPGManager.GetInstance().GetListingsForChannel(channel));
+			channel.Delete();
+		}
+
+		[Fact]
+		public void GuideListingsOfAProgrammeWithoutSeasonAreRead()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+			probe.Stop();
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add(url);
+			listener.Start();
+			listener.BeginGetContext(result =>
+			{
+				HttpListenerResponse response = listener.EndGetContext(result).Response;
+				// A film, then an episode.
+				byte[] body = System.Text.Encoding.UTF8.GetBytes("[{\"ChannelId\":\"20101\",\"Title\":\"Film\",\"Rank\":\"0\",\"StartTime\":\"2030-07-01 20:00:00\",\"EndTime\":\"2030-07-01 22:00:00\"},"
+					+ "{\"ChannelId\":\"20101\",\"Title\":\"Series\",\"Rank\":\"0\",\"Season\":\"2\",\"Episode\":\"5\",\"StartTime\":\"2030-07-01 22:00:00\",\"EndTime\":\"2030-07-01 23:00:00\"}]");
+				response.OutputStream.Write(body, 0, body.Length);
+				response.Close();
+			}, null);
+			SystemSettings.GetInstance().SetSetting("/Settings/GraceNoteListingsUrl", url + "epg.svc");
+			Dictionary<string, List<EPGEvent>> listings = GraceNoteHelper.GetInstance().GetListingsForStations(new List<string> { "20101" });
+			GuideServer.Point(server.Url);
+			listener.Stop();
+			Assert.Equal(new object[] { "Film", 0, "Series", 2 }, listings["20101"].SelectMany(e => new object[] { e.name, e.season }));
+		}
+
+		[Fact]
 		public void GuideLookupsGiveProvidersLineupsNumbersAndStations()
 		{
 			GraceNoteHelper guide = GraceNoteHelper.GetInstance();
@@ -408,9 +450,32 @@ namespace MivoLin.Tests
 			RunUpdate("XMLTV");
 			GuideServer.Point(server.Url);
 			Assert.Contains("Unexpected error getting the Viaway listings of station 20101", Log());
+			// An unreachable service keeps the listings stored.
+			Assert.NotEmpty(EPGManager.GetInstance().GetListingsForChannel(viaway));
+			Assert.NotEmpty(EPGManager.GetInstance().GetListingsForChannel(headEnd));
 			guide.Delete();
 			viaway.Delete();
 			headEnd.Delete();
+		}
+
+		[Fact]
+		public void AVirtualHeadEndUpdateGoesOnToTheXmltvChannels()
+		{
+			Channel headEnd = NewChannel("VH:20301");
+			Channel xmltv = NewChannel("xmltv:headend.example");
+			string file = Path.Combine(TestInstall.DataDirectory, "guide-e6.xml");
+			SystemSettings.GetInstance().SetSetting("/Settings/XmltvFilename", file);
+			File.WriteAllText(file, "<tv><programme channel=\"headend.example\" start=\"" + XmltvTime(tomorrow) + "\" stop=\"" + XmltvTime(tomorrow.AddHours(1)) + "\"><title>Later</title></programme></tv>");
+
+			EPGUpdater updater = EPGUpdater.GetInstance();
+			Assert.True(updater.Start(IntPtr.Zero, null, "XMLTV"));
+			// Polled without a pause.
+			DateTime until = DateTime.Now.AddSeconds(60);
+			while (!updater.IsComplete())
+				Assert.True(DateTime.Now < until, "update did not complete");
+			Assert.Equal("Later", EPGManager.GetInstance().GetListingsForChannel(xmltv).Single().name);
+			headEnd.Delete();
+			xmltv.Delete();
 		}
 
 		/// <summary>The channels of the antenna lineup, saved as the set-top box page saves them.</summary>

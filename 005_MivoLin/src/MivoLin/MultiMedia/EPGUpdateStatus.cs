@@ -21,10 +21,11 @@ namespace MivoLin.MultiMedia
 		  // A first update means an update is in progress and no events are stored yet.
 		  if (UpdateInProgress())
 		  {
+			  MivoLin.Core.DatabaseHelper dbh = MivoLin.Core.DatabaseHelper.GetInstance();
+			  DbConnection dbConn = null;
 			  try
 			  {
-				  MivoLin.Core.DatabaseHelper dbh = MivoLin.Core.DatabaseHelper.GetInstance();
-				  DbConnection dbConn = dbh.GetDatabaseConnection();
+				  dbConn = dbh.GetDatabaseConnection();
 				  DbCommand cmd = dbConn.CreateCommand();
 				  cmd.CommandText = "select count(*) from privitiaServiceEvents";
 
@@ -42,6 +43,8 @@ namespace MivoLin.MultiMedia
 			  catch (Exception exc)
 			  {
 				  MivoLin.Core.Logger.Debug("Unexpected error in FirstUpdateInProgress(): " + exc.ToString());
+				  if (dbConn != null)
+					  dbh.FreeDatabaseConnection(dbConn);
 			  }
 		  }
 		  return firstInProgress;
@@ -54,16 +57,18 @@ namespace MivoLin.MultiMedia
     public static bool UpdateInProgress()
     {
       bool updateInProgress = false;
+      MivoLin.Core.DatabaseHelper dbh = MivoLin.Core.DatabaseHelper.GetInstance();
+      DbConnection dbConn = null;
+      DbDataReader dbDR = null;
       try
       {
-        MivoLin.Core.DatabaseHelper dbh = MivoLin.Core.DatabaseHelper.GetInstance();
-        DbConnection dbConn = dbh.GetDatabaseConnection();
+        dbConn = dbh.GetDatabaseConnection();
         DbCommand cmd = dbConn.CreateCommand();
         // Only the update with the latest start time counts; a null end_time means it has not
         // finished. With no rows, the result is false.
         cmd.CommandText = "select * from privitiaEpgUpdates where start_time = (select max(start_time) from privitiaEpgUpdates)";
 
-        DbDataReader dbDR = cmd.ExecuteReader();
+        dbDR = cmd.ExecuteReader();
         if (dbDR.Read())
         {
           if (dbDR.IsDBNull(dbDR.GetOrdinal("end_time")))
@@ -79,6 +84,10 @@ namespace MivoLin.MultiMedia
       {
         // Database errors are logged and reported as no update in progress.
         MivoLin.Core.Logger.Debug("Unexpected error in UpdateInProgress(): " + exc.ToString());
+        if (dbDR != null)
+          dbDR.Close();
+        if (dbConn != null)
+          dbh.FreeDatabaseConnection(dbConn);
       }
 
       return updateInProgress;

@@ -77,9 +77,9 @@ namespace MivoLin.MultiMedia
       {
         // A previous run may still hold the tuner; cancel any GraceNote worker and release the
         // tuner before resetting state.
+        this.graceNoteCancelled = true;
         if (controller != null)
         {
-          this.graceNoteCancelled = true;
           this.controller.Stop();
           this.controller = null;
         }
@@ -178,10 +178,10 @@ namespace MivoLin.MultiMedia
     public void Stop()
     {
       Logger.Debug("EPGUpdater.Stop()");
+      this.graceNoteCancelled = true;
       if (controller != null)
       {
         Logger.Debug("stopping device");
-        this.graceNoteCancelled = true;
         this.controller.DisableEPGCollection();
         this.controller.Stop();
         this.controller = null;
@@ -412,7 +412,7 @@ namespace MivoLin.MultiMedia
         this.epgHelperForm.Close();
 
         virtualHeadEndStatus = "Preparing Guide For Use";
-        // Short pause before setting the complete flag, which lets IsComplete finish.
+        // Short pause before setting the complete flag, which lets IsComplete move on to the next stage.
         System.Threading.Thread.Sleep(2500);
         this.virtualHeadEndUpdateComplete = true;
 
@@ -446,6 +446,8 @@ namespace MivoLin.MultiMedia
       virtualHeadEndStatus = "Processing channel " + this.count + "/" + this.totalChannels + " (" + this.totalListings + " listings so far)";
       string errorString = "";
       List<MivoLin.Core.EPGEvent> listings = this.epgHelperForm.GetListingsForStations(channel, out errorString);
+      if (errorString != "")
+        return;
       EPGManager.GetInstance().DeleteEventsForChannel(channel);
       // Tasks share the running listings total; the lock keeps updates to it from being lost.
       lock (this.locker)
@@ -545,6 +547,8 @@ namespace MivoLin.MultiMedia
 
       string errorString = "";
       Dictionary<string, System.Collections.Generic.List<MivoLin.Core.EPGEvent>> listings = MivoLin.MultiMedia.EPG.ViawayHelper.GetInstance().GetListingsForStations(channelID, out errorString);
+      if (errorString != "")
+        return;
 
       Channel c = this.needingListings[channelID][0];
 
@@ -700,12 +704,10 @@ namespace MivoLin.MultiMedia
         }
         if (callback != null)
           callback.EPGUpdateState(languageServices.GetTranslation("Please Wait"), this.virtualHeadEndStatus);
-        // Only this stage can report completion while its flag is still set; once the flag is
-        // cleared, later calls go on to the next stage.
+        // A completed stage goes on to the next stage, as when its worker clears the flag.
         if (this.virtualHeadEndUpdateComplete)
         {
-          RecordUpdate(false);
-          return true;
+          this.hasVirtualHeadEndChannels = false;
         }
         return false;
       }

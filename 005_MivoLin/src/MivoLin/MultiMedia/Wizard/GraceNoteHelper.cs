@@ -562,6 +562,7 @@ namespace MivoLin.MultiMedia.Wizard
 				}
 
 				string response = builder.ToString();
+				webResponse.Close();
 				Logger.Debug("GetListingsForStation got listings, about to process");
 				JArray array = JArray.Parse(response);
 				
@@ -584,7 +585,7 @@ namespace MivoLin.MultiMedia.Wizard
 					obj.groupID = "";
 					obj.artworkURL = (string)details["ImageUrl"];
 					obj.genre1 = (string)details["IPCatagories"];
-					if ((string)details["Season"] != "" && (string)details["Episode"] != "")
+					if (!string.IsNullOrEmpty((string)details["Season"]) && !string.IsNullOrEmpty((string)details["Episode"]))
 					{
 						obj.season = int.Parse((string)details["Season"]);
 						obj.episode = int.Parse((string)details["Episode"]);
@@ -666,6 +667,7 @@ namespace MivoLin.MultiMedia.Wizard
 				}
 
 				string response = builder.ToString();
+				webResponse.Close();
 
 				Logger.Debug("GetListingsForStation got listings, about to process");
 
@@ -995,6 +997,7 @@ namespace MivoLin.MultiMedia.Wizard
 				{
 					Logger.Error("Unexpected error processing GraceNote listings: " + ex.ToString());
 				}
+				_xmlr.Close();
 
 				DateTime end = System.DateTime.Now;
 				TimeSpan diff = new TimeSpan(end.Ticks - start.Ticks);
@@ -1068,6 +1071,7 @@ namespace MivoLin.MultiMedia.Wizard
 
 						StreamReader reader2 = new StreamReader(os2);
 						string result = reader2.ReadToEnd();
+						resp2.Close();
 
 						if (result.Contains("<RESPONSE STATUS=\"OK\">"))
 						{
@@ -1126,13 +1130,14 @@ namespace MivoLin.MultiMedia.Wizard
 			Stream os = postRequest.GetRequestStream();
 			os.Write(bytes, 0, bytes.Length);
 			os.Close();
-			WebResponse webResponse = postRequest.GetResponse();
+			using (WebResponse webResponse = postRequest.GetResponse())
+			{
+				os = webResponse.GetResponseStream();
 
-			os = webResponse.GetResponseStream();
+				StreamReader reader = new StreamReader(os);
 
-			StreamReader reader = new StreamReader(os);
-
-			return reader.ReadToEnd();
+				return reader.ReadToEnd();
+			}
 		}
 
 		private static string MakeString(string Message, string Passphrase)
