@@ -311,6 +311,22 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void ARestartRemovesTheXmltvListingsAndSkipsTheStoredEvents()
+		{
+			Channel channel = NewChannel("default", 7104), xmltv = NewChannel("xmltv:restart.example");
+			EPGEvent news = Event(channel, 4, tomorrow.AddHours(6), 30, "News");
+			EPGManager.GetInstance().AddNewEpgEvents(new[] { news, Event(xmltv, 5, tomorrow.AddHours(6), 30, "Imported") });
+
+			// A new guide manager, as the next start of the program makes.
+			EPGManager restarted = (EPGManager)Activator.CreateInstance(typeof(EPGManager), true);
+			restarted.AddNewEpgEvents(new[] { news });
+			Assert.Single(restarted.GetListingsForChannel(channel));
+			Assert.Empty(restarted.GetListingsForChannel(xmltv));
+			channel.Delete();
+			xmltv.Delete();
+		}
+
+		[Fact]
 		public void ListingsInAWindowAreTheEventsOverlappingIt()
 		{
 			Channel channel = NewChannel("default", 7103);

@@ -13,8 +13,6 @@ namespace StandInServer
 	{
 		const string Path = "/dataservice.asmx/";
 		const string Ns = "http://www.titantv.com/services/dataservice";
-		/// <summary>The zip code each user (UUID) registered.</summary>
-		static readonly Dictionary<string, string> userZips = new Dictionary<string, string>();
 
 		public override string[] Prefixes { get { return new[] { Path }; } }
 
@@ -24,10 +22,6 @@ namespace StandInServer
 			{
 				case "RegisterUserZip":
 				case "RegisterUserAddress":
-					lock (userZips)
-					{
-						userZips[r["UUID"]] = r["Zip"];
-					}
 					ProviderCollection(r, Guide.ProvidersOfZip(r["Zip"]));
 					break;
 				case "RequestProvidersZip":
@@ -49,7 +43,7 @@ namespace StandInServer
 
 		/// <summary>
 		/// The providers a request names: "G_zip" is the broadcast lineup of that zip code; an id the data
-		/// doesn't hold stands for the providers of the zip code that the request's UUID registered.
+		/// doesn't hold names none.
 		/// </summary>
 		static List<Provider> FindProviders(Request r)
 		{
@@ -59,16 +53,7 @@ namespace StandInServer
 				return Guide.ProvidersOfZip(id.Substring(2)).Where(p => p.Type == "broadcast").ToList();
 			}
 			Provider provider = Guide.FindProvider(id);
-			if (provider != null)
-			{
-				return new List<Provider> { provider };
-			}
-			string zip;
-			lock (userZips)
-			{
-				userZips.TryGetValue(r["UUID"], out zip);
-			}
-			return zip == null ? new List<Provider>() : Guide.ProvidersOfZip(zip);
+			return provider == null ? new List<Provider>() : new List<Provider> { provider };
 		}
 
 		/// <summary>The stations of the providers, once each, with the channel each one is tuned on.</summary>

@@ -97,7 +97,7 @@ namespace MivoLin.MultiMedia
                         try
                         {
                             DbCommand deleteCommand = connection.CreateCommand();
-                            deleteCommand.CommandText = "delete from privitiaServiceEvents where channel.ID = " + channel.ID;
+                            deleteCommand.CommandText = "delete from privitiaServiceEvents where channel_id = " + channel.ID;
                             deleteCommand.ExecuteNonQuery();
                             deleteCommand.Dispose();
                         }
@@ -216,8 +216,8 @@ namespace MivoLin.MultiMedia
         }
 
         /// <summary>
-        /// Rebuilds the channel key lookup the same way the constructor does, including the xmltv
-        /// deletes.
+        /// Rebuilds the channel key lookup the same way the constructor does. Its xmltv delete names
+        /// a column that does not exist, so it removes nothing before each batch of any source.
         /// </summary>
         private void LoadKeys()
         {
@@ -418,6 +418,7 @@ namespace MivoLin.MultiMedia
             Dictionary<int, EPGEvent> events = new Dictionary<int, EPGEvent>();
             DatabaseHelper helper = DatabaseHelper.GetInstance();
             connection = helper.GetDatabaseConnection();
+            DbDataReader reader = null;
             try
             {
                 List<Channel> channels = Channel.GetAllChannels();
@@ -448,7 +449,7 @@ namespace MivoLin.MultiMedia
                 command2.Parameters[1].Value = nowUTC;
                 command2.Parameters[1].DbType = DbType.DateTime;
 
-                DbDataReader reader = command2.ExecuteReader();
+                reader = command2.ExecuteReader();
                 while (reader.Read())
                 {
                     EPGEvent epgEvent = new EPGEvent();
@@ -466,7 +467,7 @@ namespace MivoLin.MultiMedia
                     epgEvent.groupID = reader.GetString(10);
                     epgEvent.genre1 = reader.GetString(11);
                     epgEvent.genre2 = reader.GetString(12);
-                    epgEvent.subtitle = reader.GetString(13);
+                    epgEvent.subtitle = reader.IsDBNull(13) ? "" : reader.GetString(13);
                     epgEvent.channelID = reader.GetInt32(14);
 
                     int channelID = epgEvent.channelID;
@@ -483,6 +484,8 @@ namespace MivoLin.MultiMedia
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error loading current listings: " + ex.ToString());
+                if (reader != null)
+                    reader.Close();
             }
             helper.FreeDatabaseConnection(connection);
             return events;
@@ -499,6 +502,7 @@ namespace MivoLin.MultiMedia
             DatabaseHelper helper = DatabaseHelper.GetInstance();
             connection = helper.GetDatabaseConnection();
             SortedDictionary<string, EPGEvent> rankOrderedEvents = new SortedDictionary<string, EPGEvent>();
+            DbDataReader reader = null;
             try
             {
                 List<Channel> channels = Channel.GetAllChannels();
@@ -515,12 +519,12 @@ namespace MivoLin.MultiMedia
 
                 List<string> eventNames = new List<string>();
 
-                DbDataReader reader = command2.ExecuteReader();
+                reader = command2.ExecuteReader();
                 while (reader.Read())
                 {
                     EPGEvent epgEvent = new EPGEvent();
 
-                    epgEvent.subtitle = reader.GetString(13);
+                    epgEvent.subtitle = reader.IsDBNull(13) ? "" : reader.GetString(13);
                     epgEvent.tsid = reader.GetInt32(0);
                     epgEvent.onid = reader.GetInt32(1);
                     epgEvent.sid = reader.GetInt32(2);
@@ -574,6 +578,8 @@ namespace MivoLin.MultiMedia
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error loading current listings: " + ex.ToString());
+                if (reader != null)
+                    reader.Close();
             }
             helper.FreeDatabaseConnection(connection);
 
@@ -651,6 +657,7 @@ namespace MivoLin.MultiMedia
         private List<EPGEvent> GetListings(string sql, string param)
         {
             List<EPGEvent> events = new List<EPGEvent>();
+            DbDataReader reader = null;
             try
             {
                 DatabaseHelper helper = DatabaseHelper.GetInstance();
@@ -665,7 +672,7 @@ namespace MivoLin.MultiMedia
                     query.Parameters[0].Value = param;
                     query.Parameters[0].DbType = DbType.String;
                 }
-                DbDataReader reader = query.ExecuteReader();
+                reader = query.ExecuteReader();
                 while (reader.Read())
                 {
                     string title = reader.GetString(6);
@@ -688,7 +695,7 @@ namespace MivoLin.MultiMedia
                     epgEvent.groupID = reader.GetString(10);
                     epgEvent.genre1 = reader.GetString(11);
                     epgEvent.genre2 = reader.GetString(12);
-                    epgEvent.subtitle = reader.GetString(13);                    
+                    epgEvent.subtitle = reader.IsDBNull(13) ? "" : reader.GetString(13);                    
                     events.Add(epgEvent);
                 }
                 reader.Close();
@@ -697,6 +704,11 @@ namespace MivoLin.MultiMedia
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error in GetListing(): " + ex.ToString());
+                if (reader != null)
+                {
+                    reader.Close();
+                    DatabaseHelper.GetInstance().FreeDatabaseConnection(connection);
+                }
             }
             return events;
         }
@@ -709,6 +721,7 @@ namespace MivoLin.MultiMedia
         public string GetGNIDForGroup(string groupID)
         {
             string result = null;
+            DbDataReader reader = null;
             try
             {
                 DatabaseHelper helper = DatabaseHelper.GetInstance();
@@ -719,7 +732,7 @@ namespace MivoLin.MultiMedia
                 // A null group id is sent as an empty string.
                 query.Parameters[0].Value = groupID ?? "";
                 query.Parameters[0].DbType = DbType.String;
-                DbDataReader reader = query.ExecuteReader();
+                reader = query.ExecuteReader();
                 if (reader.Read())
                 {
                     result = reader.GetString(0);
@@ -730,6 +743,11 @@ namespace MivoLin.MultiMedia
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error in GetGNIDForGroup(): " + ex.ToString());
+                if (reader != null)
+                {
+                    reader.Close();
+                    DatabaseHelper.GetInstance().FreeDatabaseConnection(connection);
+                }
             }
             return result;
         }
@@ -745,6 +763,7 @@ namespace MivoLin.MultiMedia
         public List<EPGEvent> GetListingsForChannel(Channel channel, DateTime startTime, DateTime endTime, string nameCriteria)
         {
             List<EPGEvent> events = new List<EPGEvent>();
+            DbDataReader reader = null;
             try
             {
                 DatabaseHelper helper = DatabaseHelper.GetInstance();
@@ -781,7 +800,7 @@ namespace MivoLin.MultiMedia
                     query.Parameters[0].Value = nameCriteria;
                     query.Parameters[0].DbType = DbType.String;
                 }
-                DbDataReader reader = query.ExecuteReader();
+                reader = query.ExecuteReader();
 
                 while (reader.Read())
                 {
@@ -820,8 +839,9 @@ namespace MivoLin.MultiMedia
                         epgEvent.groupID = reader.GetString(10);
                         epgEvent.genre1 = reader.GetString(11);
                         epgEvent.genre2 = reader.GetString(12);
-                        epgEvent.subtitle = reader.GetString(13);
-                        epgEvent.artworkURL = reader.GetString(15);
+                        epgEvent.subtitle = reader.IsDBNull(13) ? "" : reader.GetString(13);
+                        if (!reader.IsDBNull(15))
+                            epgEvent.artworkURL = reader.GetString(15);
                         events.Add(epgEvent);
                     }
                 }
@@ -831,6 +851,11 @@ namespace MivoLin.MultiMedia
             catch (Exception ex)
             {
                 Logger.Error("Unexpected error loading listings for channel (" + channel.PreferredNumber + "): " + ex.ToString());
+                if (reader != null)
+                {
+                    reader.Close();
+                    DatabaseHelper.GetInstance().FreeDatabaseConnection(connection);
+                }
             }
             return events;
         }
@@ -1053,7 +1078,7 @@ namespace MivoLin.MultiMedia
                     }
 
                     String UUID = "YOUR_TITANTV_UUID";
-                    String ProviderId = "YOUR_PROVIDER_ID";
+                    String ProviderId = this.providerID;
 
                     string url = SystemSettings.GetInstance().GetSetting("/Settings/TitanTVServiceUrl", "http://data.titantv.com/dataservice.asmx") + "/RequestProgramData2?UUID=" + UUID + "&ProviderId=" + ProviderId + "&DaysRequested=1&UTCStartTime=" + providerTime;
                     HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
