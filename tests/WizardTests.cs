@@ -121,6 +121,92 @@ namespace MivoLin.Tests
 		}
 
 		[Fact]
+		public void ChannelsOfOneNumberFromTwoStationsBothStayInTheSuite()
+		{
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"ATSC\" channel=\"30\" tsid=\"61\"><Service sid=\"1\" name=\"WONE-DT\" type=\"1\" major=\"40\" minor=\"1\"/></Mux>"
+				+ "<Mux source=\"ATSC\" channel=\"31\" tsid=\"62\"><Service sid=\"1\" name=\"WTWO-DT\" type=\"1\" major=\"40\" minor=\"1\"/></Mux></Air>");
+			Board board = NewBoard("Two Stations", "ATSC");
+			WizardForm form = Open(board, "Digital ATSC");
+			Find<NumericUpDown>(form, "numericUpDownStartCh").Value = 30;
+			Find<NumericUpDown>(form, "numericUpDownStopCh").Value = 31;
+			form.ClickNext();
+			Button next = Find<Button>(form, "buttonNext");
+			Pump(() => next.Enabled && Find<Label>(Page(form), "labelStatus").Text == "Scan Complete");
+			form.ClickNext();
+			form.Close();
+
+			List<int> saved = Channel.GetAllChannels().Where(c => c.HasMapping(board)).Select(c => c.ID).ToList();
+			Assert.Equal(2, saved.Count);
+			Assert.Equal(new[] { "WONE-DT", "WTWO-DT" }, ChannelSuite.GetSuiteDigitalTV().Channels.Where(c => saved.Contains(c.ID)).Select(c => c.PreferredName).OrderBy(n => n));
+		}
+
+		[Fact]
+		public void DvbsFirstPageReopensInTheSavedModeAndTheManualScanRunsAgainAfterStop()
+		{
+			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"DVB-S\" satellite=\"Optus D1\" frequency=\"12436000\" polarization=\"H\" symbolRate=\"22500\" tsid=\"2\" onid=\"4096\">"
+				+ "<Service sid=\"1001\" name=\"Sat Sport\" type=\"1\"/></Mux></Air>");
+			Board board = NewBoard("Manual S", "DVB-S");
+			WizardForm form = new WizardForm(board, true);
+			form.Show();
+			// DiSEqC 1.x with four satellites, then None, then the page opened again and left as it shows.
+			foreach (string mode in new[] { "radioButtonDiseqc1x", "radioButtonDiseqcNone", null })
+			{
+				board = Board.GetAllBoards().Single(b => b.BoardID == board.BoardID);
+				DVBSScanPage1 first = new DVBSScanPage1(board);
+				form.SetPage(first);
+				Pump(() => false, 1);
+				if (mode != null)
+					Find<RadioButton>(first, mode).Checked = true;
+				if (mode == "radioButtonDiseqc1x")
+					for (int i = 0; i < 3; i++)
+						Find<ComboBox>(first, "comboBoxSat" + "BCD"[i]).SelectedIndex = i + 2;
+				Find<ComboBox>(first, "comboBoxTypeOfScan").SelectedIndex = 1;
+				form.ClickNext();
+			}
+			BoardSourceDVBS source = (BoardSourceDVBS)Board.GetAllBoards().Single(b => b.BoardID == board.BoardID).Sources[0];
+			Assert.Equal(new[] { true, false, false, false }, source.LNBs.Select(l => l.Enabled));
+
+			// The user stops the manual scan of an empty transponder and scans the next one.
+			DVBSManualScanPage manual = (DVBSManualScanPage)Page(form);
+			Button start = Find<Button>(manual, "buttonStartScan");
+			Button stop = Find<Button>(form, "buttonStop");
+			start.PerformClick();
+			Pump(() => stop.Visible);
+			stop.PerformClick();
+			Assert.True(start.Enabled);
+			Find<ComboBox>(manual, "comboBoxFrequency").SelectedIndex = 1;
+			start.PerformClick();
+			Pump(() => start.Enabled);
+			Assert.Equal(new[] { "Sat Sport" }, Find<ListView>(manual, "listViewChannels").Items.Cast<ListViewItem>().Select(i => ((Channel)i.Tag).PreferredName));
+			form.Close();
+		}
+
+		[Fact]
+		public void NextOnAZipWithoutProvidersEndsTheWizard()
+		{
+			SystemSettings settings = SystemSettings.GetInstance();
+			settings.SetSetting("/Settings/IEIT", "true");
+			try
+			{
+				using (new GuideServer())
+				{
+					WizardForm form = Open(NewBoard("No Provider DCR", "DCR"), "Digital Cable (CableCard)");
+					Find<TextBox>(form, "textBoxZipCode").Text = "99999";
+					form.ClickNext();
+					Pump(() => false, 1);
+					Assert.IsType<AnalogSTBPageProviders>(Page(form));
+					form.ClickNext();
+					Assert.IsType<CompletedDevicePage>(Page(form));
+					form.Close();
+				}
+			}
+			finally
+			{
+				settings.SetSetting("/Settings/IEIT", "false");
+			}
+		}
+
+		[Fact]
 		public void InternetAssistedAtscScanGivesTheChannelsTheGuideSourceOfTheZipsAntennaLineup()
 		{
 			File.WriteAllText(Path.Combine(TestInstall.DataDirectory, "air.xml"), "<Air><Mux source=\"ATSC\" channel=\"7\" tsid=\"2010\"><Service sid=\"1\" name=\"WAAA-DT\" type=\"1\" major=\"7\" minor=\"1\"/></Mux></Air>");

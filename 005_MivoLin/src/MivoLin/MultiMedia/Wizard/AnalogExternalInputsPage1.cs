@@ -183,8 +183,8 @@ namespace MivoLin.MultiMedia.Wizard
       {
         int format = -1;
         // The indices must follow the item order set in InitializeComponent: 0 PAL, 1 NTSC, 2
-        // SECAM, 3 PAL_60, 4 NTSC_433, 5 NTSC_Japan. Any other nonzero standard, PAL_M and PAL_N
-        // included, lands on index 0.
+        // SECAM, 3 PAL_60, 4 NTSC_433, 5 NTSC_Japan, 6 PAL_M, 7 PAL_N. Any other nonzero standard
+        // lands on index 0.
         switch (defaultFormat)
         {
           case (int)AnalogVideoStandard.NTSC_M:
@@ -198,6 +198,12 @@ namespace MivoLin.MultiMedia.Wizard
             break;
           case (int)AnalogVideoStandard.PAL_60:
             format = 3;    // PAL_60
+            break;
+          case (int)AnalogVideoStandard.PAL_M:
+            format = 6;    // PAL_M
+            break;
+          case (int)AnalogVideoStandard.PAL_N:
+            format = 7;    // PAL_N
             break;
           case (int)AnalogVideoStandard.SECAM_B:
           case (int)AnalogVideoStandard.SECAM_D:
@@ -277,9 +283,10 @@ namespace MivoLin.MultiMedia.Wizard
 			List<MivoLin.Core.Channel> allChannels = MivoLin.Core.Channel.GetAllChannels();
       foreach(MivoLin.Core.Channel channel in allChannels)
 			{
-        // Only numbers 0 to 2 are checked for a clash; any hit moves every new input to the end of
-        // the list.
-        if ((channel.PreferredNumber == scratch1) || (channel.PreferredNumber == scratch2) || (channel.PreferredNumber == scratch3))
+        // The default numbers of the inputs (those of the A/V cable set only when it is installed)
+        // are checked for a clash; any hit moves every new input to the end of the list.
+        if ((channel.PreferredNumber == scratch1) || (channel.PreferredNumber == scratch2) || (channel.PreferredNumber == scratch3) ||
+          (checkBoxExtraInputs.Checked && ((channel.PreferredNumber == scratch4) || (channel.PreferredNumber == scratch5))))
         {
           hasChannels = true;
         }

@@ -103,7 +103,7 @@ namespace MivoLin.MultiMedia.Wizard
 				return "HD PVR 2 STB Setup";
 			}
 
-			return "HD-PVR2 STB Setup";
+			return "HD-PVR STB Setup";
 		}
 
 		private void AnalogSTBPage1_Load(object sender, EventArgs e)

@@ -168,7 +168,7 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         public override void NextPage()
         {
-            if (okToProceed)
+            if (okToProceed && comboBoxProviders.SelectedItem != null)
             {
 
                 if (comboBoxProviders.SelectedItem is ProviderItem)

@@ -99,7 +99,7 @@ namespace MivoLin.MultiMedia.Wizard
             string translatedName = langServices.GetTranslation(countryName);
 
             reverseTranslationCountry[translatedName] = countryName;
-            countryCodes[countryName] = int.Parse(node.Attributes.GetNamedItem("code").InnerText);
+            countryCodes[translatedName] = int.Parse(node.Attributes.GetNamedItem("code").InnerText);
 
           }
         }

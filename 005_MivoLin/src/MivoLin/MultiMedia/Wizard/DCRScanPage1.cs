@@ -372,8 +372,8 @@ namespace MivoLin.MultiMedia.Wizard
         allChannels.AddRange(newChannels);
         string channelsFoundStatus = allChannels.Count.ToString() + " " + LanguageServices.GetInstance().GetTranslation("channels found");
 
-        if (allChannels.Count == 0)
-          channelsFoundStatus = "1 channel found";
+        if (allChannels.Count == 1)
+          channelsFoundStatus = LanguageServices.GetInstance().GetTranslation("1 channel found");
 
         ((WizardForm)(Parent.Parent)).SetLowerStatus(channelsFoundStatus);
         // while still scanning, assume no LCNs (since LCNs may come in out of order)

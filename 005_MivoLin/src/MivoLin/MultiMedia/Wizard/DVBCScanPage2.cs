@@ -247,7 +247,7 @@ namespace MivoLin.MultiMedia.Wizard
 				string text = allChannels.Count.ToString() + " " + LanguageServices.GetInstance().GetTranslation("channels found");
 				if (allChannels.Count == 1)
 				{
-					text = "1 channel found";
+					text = LanguageServices.GetInstance().GetTranslation("1 channel found");
 				}
 				((WizardForm)this.Parent.Parent).SetLowerStatus(text);
 				

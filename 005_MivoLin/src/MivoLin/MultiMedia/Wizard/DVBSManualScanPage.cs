@@ -157,6 +157,9 @@ namespace MivoLin.MultiMedia.Wizard
                 // Next is enabled so the channels found before stopping can still be kept.
                 timer1.Stop();
                 ((WizardForm)Parent.Parent).EnableNextButton();
+                buttonStartScan.Enabled = true;
+                scanStarted = false;
+                scanner = null;
             }
         }
 
@@ -256,9 +259,9 @@ namespace MivoLin.MultiMedia.Wizard
                 allChannels.AddRange(newChannels);
 
                 //Update the lower status line
-                string str = allChannels.Count.ToString() + " channels found";
+                string str = allChannels.Count.ToString() + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 // Singular wording for exactly one channel.
-                if (allChannels.Count == 1) str = "1 channel found";
+                if (allChannels.Count == 1) str = LanguageServices.GetInstance().GetTranslation("1 channel found");
 
                 ((WizardForm)Parent.Parent).SetLowerStatus(str);
 

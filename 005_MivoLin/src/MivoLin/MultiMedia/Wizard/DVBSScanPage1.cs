@@ -286,13 +286,15 @@ namespace MivoLin.MultiMedia.Wizard
         textBoxLofs[i, 2].Text = lnbs[i].HighOsc.ToString();
       }
 
-      // The mode is inferred from the count. A count of 0, 1 or 3 keeps the designer default,
-      // None.
-      if (lnbs.Count == 2)
+      // The mode is inferred from the last enabled LNB, since NextPage keeps the LNBs of a larger
+      // earlier mode stored but disabled. B gives 22KHz, C or D DiSEqC 1.x, else the designer
+      // default, None.
+      int lnbsUsed = lnbs.FindLastIndex(l => l.Enabled) + 1;
+      if (lnbsUsed == 2)
       {
         radioButtonDiseqc22KHz.Checked = true;
       }
-      else if (lnbs.Count == 4)
+      else if (lnbsUsed > 2)
       {
         radioButtonDiseqc1x.Checked = true;
       }

@@ -259,7 +259,7 @@ namespace MivoLin.MultiMedia.Wizard
                 // Singular wording when exactly one channel is known.
                 if (allChannels.Count == 1)
                 {
-                    extra = "1 channel found";
+                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;

@@ -88,7 +88,7 @@ namespace MivoLin.MultiMedia.Wizard
               terrestrialDoc.LoadXml(terrestrialDat);
             }
             Core.SystemSettings.GetInstance().GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTCountry", "All Countries");
-            Core.SystemSettings.GetInstance().GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTRegion", "All Regions");
+            string defaultRegion = languageServices.GetTranslation(Core.SystemSettings.GetInstance().GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBTRegion", "All Regions"));
             XmlNodeList countryNodes = terrestrialDoc.SelectNodes("/terrestrial/country");
             foreach (XmlNode countryNode in countryNodes)
             {
@@ -128,6 +128,9 @@ namespace MivoLin.MultiMedia.Wizard
                 {
                     comboBoxCountry.SelectedIndex = comboBoxCountry.FindString(languageServices.GetTranslation("All Countries"));
                 }
+                // The saved region replaces the first one where the chosen country has it.
+                if (comboBoxRegion.Items.Contains(defaultRegion))
+                    comboBoxRegion.SelectedItem = defaultRegion;
                 // This only turns the option on and never clears a choice already made.
                 if (NativeMMS.UtilityHelper.WinTVCIIsPresent())
                 {

@@ -438,7 +438,7 @@ namespace MivoLin.MultiMedia.Wizard
                 string extra = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 if (allChannels.Count == 1)
                 {
-                    extra = "1 channel found";
+                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;

@@ -178,7 +178,7 @@ namespace MivoLin.MultiMedia.Wizard
             path = path.Substring(0, path.LastIndexOf(Path.DirectorySeparatorChar));
             path += "\\tvserver";
 
-            if (File.Exists(path + "\\GenUSB.ini"))
+            if (File.Exists(path + "\\GenUSB.ini") || File.Exists(path + "\\GenPCI.ini"))
             {
                 IniReader reader = new IniReader(path + "\\GenUSB.ini");
                 if (reader.GetSectionNames().Contains(at.FriendlyName))

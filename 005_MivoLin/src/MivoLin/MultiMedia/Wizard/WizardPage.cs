@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -97,20 +98,22 @@ namespace MivoLin.MultiMedia.Wizard
     protected MivoLin.Core.ChannelSuite SortSuite(MivoLin.Core.ChannelSuite suite)
     {
       //first sort them by logical lcn
-      SortedDictionary<int, MivoLin.Core.Channel> tmp = new SortedDictionary<int, MivoLin.Core.Channel>();
+      SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>> tmp = new SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>>();
       foreach (MivoLin.Core.Channel c in suite.Channels)
       {
-        // The key is major * 100 + minor, so 7.1 becomes 701 and 12.3 becomes 1203. Equal keys,
-        // such as two channels with the same numbers or 7.100 and 8.0 (both 800), keep only the
-        // channel added last; the others drop out of the suite.
-        tmp[c.PreferredNumber * 100 + c.PreferredMinor] = c;
+        // The key is the major then the minor number, so 7.100 sorts before 8.0. Channels with
+        // equal numbers share a key and keep the order they had in the suite.
+        Tuple<int, int> key = Tuple.Create(c.PreferredNumber, c.PreferredMinor);
+        if (!tmp.ContainsKey(key))
+          tmp[key] = new List<MivoLin.Core.Channel>();
+        tmp[key].Add(c);
       }
       // The suite passed in is changed in place; returning it is only for convenience.
       suite.Channels = new List<MivoLin.Core.Channel>();
       // SortedDictionary lists its keys in ascending order, which gives the channel order.
-      foreach (int key in tmp.Keys)
+      foreach (Tuple<int, int> key in tmp.Keys)
       {
-        suite.Channels.Add(tmp[key]);
+        suite.Channels.AddRange(tmp[key]);
       }
 
       return suite;
