@@ -66,6 +66,7 @@ namespace MivoLin.Tests
   </Mux>
   <Mux source='DVB-S' satellite='Optus D1' frequency='12407000' polarization='H' symbolRate='22500' tsid='2' onid='4096'>
     <Service sid='1001' name='Sat Sport' type='1'><Stream pid='1011' type='27'/></Service>
+    <Service sid='1002' name='Sat Radio' type='10'><Stream pid='1021' type='15'/></Service>
   </Mux>
   <Mux source='DVB-S' satellite='Astra 19.2E' frequency='11836000' polarization='H' symbolRate='27500' tsid='1101' onid='1'>
     <Service sid='28721' name='Astra News' type='1'><Stream pid='101' type='2'/></Service>
@@ -92,6 +93,7 @@ namespace MivoLin.Tests
   <Mux source='Analog Tuner' channel='3' frequency='61250000' quality='60'/>
   <Mux source='FM' frequency='98100000' quality='70'/>
   <Mux source='FM' frequency='101500000' quality='50'/>
+  <Mux source='FM' frequency='107900000' quality='50'/>
 </Air>";
 
 		public ScanTests()
@@ -266,10 +268,44 @@ namespace MivoLin.Tests
 
 			Assert.Contains("Scanning (6/8) 'Astra 19.2E' 11836MHz (H)", statuses);
 			Assert.DoesNotContain(statuses, s => s.Contains("Hotbird"));
-			Assert.Equal(new[] { "Astra News", "Astra Pay", "Sat Sport" }, Saved(board, false));
+			Assert.Equal(new[] { "Astra News", "Astra Pay", "Sat Radio", "Sat Sport" }, Saved(board, false));
 			BoardSourceDVBS source = (BoardSourceDVBS)MivoLin.Core.Board.GetAllBoards().Find(b => b.SerialNo == 5003).Sources[0];
 			Assert.Equal(new[] { true, true, false, false }, source.LNBs.Select(l => l.Enabled));
 			Assert.Equal(source.LNBs[1].lnbID, Channel.GetAllChannels().Find(c => c.PreferredName == "Astra News").LNBID);
+		}
+
+		[Fact]
+		public void DvbsScanTunesTheMatchedLnbAndPassesLnbsWithoutTransponders()
+		{
+			Board board = Board(5003);
+			Board noLnbs = MivoLin.Core.Board.GetAllBoards().Find(b => b.SerialNo == 5003);
+			((BoardSourceDVBS)noLnbs.Sources[0]).LNBs.Clear();
+			ScanDVBS none = new ScanDVBS(noLnbs);
+			Assert.False(none.Start());
+			Assert.Equal("No satellites to scan", none.GetStatus1());
+
+			// Unknown, without transponders, unknown, then Astra.
+			BoardSourceDVBS source = (BoardSourceDVBS)board.Sources[0];
+			string[] satellites = { "Nowhere", "Empty", "Elsewhere", "Astra 19.2E" };
+			for (int i = 0; i < 4; i++)
+			{
+				source.LNBs[i].SatelliteName = satellites[i];
+				source.LNBs[i].Enabled = true;
+			}
+			source.SaveLNBs();
+			string xml = "<satellites><sat name='Empty'/><sat name='Astra 19.2E'><transponder frequency='11836000' symbol_rate='27500000' polarization='H' fec_inner='3/4'/></sat></satellites>";
+			List<Channel> found = RunScanner(new ScanDVBS(board, xml), board);
+			Assert.Equal(new[] { "Astra News", "Astra Pay" }, found.Select(c => c.PreferredName));
+			Assert.Equal(source.LNBs[3].lnbID, found[0].LNBID);
+
+			// One transponder, tuned through its satellite's LNB.
+			ScanDVBS single = new ScanDVBS(board, xml);
+			single.Start();
+			single.StartTransponderScan("Astra 19.2E", 11836000, 27500, 1);
+			found = single.CheckForChannels();
+			single.Stop();
+			Assert.Equal(new[] { "Astra News", "Astra Pay" }, found.Select(c => c.PreferredName));
+			Assert.Equal(source.LNBs[3].lnbID, found[0].LNBID);
 		}
 
 		[Fact]
@@ -340,6 +376,8 @@ namespace MivoLin.Tests
 		public void DvbcScanOfTheRegionFindsTheCableServices()
 		{
 			Board board = Board(5001);
+			// The muxes carry their network information table: no mux waits for LCNs.
+			SystemSettings.GetInstance().SetSetting("/Settings/ScanWaitLCN", "60000");
 			List<string> statuses = new List<string>();
 			List<Channel> found = RunScanner(new ScanDVBC(board), board, statuses);
 			Assert.Contains("Scanning (3/18) 346.000 MHz", statuses);
@@ -358,8 +396,9 @@ namespace MivoLin.Tests
 			List<string> statuses = new List<string>();
 			List<Channel> found = RunScanner(new ScanFM(board, "United States", 1, 0, 0), board, statuses);
 			Assert.Contains("Scanning 98.10 MHz", statuses);
-			Assert.Equal(new[] { 98100000, 101500000 }, found.Select(c => c.Frequency));
-			Assert.Equal(new[] { "FM 101.50 MHz 10150", "FM 98.10 MHz 9810" }, Saved(board));
+			// 107.9 MHz is the band's last step.
+			Assert.Equal(new[] { 98100000, 101500000, 107900000 }, found.Select(c => c.Frequency));
+			Assert.Equal(new[] { "FM 101.50 MHz 10150", "FM 107.90 MHz 10790", "FM 98.10 MHz 9810" }, Saved(board));
 			Assert.Equal(0, HiddenServices());
 		}
 

@@ -39,7 +39,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     {
       if (e.Data != null)
       {
-        lines.Enqueue(e.Data);
+        lock (lines) lines.Enqueue(e.Data);
         status1 = e.Data;
       }
     }
@@ -58,7 +58,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
       {
         status1 = e.Data;
       }
-      lines.Enqueue(e.Data);
+      lock (lines) lines.Enqueue(e.Data);
     }
 
     public override bool Start()
@@ -203,8 +203,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
         if (!process.HasExited)
         {
           // CloseMainWindow does not end a process that has no window, and this one runs with
-          // CreateNoWindow, so the tool may keep running after the reference is cleared.
-          process.CloseMainWindow();
+          // CreateNoWindow, so the tool is killed then.
+          if (!process.CloseMainWindow())
+          {
+            process.Kill();
+          }
+          process.Dispose();
           process = null;
         }
       }
@@ -235,7 +239,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
           // to each PROGRAM line that follows it.
           while (lines.Count > 0)
           {
-            string line = lines.Dequeue();
+            string line;
+            lock (lines) line = lines.Dequeue();
 
             if (line.StartsWith("SCANNING"))
             {

@@ -185,7 +185,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
             tsid = int.Parse(doc.SelectSingleNode("/DVBC/ServiceInformation/ServiceDescriptorTable/TransportStreamID").InnerText);
           }
           bool gotLCN = false;
-          foreach (XmlNode n in doc.SelectNodes("/ServiceInformation/ServiceDescriptorTable/Service"))
+          foreach (XmlNode n in doc.SelectNodes("/DVBC/ServiceInformation/ServiceDescriptorTable/Service"))
           {
             if (n.SelectSingleNode("LCN") != null)
             {
@@ -202,13 +202,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
             if (lcnWaitUntil == DateTime.MinValue)
             {
               Logger.Debug("lcnWaitUntil == DateTime.MinValue");
-              if ( doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable") == null)
+              if ( doc.SelectSingleNode("/DVBC/ServiceInformation/NetworkInformationTable") == null)
               {
                 Logger.Debug("Got service info, but waiting a bit longer for LCN data... (1)");
                 lcnWaitUntil = DateTime.Now.AddMilliseconds(extraWaitLCN);
                 return channels;
               }
-              if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
+              if (doc.SelectSingleNode("/DVBC/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
               {
                 Logger.Debug("Got service info, but waiting a bit longer for LCN data for this tsid...");
                 lcnWaitUntil = DateTime.Now.AddMilliseconds(extraWaitLCN);
@@ -220,12 +220,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
             // wait expires, services are emitted without LCNs.
             if (lcnWaitUntil > DateTime.Now)
             {
-              if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable") == null)
+              if (doc.SelectSingleNode("/DVBC/ServiceInformation/NetworkInformationTable") == null)
               {
                 Logger.Debug("Got service info, but waiting a bit longer for LCN data... (2)");
                 return channels;
               }
-              if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
+              if (doc.SelectSingleNode("/DVBC/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
               {
                 Logger.Debug("Got service info, but waiting a bit longer for LCN data for this tsid...");
                 return channels;
@@ -316,9 +316,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 ch.TSID = tsid;
                 ch.ONID = originalNetworkID;
                 ch.Encrypted = false;
-                // Throws when the Encrypted element is absent; the outer catch then drops the rest
-                // of this mux's services.
-                if (n.SelectSingleNode("Encrypted").InnerText == "1")
+                if (n.SelectSingleNode("Encrypted") != null && n.SelectSingleNode("Encrypted").InnerText == "1")
                 {
                   ch.Encrypted = true;
                 }

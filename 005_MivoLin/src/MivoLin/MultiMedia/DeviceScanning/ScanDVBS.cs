@@ -135,7 +135,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
             this.symbolRate = symbolRate;
             this.polarization = polarization;
 
-            // lnbIndex is reset to 0 here; it is not set to the position of the matched LNB.
+            // lnbIndex becomes the position of the matched LNB, which the fake service and the
+            // channels take their LNB from.
             lnbIndex = 0;
 
 
@@ -145,6 +146,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 if (l2.SatelliteName == satelliteName)
                 {
                     lnb = l2;
+                    lnbIndex = lnbs.IndexOf(l2);
                     break;
                 }
             }
@@ -329,7 +331,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
             lnbIndex = 0;
 
-            Core.BoardSourceDVBS.LNB lnb = lnbs[lnbIndex];
+            // An empty list gives a disabled LNB, so the scan reports nothing to scan.
+            Core.BoardSourceDVBS.LNB lnb = lnbs.Count > 0 ? lnbs[lnbIndex] : new Core.BoardSourceDVBS.LNB();
             // Advance to the first enabled LNB. If none is enabled, lnbIndex ends at lnbs.Count.
             if (!lnb.Enabled)
             {
@@ -357,7 +360,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
             XmlNode satNode = satelliteDoc.SelectSingleNode("/satellites/sat[@name=\"" + lnb.SatelliteName + "\"]");
             // A satellite with epg="0" gives its channels the EPG source "none". Anything else
             // leaves it as "default".
-            if (satNode.Attributes.GetNamedItem("epg") != null &&
+            if (satNode != null && satNode.Attributes.GetNamedItem("epg") != null &&
                 satNode.Attributes.GetNamedItem("epg").InnerText == "0")
             {
                 epgSource = "none";
@@ -641,11 +644,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 runningStatus == 0)   //unknown
                             {
 
-                                // This is the accepted set of service types. Type 10 has a
-                                // description below but is not accepted here. Type 133 is accepted
+                                // This is the accepted set of service types. Type 133 is accepted
                                 // but gets the default "MPEG2 SD" description.
                                 if (serviceType == 1 || //mpeg video
                                     serviceType == 2 || //digital radio
+                                    serviceType == 10 || //aac digital radio
                                     serviceType == 17 || //mpeg hd video
                                     serviceType == 22 || //h264 video
                                     serviceType == 25 || //h264 hd video
@@ -655,11 +658,15 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 {
                                     Channel newChannel = new Channel();
 
-                                    string serviceName = serviceNode.SelectSingleNode("ServiceName").InnerText;
+                                    string serviceName = "";
+                                    if (serviceNode.SelectSingleNode("ServiceName") != null)
+                                    {
+                                        serviceName = serviceNode.SelectSingleNode("ServiceName").InnerText;
+                                    }
                                     // The preferred number defaults to the service ID. A
                                     // special-case LCN replaces only the preferred number; it does
                                     // not change newChannel.LCN.
-                                    int preferredNumber = int.Parse(serviceNode.SelectSingleNode("ServiceID").InnerText);
+                                    int preferredNumber = SID;
                                     int lcn = 0;
                                     if (serviceNode.SelectSingleNode("LCN") != null)
                                     {
@@ -803,7 +810,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
 
 
-                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + int.Parse(serviceNode.SelectSingleNode("ServiceID").InnerText) + sid);
+                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + SID + sid);
                         }
 
                         // Adds one row per parsed service table, in the same tab-separated column
@@ -834,8 +841,9 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     //tune next transponder
                     transponderIndex++;
                     // This satellite's transponder list is exhausted, so move to the next LNB. Up
-                    // to three disabled LNBs in a row are skipped.
-                    if (transponderIndex >= transponderNodes.Count)
+                    // to three disabled LNBs in a row are skipped, and so is an LNB whose satellite
+                    // has no transponders.
+                    while (tuneNextTransponder && transponderIndex >= transponderNodes.Count)
                     {
                         //next lnb
                         lnbIndex++;
@@ -867,7 +875,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             epgSource = "default";
 
                             XmlNode satNode = satelliteDoc.SelectSingleNode("/satellites/sat[@name=\"" + lnb.SatelliteName + "\"]");
-                            if (satNode.Attributes.GetNamedItem("epg") != null &&
+                            if (satNode != null && satNode.Attributes.GetNamedItem("epg") != null &&
                                 satNode.Attributes.GetNamedItem("epg").InnerText == "0")
                             {
                                 epgSource = "none";

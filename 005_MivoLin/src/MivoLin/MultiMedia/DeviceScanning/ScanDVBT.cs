@@ -600,9 +600,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
                             else
                             {
-                                // For virtual-channel entries a ServiceID node may be absent, so
-                                // this throws and the rest of the mux goes to the catch below.
-                                int skippedSid = int.Parse(node.SelectSingleNode("ServiceID").InnerText);
+                                // For virtual-channel entries the SID is their ProgramNumber.
+                                int skippedSid = sid;
                                 string name = "";
                                 if (node.SelectSingleNode("ServiceName") != null)
                                 {

@@ -188,7 +188,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
             channels.Add(ch);
           }
         }
-        else
+        // A run ends at a frequency without signal, or at the last step of the band.
+        if (presentCount < 1 || currentPhysicalChannel + frequencyStepSize > maxPhysicalChannel)
         {
           if (doSmartScan)
           {
@@ -214,8 +215,6 @@ namespace MivoLin.MultiMedia.DeviceScanning
               }
             }
           }
-          // A run is flushed only when a frequency without signal ends it, so a run still open at
-          // the top of the band is never emitted.
           runLength = 0;
         }
         currentPhysicalChannel += frequencyStepSize;
