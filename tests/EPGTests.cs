@@ -512,6 +512,7 @@ namespace MivoLin.Tests
 		{
 			Channel guide = NewChannel("GN:20102");
 			Channel viaway = ViawayChannels()[0];
+			Channel sameStation = NewChannel(viaway.EpgSource);
 			EPGEvent stale = Event(viaway, 1, tomorrow.AddHours(2), 30, "Stale");
 			stale.tsid = int.Parse(viaway.EpgSource.Substring(3));
 			EPGManager.GetInstance().AddNewEpgEvents(new[] { stale });
@@ -523,8 +524,10 @@ namespace MivoLin.Tests
 			List<EPGEvent> events = EPGManager.GetInstance().GetListingsForChannel(viaway);
 			Assert.DoesNotContain(events, e => e.name == "Stale");
 			Assert.Contains(events, e => e.name == "City Morning News");
+			Assert.Equal(events.Count, EPGManager.GetInstance().GetListingsForChannel(sameStation).Count);
 			guide.Delete();
 			viaway.Delete();
+			sameStation.Delete();
 		}
 
 		[Fact]

@@ -316,7 +316,7 @@ namespace MivoLin.MultiMedia
         /// <summary>
         /// Drops the "already stored" cache entries of deleted events, so that they are stored again.
         /// </summary>
-        private void ForgetStoredEvents(int tsid, int sid)
+        internal void ForgetStoredEvents(int tsid, int sid)
         {
             if (tsidLists.ContainsKey(tsid))
             {

@@ -556,7 +556,14 @@ namespace MivoLin.MultiMedia
       {
         EPGManager.GetInstance().DeleteEventsForChannel(c);
         Logger.Debug("saving " + listings[channelID].Count + " listings for channel: " + c.PreferredNumber + " - " + c.PreferredName);
-        EPGManager.GetInstance().AddNewEpgEvents(listings[channelID].ToArray());
+        // Every channel of the station gets the station's listings.
+        foreach (Channel channel in this.needingListings[channelID])
+        {
+          foreach (MivoLin.Core.EPGEvent ev in listings[channelID])
+            ev.channelID = channel.ID;
+          EPGManager.GetInstance().ForgetStoredEvents(int.Parse(channelID), 0);
+          EPGManager.GetInstance().AddNewEpgEvents(listings[channelID].ToArray());
+        }
         this.totalListings += listings[channelID].Count;
       }
     }
