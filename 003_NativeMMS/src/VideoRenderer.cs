@@ -49,13 +49,13 @@ namespace NativeMMS
 
 				for (uint cy = dwSize32 >> 2 ; cy > 0 ; --cy)
 				{
-					byte pix = *(p32Img++);
+					byte blue = *(p32Img++);
 					byte green = *(p32Img++);
 					byte red = *(p32Img++);
 					p32Img ++;
 					*(lpTmpPq--) = red;
 					*(lpTmpPq--) = green;
-					*(lpTmpPq--) = pix;
+					*(lpTmpPq--) = blue;
 				}
 
 				return true;
