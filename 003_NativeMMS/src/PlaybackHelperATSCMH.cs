@@ -18,8 +18,8 @@ namespace NativeMMS
 			uint dwWp;
 			uint dwRp;
 
-			dwRp = (uint) (m_pShared->dwRp);
-			dwWp = (uint) (m_pShared->dwWp);
+			dwRp = m_pShared->dwRp;
+			dwWp = m_pShared->dwWp;
 
 			if (dwWp == dwRp)
 			{
