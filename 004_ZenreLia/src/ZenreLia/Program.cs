@@ -66,14 +66,14 @@ namespace ZenreLia
                 var channelId = int.Parse(args[2], NumberStyles.Integer, CultureInfo.InvariantCulture);
                 var streamId = args[3];
                 var manager = new ServerManager();
-                var channel = manager.GetChannelStream(channelId, streamId, boardId);
-                if (string.IsNullOrWhiteSpace(channel))
+                var streamFile = manager.GetChannelStream(channelId, streamId, boardId);
+                if (string.IsNullOrWhiteSpace(streamFile))
                 {
                     Console.Out.WriteLine("error opening live stream");
                 }
                 else
                 {
-                    Console.Out.WriteLine(channel);
+                    Console.Out.WriteLine(streamFile);
                     // Blocks until 'q' arrives on stdin, keeping the process and its
                     // lease-renewing timer alive; the end of stdin (-1) stops the stream too.
                     int key;
