@@ -102,10 +102,10 @@ namespace ZenreLia
                 int? boardId = int.Parse(args[1], NumberStyles.Integer, CultureInfo.InvariantCulture);
                 boardId = boardId == -1 ? null : boardId;
                 var manager = new ServerManager();
-                var lineups = manager.GetChannels(boardId);
+                var channels = manager.GetChannels(boardId);
                 // Result is XML on stdout with no trailing newline; the caller reads it as the
                 // whole output.
-                Console.Out.Write(IpcSerializers.SerializeXml(lineups, lineups.GetType()));
+                Console.Out.Write(IpcSerializers.SerializeXml(channels, channels.GetType()));
             }
             catch (Exception e)
             {
@@ -121,8 +121,8 @@ namespace ZenreLia
                 // list.
                 var boardId = int.Parse(args[1], NumberStyles.Integer, CultureInfo.InvariantCulture);
                 var manager = new ServerManager();
-                var lineups = manager.GetTunerInfos(boardId);
-                Console.Out.Write(IpcSerializers.SerializeXml(lineups, lineups.GetType()));
+                var tunerInfos = manager.GetTunerInfos(boardId);
+                Console.Out.Write(IpcSerializers.SerializeXml(tunerInfos, tunerInfos.GetType()));
             }
             catch (Exception e)
             {
@@ -135,8 +135,8 @@ namespace ZenreLia
             try
             {
                 var manager = new ServerManager();
-                var lineups = manager.GetBoards();
-                Console.Out.Write(IpcSerializers.SerializeXml(lineups, lineups.GetType()));
+                var boards = manager.GetBoards();
+                Console.Out.Write(IpcSerializers.SerializeXml(boards, boards.GetType()));
             }
             catch (Exception e)
             {
