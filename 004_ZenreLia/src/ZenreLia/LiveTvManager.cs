@@ -118,13 +118,13 @@ namespace ZenreLia
             // stream.
             lock (LiveTVStreams)
             {
-                var assetInfo = LiveTVStreams.Find(x => x.StreamId == streamId);
-                if (assetInfo == null)
+                var stream = LiveTVStreams.Find(x => x.StreamId == streamId);
+                if (stream == null)
                 {
-                    assetInfo = new LiveStream(streamId);
-                    LiveTVStreams.Add(assetInfo);
+                    stream = new LiveStream(streamId);
+                    LiveTVStreams.Add(stream);
                 }
-                return assetInfo;
+                return stream;
             }
         }
 
