@@ -88,16 +88,14 @@ namespace ZenreLia
                     LiveTVStreams.Remove(stream);
                 }
             }
-            var res = stream.StopLiveTV();
-            return res;
+            return stream.StopLiveTV();
         }
 
         public string GetSettings(string name)
         {
             var settings = SystemSettings.GetInstance();
             // A missing setting returns the empty default.
-            var set = settings.GetSetting("/Settings/" + name, "");
-            return set;
+            return settings.GetSetting("/Settings/" + name, "");
         }
 
         public string SetSettings(string name, string newValue)
