@@ -667,7 +667,7 @@ namespace MivoLin.Core
 					cmd.Parameters.Add(helper.GetDatabaseParameter("@channel", System.Data.DbType.Int32));
 					cmd.Parameters.Add(helper.GetDatabaseParameter("@last_used", System.Data.DbType.DateTime));
 
-					DateTime time1 = System.DateTime.Now;
+					DateTime now = System.DateTime.Now;
 					cmd.Parameters[0].Value = sourceType + " Source";
 					cmd.Parameters[0].DbType = System.Data.DbType.String;
 					cmd.Parameters[1].Value = sourceType ?? "";
@@ -682,7 +682,7 @@ namespace MivoLin.Core
 					cmd.Parameters[5].DbType = System.Data.DbType.Int32;
 					// Seconds precision is kept and milliseconds are dropped. The same truncated
 					// timestamp is written to every row inserted for this channel.
-					cmd.Parameters[6].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+					cmd.Parameters[6].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 					cmd.Parameters[6].DbType = System.Data.DbType.DateTime;
 					cmd.ExecuteNonQuery();
 
@@ -722,7 +722,7 @@ namespace MivoLin.Core
 					cmd.Parameters[2].Value = epgSource;
 					cmd.Parameters[2].DbType = System.Data.DbType.String;
 					cmd.Parameters[2].Size = epgSource.Length;
-					cmd.Parameters[3].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+					cmd.Parameters[3].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 					cmd.Parameters[3].DbType = System.Data.DbType.DateTime;
 					cmd.ExecuteNonQuery();
 
@@ -782,7 +782,7 @@ namespace MivoLin.Core
 						cmd.CommandText = "insert into privitiaServiceAnalogue (id, parent_id, broadcast_source, video_format, tuner_format, use_blaster, audio_input, last_used) values (" + nextID + ", " + serviceID + ", " + broadcastSource + ", " + videoSource + ", " + tunerFormat + ", " + blaster + ", " + audioInput + ", ?)";
 						cmd.Parameters.Add(helper.GetDatabaseParameter("@last_used", System.Data.DbType.DateTime));
 
-						cmd.Parameters[0].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+						cmd.Parameters[0].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 						cmd.Parameters[0].DbType = System.Data.DbType.DateTime;
 						cmd.ExecuteNonQuery();
 					}
@@ -804,7 +804,7 @@ namespace MivoLin.Core
 						cmd.Parameters[0].Size = provider.Length;
 						cmd.Parameters[1].Value = polarization;
 						cmd.Parameters[1].DbType = System.Data.DbType.Byte;
-						cmd.Parameters[2].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+						cmd.Parameters[2].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 						cmd.Parameters[2].DbType = System.Data.DbType.DateTime;
 						cmd.ExecuteNonQuery();
 
@@ -954,7 +954,7 @@ namespace MivoLin.Core
 							startingPreferredNumber++;
 						}
 
-						DateTime time1 = System.DateTime.Now;
+						DateTime now = System.DateTime.Now;
 						svcCmd.Parameters[0].Value = channel.sourceType + " Source";
 						svcCmd.Parameters[0].DbType = System.Data.DbType.String;
 						svcCmd.Parameters[1].Value = channel.sourceType;
@@ -969,7 +969,7 @@ namespace MivoLin.Core
 						svcCmd.Parameters[5].DbType = System.Data.DbType.Int32;
 						svcCmd.Parameters[6].Value = channel.serviceType.ToString();
 						svcCmd.Parameters[6].DbType = System.Data.DbType.String;
-						svcCmd.Parameters[7].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+						svcCmd.Parameters[7].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 						svcCmd.Parameters[7].DbType = System.Data.DbType.DateTime;
 						
 						svcCmd.ExecuteNonQuery();
@@ -1003,7 +1003,7 @@ namespace MivoLin.Core
 						// Index 5 is filled with epgSource and index 6 with the time, matching the
 						// order of the placeholders rather than the order the parameters were
 						// added.
-						chCmd.Parameters[6].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+						chCmd.Parameters[6].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 						chCmd.Parameters[6].DbType = System.Data.DbType.DateTime;
 						chCmd.ExecuteNonQuery();
 
@@ -1057,7 +1057,7 @@ namespace MivoLin.Core
 							cmd.CommandText = "insert into privitiaServiceAnalogue (id, parent_id, broadcast_source, video_format, tuner_format, use_blaster, audio_input, last_used) values (" + nextID + ", " + channel.serviceID + ", " + channel.broadcastSource + ", " + videoSource + ", " + channel.tunerFormat + ", " + blaster + ", " + channel.audioInput + ", ?)";
 							cmd.Parameters.Add(helper.GetDatabaseParameter("@last_used", System.Data.DbType.DateTime));
 
-							cmd.Parameters[0].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+							cmd.Parameters[0].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 							cmd.Parameters[0].DbType = System.Data.DbType.DateTime;
 							cmd.ExecuteNonQuery();
 						}
@@ -1075,7 +1075,7 @@ namespace MivoLin.Core
 							dvbcmd.Parameters[0].Size = channel.provider.Length;
 							dvbcmd.Parameters[1].Value = channel.polarization;
 							dvbcmd.Parameters[1].DbType = System.Data.DbType.Byte;
-							dvbcmd.Parameters[2].Value = new DateTime(time1.Year, time1.Month, time1.Day, time1.Hour, time1.Minute, time1.Second);
+							dvbcmd.Parameters[2].Value = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 							dvbcmd.Parameters[2].DbType = System.Data.DbType.DateTime;
 							dvbcmd.ExecuteNonQuery();
 
