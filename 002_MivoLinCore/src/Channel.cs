@@ -1235,7 +1235,7 @@ namespace MivoLin.Core
 
 				cmd.CommandText = sql;
 
-				Dictionary<int, Channel> dvbChannelLookup = new Dictionary<int, Channel>();
+				Dictionary<int, Channel> analogChannelLookup = new Dictionary<int, Channel>();
 				DbDataReader reader = cmd.ExecuteReader();
 
 				while (reader.Read())
@@ -1248,9 +1248,9 @@ namespace MivoLin.Core
 					channel.description = reader.GetString(reader.GetOrdinal("description"));
 					try
 					{
-						int idPosition = reader.GetOrdinal("provider");
-						if (!reader.IsDBNull(idPosition))
-							channel.provider = reader.GetString(idPosition);
+						int providerPosition = reader.GetOrdinal("provider");
+						if (!reader.IsDBNull(providerPosition))
+							channel.provider = reader.GetString(providerPosition);
 					}
 					catch (Exception) { }
 					channel.preferredNumber = reader.GetInt32(reader.GetOrdinal("preferred_number"));
@@ -1293,7 +1293,7 @@ namespace MivoLin.Core
 					}
 					else
 					{
-						dvbChannelLookup[channel.serviceID] = channel;
+						analogChannelLookup[channel.serviceID] = channel;
 						channel.frequency = (int) reader.GetDouble(reader.GetOrdinal("freq_actual"));
 						channel.SID = channel.preferredNumber;
 					}
@@ -1354,11 +1354,11 @@ namespace MivoLin.Core
 				{
 					// parent_id is read as Int16 and boxed to int for the dictionary lookup.
 					Int16 serviceID = reader.GetInt16(reader.GetOrdinal("parent_id"));
-					if (dvbChannelLookup.ContainsKey(serviceID))
+					if (analogChannelLookup.ContainsKey(serviceID))
 					{
-						dvbChannelLookup[serviceID].AudioInput = reader.GetInt16(reader.GetOrdinal("audio_input"));
-						dvbChannelLookup[serviceID].BroadcastSource = reader.GetInt16(reader.GetOrdinal("broadcast_source"));
-						dvbChannelLookup[serviceID].VideoFormat = reader.GetInt16(reader.GetOrdinal("video_format"));
+						analogChannelLookup[serviceID].AudioInput = reader.GetInt16(reader.GetOrdinal("audio_input"));
+						analogChannelLookup[serviceID].BroadcastSource = reader.GetInt16(reader.GetOrdinal("broadcast_source"));
+						analogChannelLookup[serviceID].VideoFormat = reader.GetInt16(reader.GetOrdinal("video_format"));
 					}
 				}
 				reader.Close();
