@@ -118,7 +118,7 @@ namespace MivoLin.Core
 			string settingsPath = GetDataDirectory() + @"settings.xml";
 			try
 			{
-				bool safe = false;
+				bool recreated = false;
 				if (System.IO.File.Exists(settingsPath))
 				{
 					System.IO.FileInfo configInfo = new System.IO.FileInfo(settingsPath);
@@ -127,7 +127,7 @@ namespace MivoLin.Core
 					if (configInfo.Length == 0)
 					{
 						System.IO.File.Delete(settingsPath);
-						safe = true;
+						recreated = true;
 					}
 				}
 				if (!System.IO.File.Exists(settingsPath))
@@ -143,7 +143,7 @@ namespace MivoLin.Core
 				// The cache is cleared only after a successful Load, so cached values never
 				// outlive the document they came from.
 				settingsCache = new System.Collections.Hashtable();
-				if (safe)
+				if (recreated)
 				{
 					// The note goes only into memory, and only if an Error element exists in the
 					// document; it reaches disk only when Save runs later.
