@@ -86,24 +86,24 @@ namespace WinTVPublic.Scanner
       // to 4.
       if (externalAudioInput != ExternalAudioInput.DEFAULT)
       {
-        int enumValue = 2;
+        int audioInput = 2;
         if (externalAudioInput == ExternalAudioInput.SPDIF)
         {
-          enumValue = 1;
+          audioInput = 1;
         }
         else if (externalAudioInput == ExternalAudioInput.HDMI)
         {
-          enumValue = 4;
+          audioInput = 4;
         }
         else if (externalAudioInput == ExternalAudioInput.RCA2)
         {
-          enumValue = 3;
+          audioInput = 3;
         }
         else
         {
-          enumValue = 2;
+          audioInput = 2;
         }
-        channel.AudioInput = enumValue;
+        channel.AudioInput = audioInput;
       }
       // Service type depends on the board model; other boards keep the Channel default.
       if (board.ModelNo == 131201 || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez") )
