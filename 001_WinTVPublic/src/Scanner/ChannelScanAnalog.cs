@@ -107,7 +107,7 @@ namespace WinTVPublic.Scanner
       }
       // Service type depends on the board model; other boards keep the Channel default.
       if (board.ModelNo == 131201 || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez") )
-        channel.ServiceType = 4121;
+        channel.ServiceType = (int)ServiceType.MULTIMEDIA;
       else if (board.ModelNo == 49001)
         channel.ServiceType = 25;
 
@@ -130,7 +130,7 @@ namespace WinTVPublic.Scanner
       channel.BroadcastSource = broadcastSource;
       channel.VideoFormat = 0;
       if (board.ModelNo == 131201)
-        channel.ServiceType = 4121;
+        channel.ServiceType = (int)ServiceType.MULTIMEDIA;
       else if (board.ModelNo == 49001)
         channel.ServiceType = 25;
 
