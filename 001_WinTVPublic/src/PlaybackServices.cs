@@ -353,8 +353,7 @@ namespace WinTVPublic
           // The zero-based position in GetAudioStreamDescriptions is the stream identifier.
           xml += "  <Stream>" + index + "</Stream>";
           xml += "</Audio>\n";
-          AudioDescriptor descriptor = new AudioDescriptor(name, xml);
-          list.Add(descriptor);
+          list.Add(new AudioDescriptor(name, xml));
           index++;
         }
       }

@@ -32,8 +32,7 @@ namespace WinTVPublic.Internal
     public override Image GetImage()
     {
       SetStreamPosition(0.0);
-      Image image = dvbSubtitleRenderer.GetImage();
-      return image;
+      return dvbSubtitleRenderer.GetImage();
     }
 
     public override Rectangle GetRect()
