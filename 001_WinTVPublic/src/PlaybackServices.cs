@@ -47,13 +47,13 @@ namespace WinTVPublic
       {
         string data = "<MetaData>\n";
         data += "  <Playback>\n";
-        Hashtable list = controller.GetMetadata();
-        foreach (string key in list.Keys)
+        Hashtable metadata = controller.GetMetadata();
+        foreach (string key in metadata.Keys)
         {
           // Metadata keys become element names, encoded where they are not legal names (a space
           // becomes _x0020_); values are escaped.
           string name = XmlConvert.EncodeLocalName(key);
-          data += "    <" + name + ">" + SecurityElement.Escape(Convert.ToString(list[key])) + "</" + name + ">\n";
+          data += "    <" + name + ">" + SecurityElement.Escape(Convert.ToString(metadata[key])) + "</" + name + ">\n";
         }
         data += "  </Playback>\n";
         data += "  <AudioStreams>\n";
