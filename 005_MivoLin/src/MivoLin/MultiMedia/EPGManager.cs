@@ -132,9 +132,9 @@ namespace MivoLin.MultiMedia
                 }
 
                 //Load previously stored listings into the "already stored" hashtable
-                DbCommand command2 = connection.CreateCommand();
-                command2.CommandText = "select tsid, sid, event_id from privitiaServiceEvents order by tsid, sid";
-                DbDataReader reader2 = command2.ExecuteReader();
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = "select tsid, sid, event_id from privitiaServiceEvents order by tsid, sid";
+                DbDataReader reader = command.ExecuteReader();
 
                 // The rows come ordered by tsid then sid. The nested tables are built by detecting
                 // when either value changes, so this loop depends on that ordering.
@@ -143,11 +143,11 @@ namespace MivoLin.MultiMedia
                 int lastSID = -1;
                 Hashtable lastSIDList = new Hashtable();
                 this.totalEvents = 0;
-                while (reader2.Read())
+                while (reader.Read())
                 {
-                    int tsid = reader2.GetInt32(reader2.GetOrdinal("tsid"));
-                    int sid = reader2.GetInt32(reader2.GetOrdinal("sid"));
-                    int eventID = reader2.GetInt32(reader2.GetOrdinal("event_id"));
+                    int tsid = reader.GetInt32(reader.GetOrdinal("tsid"));
+                    int sid = reader.GetInt32(reader.GetOrdinal("sid"));
+                    int eventID = reader.GetInt32(reader.GetOrdinal("event_id"));
 
                     if (tsid != lastTSID)
                     {
@@ -174,7 +174,7 @@ namespace MivoLin.MultiMedia
                         totalEvents++;
                     }
                 }
-                reader2.Close();
+                reader.Close();
 
                 // HasEvent looks stored events up by id, day and hour, so those keys are loaded too.
                 DbCommand keysCommand = connection.CreateCommand();
@@ -435,21 +435,21 @@ namespace MivoLin.MultiMedia
                     // comparison.
                     queryToken += " and channel_id=" + justThisChannel.ID;
                 }
-                DbCommand command2 = connection.CreateCommand();
-                command2.CommandText = queryToken;
-                command2.Parameters.Add(helper.GetDatabaseParameter("@start_time", DbType.DateTime));
-                command2.Parameters.Add(helper.GetDatabaseParameter("@end_time", DbType.DateTime));
+                DbCommand command = connection.CreateCommand();
+                command.CommandText = queryToken;
+                command.Parameters.Add(helper.GetDatabaseParameter("@start_time", DbType.DateTime));
+                command.Parameters.Add(helper.GetDatabaseParameter("@end_time", DbType.DateTime));
                 DateTime nowUTC = DateTime.Now.ToUniversalTime();
                 // Truncated to whole seconds to match the precision of the stored times.
                 nowUTC = new DateTime(nowUTC.Year, nowUTC.Month, nowUTC.Day, nowUTC.Hour, nowUTC.Minute, nowUTC.Second);
 
-                command2.Parameters[0].Value = nowUTC;
+                command.Parameters[0].Value = nowUTC;
 
-                command2.Parameters[0].DbType = DbType.DateTime;
-                command2.Parameters[1].Value = nowUTC;
-                command2.Parameters[1].DbType = DbType.DateTime;
+                command.Parameters[0].DbType = DbType.DateTime;
+                command.Parameters[1].Value = nowUTC;
+                command.Parameters[1].DbType = DbType.DateTime;
 
-                reader = command2.ExecuteReader();
+                reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     EPGEvent epgEvent = new EPGEvent();
@@ -507,19 +507,19 @@ namespace MivoLin.MultiMedia
             {
                 List<Channel> channels = Channel.GetAllChannels();
 
-                DbCommand command2 = connection.CreateCommand();
+                DbCommand command = connection.CreateCommand();
                 // The rows are ordered by rank descending, so the first row seen for each title is
                 // one of its highest-ranked airings. Rank 0 rows are still read but skipped below.
-                command2.CommandText = "select tsid, onid, sid, id, start_time, end_time, title, description, rank, gnid, group_id, genre1, genre2, subtitle, channel_id, artwork_url from privitiaServiceEvents where start_time >= ? order by rank desc, title";
-                command2.Parameters.Add(helper.GetDatabaseParameter("@start_time", DbType.DateTime));
+                command.CommandText = "select tsid, onid, sid, id, start_time, end_time, title, description, rank, gnid, group_id, genre1, genre2, subtitle, channel_id, artwork_url from privitiaServiceEvents where start_time >= ? order by rank desc, title";
+                command.Parameters.Add(helper.GetDatabaseParameter("@start_time", DbType.DateTime));
                 DateTime nowUTC = DateTime.Now.ToUniversalTime();
                 nowUTC = new DateTime(nowUTC.Year, nowUTC.Month, nowUTC.Day, nowUTC.Hour, nowUTC.Minute, nowUTC.Second);
-                command2.Parameters[0].Value = nowUTC;
-                command2.Parameters[0].DbType = DbType.DateTime;
+                command.Parameters[0].Value = nowUTC;
+                command.Parameters[0].DbType = DbType.DateTime;
 
                 List<string> eventNames = new List<string>();
 
-                reader = command2.ExecuteReader();
+                reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     EPGEvent epgEvent = new EPGEvent();
