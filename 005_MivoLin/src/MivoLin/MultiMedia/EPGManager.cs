@@ -1058,9 +1058,9 @@ namespace MivoLin.MultiMedia
                     // request covers today.
                     startingTime = startingTime.AddDays(1);
 
-                    List<Channel> titanChannelsOnly = Channel.GetAllChannels();
-                    Dictionary<int, List<Channel>> ProgramDataLibrary = new Dictionary<int, List<Channel>>();
-                    foreach (Channel channel in titanChannelsOnly)
+                    List<Channel> channels = Channel.GetAllChannels();
+                    Dictionary<int, List<Channel>> stationChannels = new Dictionary<int, List<Channel>>();
+                    foreach (Channel channel in channels)
                     {
                         if (channel.EpgSource.ToLower().StartsWith("titan:"))
                         {
@@ -1069,11 +1069,11 @@ namespace MivoLin.MultiMedia
                             int station = int.Parse(channel.EpgSource.Substring(6));
                             // Several channels can share one station. Each schedule is then copied
                             // to every one of them.
-                            if (!ProgramDataLibrary.ContainsKey(station))
+                            if (!stationChannels.ContainsKey(station))
                             {
-                                ProgramDataLibrary[station] = new List<Channel>();
+                                stationChannels[station] = new List<Channel>();
                             }
-                            ProgramDataLibrary[station].Add(channel);
+                            stationChannels[station].Add(channel);
                         }
                     }
 
@@ -1121,7 +1121,7 @@ namespace MivoLin.MultiMedia
                                                         // If the current station has no entry in the table,
                                                         // this lookup throws, and the inner catch abandons
                                                         // the rest of that day.
-                                                        foreach (Channel channel in ProgramDataLibrary[currentStation])
+                                                        foreach (Channel channel in stationChannels[currentStation])
                                                         {
                                                             EPGEvent newEpgEvent = new EPGEvent();
                                                             // Each channel copy gets its own id and names its
@@ -1185,7 +1185,7 @@ namespace MivoLin.MultiMedia
                                                 {
                                                     String stationId = reader.ReadString();
                                                     int stationIdInteger = int.Parse(stationId);
-                                                    if (ProgramDataLibrary.ContainsKey(stationIdInteger))
+                                                    if (stationChannels.ContainsKey(stationIdInteger))
                                                     {
                                                         currentStation = stationIdInteger;
                                                     }
@@ -1309,9 +1309,9 @@ namespace MivoLin.MultiMedia
 
         public void AddNewEpgEvents(EPGEvent[] events)
         {
-            List<EPGEvent> lestEvents = new List<EPGEvent>();
-            lestEvents.AddRange(events);
-            AddNewEpgEvents(lestEvents);
+            List<EPGEvent> eventList = new List<EPGEvent>();
+            eventList.AddRange(events);
+            AddNewEpgEvents(eventList);
         }
 
         public void UpdateArtwork(EPGEvent epgEvent, String artwork)
