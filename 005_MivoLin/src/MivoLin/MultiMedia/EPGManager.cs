@@ -598,9 +598,7 @@ namespace MivoLin.MultiMedia
         /// <returns></returns>
         public List<EPGEvent> GetTopRankedShows()
         {
-            List<EPGEvent> epgEvents = new List<EPGEvent>();
-            epgEvents = GetShowsAboveRank(0);
-            return epgEvents;
+            return GetShowsAboveRank(0);
         }
 
         public List<EPGEvent> GetListingsForChannel(Channel channel)

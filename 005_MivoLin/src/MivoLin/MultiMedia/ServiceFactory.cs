@@ -47,16 +47,14 @@ namespace MivoLin.MultiMedia
             TVServer server = new TVServer();
 
             Logger.Debug("About to ask TV Server to update board list");
-            bool found=server.CheckAvailableBoards();
-            return found;
+            return server.CheckAvailableBoards();
         }
 
         public string GetBoardStatus(Board board)
         {
             TVServer server = new TVServer();
 
-            string result = server.GetBoardStatus(board);
-            return result;
+            return server.GetBoardStatus(board);
         }
 
         public string GetServerStatus()
@@ -84,9 +82,7 @@ namespace MivoLin.MultiMedia
 
         public LiveTVController  GetLiveTVController(IntPtr hwnd, Channel channel)
         {
-            LiveTVController controller = null;
-            controller = new LiveTVController();
-            return controller;
+            return new LiveTVController();
         }
 
     

@@ -119,8 +119,7 @@ namespace MivoLin.MultiMedia
     /// <returns>current position of the timeshift buffer in seconds</returns>
     public double GetPosition()
     {
-      double position = playbackNative.GetPosition();
-      return position;
+      return playbackNative.GetPosition();
     }
 
     /// <summary>
@@ -580,9 +579,7 @@ namespace MivoLin.MultiMedia
       lastMagPage = 0;
       maxSubPage = 0;
 
-      byte[] packetdata = playbackNative.GetTeletextPageData(page, subPage, out language, out lastMagPage, out maxSubPage);
-
-      return packetdata;
+      return playbackNative.GetTeletextPageData(page, subPage, out language, out lastMagPage, out maxSubPage);
     }
 
     /// <summary>
