@@ -875,8 +875,8 @@ namespace MivoLin.MultiMedia
         // lost, so the scan list is cleared and the update ends.
         if (this.lastRenewal.AddSeconds(10) < DateTime.Now)
         {
-          string terror = this.controller.RenewLease();
-          if (terror != null)
+          string leaseError = this.controller.RenewLease();
+          if (leaseError != null)
           {
             if (this.callback != null)
             {
