@@ -763,7 +763,7 @@ namespace MivoLin.MultiMedia
           // Transponder key: frequency divided by 1000 plus "MHz", e.g. 11778000 becomes
           // "11778MHz"; satellite channels add symbol rate and polarization, because one frequency
           // can carry different transponders.
-          currentFrequency = (((double)channel.Frequency) / 1000.0).ToString() + "MHz";
+          currentFrequency = (channel.Frequency / 1000.0).ToString() + "MHz";
           if (channel.SourceType == "DVB-S")
           {
             currentFrequency = currentFrequency + "/" + channel.SymbolRate + "/" + channel.Polarization;

@@ -200,8 +200,8 @@ namespace MivoLin.MultiMedia
 									String extChannelName = "xmltv:" + xmlChannel;
 									if (channelNames.ContainsKey(extChannelName))
 									{
-										program.channelID = (channelNames[extChannelName] as Channel).ID;
-										program.tsid = (channelNames[extChannelName] as Channel).ID;
+										program.channelID = channelNames[extChannelName].ID;
+										program.tsid = channelNames[extChannelName].ID;
 										program.sid = 0;
 										program.onid = 0;									
 										program.groupID = "";

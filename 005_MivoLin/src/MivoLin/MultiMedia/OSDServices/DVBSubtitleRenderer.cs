@@ -507,7 +507,7 @@ namespace MivoLin.MultiMedia.OSDServices
 
                         // This is the 33bit PTS timestamp, shown in khz, ie, 90,000 = 1sec
                         // and 90 = 1msec
-                        ulong pts = (ulong)(
+                        ulong pts = (
                             (pts_32_30) |
                             (pts_29_22 << 8) |
                             (pts_21_15 << 16) |
