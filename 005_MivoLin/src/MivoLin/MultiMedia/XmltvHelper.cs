@@ -58,10 +58,10 @@ namespace MivoLin.MultiMedia
 			//check if xmltv file exists & contains data<7days
 			bool xmltvOk = false;
 			SystemSettings updRegistry = SystemSettings.GetInstance();
-            string xmpltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
-			if (File.Exists(xmpltvFile))
+            string xmltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
+			if (File.Exists(xmltvFile))
 			{
-				FileInfo fileInfo = new FileInfo(xmpltvFile);
+				FileInfo fileInfo = new FileInfo(xmltvFile);
 				if (fileInfo.LastWriteTime > DateTime.Now.AddDays(-7))
 				{
 					xmltvOk=true;
@@ -81,10 +81,10 @@ namespace MivoLin.MultiMedia
 
 			SystemSettings updRegistry = SystemSettings.GetInstance();
 			//get the source
-			string xmpltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
+			string xmltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
 			try
 			{
-				if (!File.Exists(xmpltvFile)) return;
+				if (!File.Exists(xmltvFile)) return;
 				// Keyed by the EPG source exactly as stored, while the filter above ignores case.
 				// Programmes are looked up as "xmltv:" plus their channel attribute, so only
 				// sources spelled that way in lowercase receive listings.
@@ -103,7 +103,7 @@ namespace MivoLin.MultiMedia
 
 				//parse xmltv file
 				i_counter = 1;
-				XmlTextReader reader = new XmlTextReader(xmpltvFile);
+				XmlTextReader reader = new XmlTextReader(xmltvFile);
 				// With no resolver, DTD and external entity references in the guide file are not
 				// fetched.
 				reader.XmlResolver = null;
