@@ -164,12 +164,12 @@ namespace MivoLin.MultiMedia
         {
             Logger.Debug("Checking for available " + selectedChannel.SourceType + " tuners (" + startTime.ToShortDateString() + " " + startTime.ToShortTimeString() + " -> " + endTime.ToShortDateString() + " " + endTime.ToShortTimeString() + ")");
             List<DeviceSourceSummary> deviceSources = new List<DeviceSourceSummary>();
-            Dictionary<int, Channel> channelsById = new Dictionary<int, Channel>();
+            Dictionary<int, Channel> channelsByNumber = new Dictionary<int, Channel>();
             foreach (Channel channel in Channel.GetAllChannels())
             {
                 // Keyed by PreferredNumber, so a later channel with the same number replaces an
                 // earlier one; recordings are looked up by this number.
-                channelsById[channel.PreferredNumber] =channel ;
+                channelsByNumber[channel.PreferredNumber] =channel ;
             }
 
             bool result = false;
@@ -180,7 +180,7 @@ namespace MivoLin.MultiMedia
                 Logger.Debug(" - " + board.FriendlyName);
             }
 
-            List<string> serial = new List<string>();
+            List<string> quadSerials = new List<string>();
           
             foreach (Board board in boardList)
             {
@@ -238,11 +238,11 @@ namespace MivoLin.MultiMedia
                 if (board.FriendlyName.Contains("quad"))
                 {
                     tunerCount = 0;
-                    if (serial.Contains(board.SerialNo.ToString()))
+                    if (quadSerials.Contains(board.SerialNo.ToString()))
                     {
                         continue;
                     }
-                    serial.Add(board.SerialNo.ToString());
+                    quadSerials.Add(board.SerialNo.ToString());
                     if (supported.Contains("ATSC"))
                     {
                         deviceSources.Add(new DeviceSourceSummary("ATSC,Clear QAM", board));
@@ -434,7 +434,7 @@ namespace MivoLin.MultiMedia
                         if ((recordStartTime.Date >= recurring.RecurringStartDate) &&
                             (recordStartTime.Date < recurring.RecurringEndDate) &&
                             ((recurring.DayMask & thisday) != 0) && 
-                        channelsById.ContainsKey(recurring.Channel))
+                        channelsByNumber.ContainsKey(recurring.Channel))
                         {
                             ScheduledRecording newScheduled = new ScheduledRecording();
                             newScheduled.Channel = recurring.Channel;
@@ -462,9 +462,9 @@ namespace MivoLin.MultiMedia
                     {
                         DateTime scheduleStartTime = scheduledRecording.StartTime.ToLocalTime();
                         DateTime scheduleEndTime = scheduledRecording.EndTime.ToLocalTime();
-                        if (channelsById.ContainsKey(scheduledRecording.Channel))
+                        if (channelsByNumber.ContainsKey(scheduledRecording.Channel))
                         {
-                            Channel channel = channelsById[scheduledRecording.Channel] ;
+                            Channel channel = channelsByNumber[scheduledRecording.Channel] ;
 
                             // Same test as RecordingsOverlap, with the requested window as the
                             // first interval.
@@ -534,7 +534,7 @@ namespace MivoLin.MultiMedia
 
             for (int i = 0; i < deviceSources.Count; i++)
             {
-                DeviceSourceSummary board = deviceSources[i];
+                DeviceSourceSummary deviceSource = deviceSources[i];
                 string available = selectedChannel.SourceType;
                 if (available == "Composite" || available == "S-Video")
                 {
@@ -553,7 +553,7 @@ namespace MivoLin.MultiMedia
                 }
                 // Substring match: "DVB-T" is found in "DVB-T,DVB-C", and "Composite1" is also
                 // found in "Composite12".
-                if (board.sourceSummary.Contains(available) && board.board.HasChannelMapping(selectedChannel))
+                if (deviceSource.sourceSummary.Contains(available) && deviceSource.board.HasChannelMapping(selectedChannel))
                 {
                     result = true;
                     break;
