@@ -44,9 +44,9 @@ namespace MivoLin.MultiMedia.MetaData
                 string searchURL = SystemSettings.GetInstance().GetSetting("/Settings/TheMovieDBUrl", "http://api.themoviedb.org/3") + "/search/movie?api_key=" + apiKey + "&query=" + Uri.EscapeDataString(name);
                 string json = wc.DownloadString(searchURL);
 
-                JObject o1 = JObject.Parse(json);
+                JObject searchResult = JObject.Parse(json);
 
-                foreach (JObject searchNode in (JArray)o1["results"])
+                foreach (JObject searchNode in (JArray)searchResult["results"])
                 {
                     string title = (string)searchNode["original_title"]; ;
                     int id = (int)searchNode["id"]; ;
@@ -102,12 +102,12 @@ namespace MivoLin.MultiMedia.MetaData
                 try
                 {
                     WebClient wc = new WebClient();
-                    string searchURL = SystemSettings.GetInstance().GetSetting("/Settings/TheMovieDBUrl", "http://api.themoviedb.org/3") + "/configuration?api_key=" + apiKey;
-                    string json = wc.DownloadString(searchURL);
+                    string configurationURL = SystemSettings.GetInstance().GetSetting("/Settings/TheMovieDBUrl", "http://api.themoviedb.org/3") + "/configuration?api_key=" + apiKey;
+                    string json = wc.DownloadString(configurationURL);
 
-                    JObject o1 = JObject.Parse(json);
+                    JObject configuration = JObject.Parse(json);
 
-                    JObject imagesNode = (JObject)o1["images"];
+                    JObject imagesNode = (JObject)configuration["images"];
                     baseURL = (string)imagesNode["base_url"];
                     Logger.Debug("Downloaded TheMovieDB configuration");
 

@@ -241,7 +241,7 @@ namespace MivoLin.MultiMedia.MetaData
 
                 //now go pick our best options
                 List<Task> artworkTasks = new List<Task>();
-                List<Task> allTaskes = new List<Task>();
+                List<Task> allTasks = new List<Task>();
 
                 string dataDirectory = SystemSettings.GetInstance().GetDataDirectory();
 
@@ -270,7 +270,7 @@ namespace MivoLin.MultiMedia.MetaData
                                         Logger.Debug("Got poster");
                                     }
                                 });
-                                allTaskes.Add(t);
+                                allTasks.Add(t);
                                 artworkTasks.Add(t);
                             }
                             else
@@ -298,7 +298,7 @@ namespace MivoLin.MultiMedia.MetaData
                                         Logger.Debug("Got fanart");
                                     }
                                 });
-                                allTaskes.Add(t);
+                                allTasks.Add(t);
                             }
                             else
                             {
@@ -322,7 +322,7 @@ namespace MivoLin.MultiMedia.MetaData
                                         Logger.Debug("Got logo");
                                     }
                                 });
-                                allTaskes.Add(t);
+                                allTasks.Add(t);
                             }
                             else
                             {
@@ -346,7 +346,7 @@ namespace MivoLin.MultiMedia.MetaData
                 //now go back patch up the catalog in the background
                 Task.Factory.StartNew(() =>
                 {
-                    Task.WaitAll(allTaskes.ToArray(), 20000);
+                    Task.WaitAll(allTasks.ToArray(), 20000);
 
                     WriteCatalog(catalogFilename, returnEntity, extraEpisodeInfo);
 
