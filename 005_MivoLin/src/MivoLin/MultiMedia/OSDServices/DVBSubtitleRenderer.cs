@@ -221,10 +221,10 @@ namespace MivoLin.MultiMedia.OSDServices
                                     break;
                                 int bufPos = y * (reg.region_width);
                                 int imagePos = (reg.region_horizontal_address + ((reg.region_vertical_address + y) * SCREEN_WIDTH)) * 4;
-                                int main = reg.region_width;
-                                if (main > SCREEN_WIDTH - reg.region_horizontal_address)
-                                    main = SCREEN_WIDTH - reg.region_horizontal_address;
-                                for (int x = 0; x < main; x++)
+                                int visibleWidth = reg.region_width;
+                                if (visibleWidth > SCREEN_WIDTH - reg.region_horizontal_address)
+                                    visibleWidth = SCREEN_WIDTH - reg.region_horizontal_address;
+                                for (int x = 0; x < visibleWidth; x++)
                                 {
                                     int pix = regBuf[bufPos++];
                                     uint argb = cl.argb[pix];
@@ -437,12 +437,12 @@ namespace MivoLin.MultiMedia.OSDServices
                                     else
                                     {
                                         int run = color & 0x7F;
-                                        int twoBits = bits.GetByte();
+                                        int pixelCode = bits.GetByte();
                                         for (int i = 0; i < run; i++)
                                         {
                                             if (rowLeft++ < rowWidth)
                                             {
-                                                regBuff[bufPos++] = (byte)twoBits;
+                                                regBuff[bufPos++] = (byte)pixelCode;
                                             }
                                         }
                                     }
@@ -525,10 +525,10 @@ namespace MivoLin.MultiMedia.OSDServices
                     if (data[payload_offset] == 0x20)
                     {
                         payload_offset++;
-                        byte id1 = data[payload_offset++];
-                        byte tby = data[payload_offset++];
+                        byte subtitle_stream_id = data[payload_offset++];
+                        byte sync_byte = data[payload_offset++];
 
-                        while (tby == 0x0F)
+                        while (sync_byte == 0x0F)
                         {
                             byte segment_type = data[payload_offset++];
                             int page_id = (data[payload_offset] << 8) | data[payload_offset + 1];
@@ -869,9 +869,9 @@ namespace MivoLin.MultiMedia.OSDServices
                             }
 
                             payload_offset = startOfSegmentOffset + length;
-                            tby = 0;
+                            sync_byte = 0;
                             if (data.Length > payload_offset)
-                                tby = data[payload_offset++];
+                                sync_byte = data[payload_offset++];
                         }
                         clearAtTime = DateTime.MinValue;
                         if (currentPageCompositionSegment != null) {
