@@ -414,8 +414,7 @@ namespace MivoLin.MultiMedia.OSDServices
                                 int color = bits.GetByte();
                                 if (color == 0)
                                 {
-                                    int oneBit = bits.GetByte();
-                                    color = oneBit;
+                                    color = bits.GetByte();
                                     if ((color & 0x80) == 0)
                                     {
                                         if (color == 0)
