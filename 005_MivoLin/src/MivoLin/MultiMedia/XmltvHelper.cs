@@ -57,8 +57,8 @@ namespace MivoLin.MultiMedia
 
 			//check if xmltv file exists & contains data<7days
 			bool xmltvOk = false;
-			SystemSettings updRegistry = SystemSettings.GetInstance();
-            string xmltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
+			SystemSettings settings = SystemSettings.GetInstance();
+            string xmltvFile=settings.GetSetting("/Settings/XmltvFilename", settings.GetDataDirectory() + "tvguide.xml");
 			if (File.Exists(xmltvFile))
 			{
 				FileInfo fileInfo = new FileInfo(xmltvFile);
@@ -79,9 +79,9 @@ namespace MivoLin.MultiMedia
 			bool b_readingDesc;
 			bool b_readingSubtitle;			
 
-			SystemSettings updRegistry = SystemSettings.GetInstance();
+			SystemSettings settings = SystemSettings.GetInstance();
 			//get the source
-			string xmltvFile=updRegistry.GetSetting("/Settings/XmltvFilename", updRegistry.GetDataDirectory() + "tvguide.xml");
+			string xmltvFile=settings.GetSetting("/Settings/XmltvFilename", settings.GetDataDirectory() + "tvguide.xml");
 			try
 			{
 				if (!File.Exists(xmltvFile)) return;
