@@ -428,15 +428,15 @@ namespace MivoLin.MultiMedia
                     channelLookup[channel.ID] = channel;
                 }
 
-                string queryToken = "select tsid, onid, sid, id, start_time, end_time, title, description, rank, gnid, group_id, genre1, genre2, subtitle, channel_id from privitiaServiceEvents where start_time<=? and end_time>=?";
+                string sql = "select tsid, onid, sid, id, start_time, end_time, title, description, rank, gnid, group_id, genre1, genre2, subtitle, channel_id from privitiaServiceEvents where start_time<=? and end_time>=?";
                 if (justThisChannel != null)
                 {
                     // The channel ID is an integer, so concatenating it only adds a numeric
                     // comparison.
-                    queryToken += " and channel_id=" + justThisChannel.ID;
+                    sql += " and channel_id=" + justThisChannel.ID;
                 }
                 DbCommand command = connection.CreateCommand();
-                command.CommandText = queryToken;
+                command.CommandText = sql;
                 command.Parameters.Add(helper.GetDatabaseParameter("@start_time", DbType.DateTime));
                 command.Parameters.Add(helper.GetDatabaseParameter("@end_time", DbType.DateTime));
                 DateTime nowUTC = DateTime.Now.ToUniversalTime();
