@@ -527,9 +527,9 @@ namespace MivoLin.MultiMedia
                     }
                 }
             }
-            catch (Exception exNew)
+            catch (Exception ex)
             {
-                Logger.Error("Unexpected error checking existing scheduled recordings: " + exNew.ToString());
+                Logger.Error("Unexpected error checking existing scheduled recordings: " + ex.ToString());
             }
 
             for (int i = 0; i < deviceSources.Count; i++)
