@@ -763,7 +763,7 @@ namespace MivoLin.MultiMedia
           // Transponder key: frequency divided by 1000 plus "MHz", e.g. 11778000 becomes
           // "11778MHz"; satellite channels add symbol rate and polarization, because one frequency
           // can carry different transponders.
-          currentFrequency = (((double)channel.Frequency) / 1000.0).ToString() + "MHz";
+          currentFrequency = (channel.Frequency / 1000.0).ToString() + "MHz";
           if (channel.SourceType == "DVB-S")
           {
             currentFrequency = currentFrequency + "/" + channel.SymbolRate + "/" + channel.Polarization;
@@ -875,8 +875,8 @@ namespace MivoLin.MultiMedia
         // lost, so the scan list is cleared and the update ends.
         if (this.lastRenewal.AddSeconds(10) < DateTime.Now)
         {
-          string terror = this.controller.RenewLease();
-          if (terror != null)
+          string leaseError = this.controller.RenewLease();
+          if (leaseError != null)
           {
             if (this.callback != null)
             {

@@ -221,10 +221,10 @@ namespace MivoLin.MultiMedia.OSDServices
                                     break;
                                 int bufPos = y * (reg.region_width);
                                 int imagePos = (reg.region_horizontal_address + ((reg.region_vertical_address + y) * SCREEN_WIDTH)) * 4;
-                                int main = reg.region_width;
-                                if (main > SCREEN_WIDTH - reg.region_horizontal_address)
-                                    main = SCREEN_WIDTH - reg.region_horizontal_address;
-                                for (int x = 0; x < main; x++)
+                                int visibleWidth = reg.region_width;
+                                if (visibleWidth > SCREEN_WIDTH - reg.region_horizontal_address)
+                                    visibleWidth = SCREEN_WIDTH - reg.region_horizontal_address;
+                                for (int x = 0; x < visibleWidth; x++)
                                 {
                                     int pix = regBuf[bufPos++];
                                     uint argb = cl.argb[pix];
@@ -414,8 +414,7 @@ namespace MivoLin.MultiMedia.OSDServices
                                 int color = bits.GetByte();
                                 if (color == 0)
                                 {
-                                    int oneBit = bits.GetByte();
-                                    color = oneBit;
+                                    color = bits.GetByte();
                                     if ((color & 0x80) == 0)
                                     {
                                         if (color == 0)
@@ -437,12 +436,12 @@ namespace MivoLin.MultiMedia.OSDServices
                                     else
                                     {
                                         int run = color & 0x7F;
-                                        int twoBits = bits.GetByte();
+                                        int pixelCode = bits.GetByte();
                                         for (int i = 0; i < run; i++)
                                         {
                                             if (rowLeft++ < rowWidth)
                                             {
-                                                regBuff[bufPos++] = (byte)twoBits;
+                                                regBuff[bufPos++] = (byte)pixelCode;
                                             }
                                         }
                                     }
@@ -507,7 +506,7 @@ namespace MivoLin.MultiMedia.OSDServices
 
                         // This is the 33bit PTS timestamp, shown in khz, ie, 90,000 = 1sec
                         // and 90 = 1msec
-                        ulong pts = (ulong)(
+                        ulong pts = (
                             (pts_32_30) |
                             (pts_29_22 << 8) |
                             (pts_21_15 << 16) |
@@ -525,10 +524,10 @@ namespace MivoLin.MultiMedia.OSDServices
                     if (data[payload_offset] == 0x20)
                     {
                         payload_offset++;
-                        byte id1 = data[payload_offset++];
-                        byte tby = data[payload_offset++];
+                        byte subtitle_stream_id = data[payload_offset++];
+                        byte sync_byte = data[payload_offset++];
 
-                        while (tby == 0x0F)
+                        while (sync_byte == 0x0F)
                         {
                             byte segment_type = data[payload_offset++];
                             int page_id = (data[payload_offset] << 8) | data[payload_offset + 1];
@@ -869,9 +868,9 @@ namespace MivoLin.MultiMedia.OSDServices
                             }
 
                             payload_offset = startOfSegmentOffset + length;
-                            tby = 0;
+                            sync_byte = 0;
                             if (data.Length > payload_offset)
-                                tby = data[payload_offset++];
+                                sync_byte = data[payload_offset++];
                         }
                         clearAtTime = DateTime.MinValue;
                         if (currentPageCompositionSegment != null) {
