@@ -235,7 +235,7 @@ namespace MivoLin.MultiMedia.Wizard
       strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
       strPath = strPath.Substring(0, strPath.LastIndexOf(Path.DirectorySeparatorChar));
       strPath = strPath + "\\tvserver";
-      string strFile;
+      string boardName;
 
       if (File.Exists(strPath + "\\GenUSB.ini"))
       {
@@ -243,8 +243,8 @@ namespace MivoLin.MultiMedia.Wizard
 
         foreach (string Section in reader.GetSectionNames())
         {
-          strFile = reader.ReadString(Section, "NAME");
-          if (strFile == board.FriendlyName)
+          boardName = reader.ReadString(Section, "NAME");
+          if (boardName == board.FriendlyName)
           {
             // the board is in this file, 
             checkBoxExtraInputs.Visible = false;
@@ -263,18 +263,18 @@ namespace MivoLin.MultiMedia.Wizard
       // selected.
       Int32 Country = countryCodes[comboBoxCountry.Text];
 
-      int scratch1 = 0; 
-      int scratch2 = 1;
-      int scratch3 = 2;
-      int scratch4 = 3;
-      int scratch5 = 4;
+      int CompositeEPGNum = 0; 
+      int SVideoEPGNum = 1;
+      int ComponentEPGNum = 2;
+      int Composite2EPGNum = 3;
+      int SVideo2EPGNum = 4;
 
       if (!checkBoxEnableComponent.Visible)
       {
         // Without the component input, the A/V cable inputs move down to take number 2 and 3, so
         // the default numbers stay contiguous.
-        scratch4 = 2;
-        scratch5 = 3;
+        Composite2EPGNum = 2;
+        SVideo2EPGNum = 3;
       }
 
       // Get the existing channels
@@ -285,8 +285,8 @@ namespace MivoLin.MultiMedia.Wizard
 			{
         // The default numbers of the inputs (those of the A/V cable set only when it is installed)
         // are checked for a clash; any hit moves every new input to the end of the list.
-        if ((channel.PreferredNumber == scratch1) || (channel.PreferredNumber == scratch2) || (channel.PreferredNumber == scratch3) ||
-          (checkBoxExtraInputs.Checked && ((channel.PreferredNumber == scratch4) || (channel.PreferredNumber == scratch5))))
+        if ((channel.PreferredNumber == CompositeEPGNum) || (channel.PreferredNumber == SVideoEPGNum) || (channel.PreferredNumber == ComponentEPGNum) ||
+          (checkBoxExtraInputs.Checked && ((channel.PreferredNumber == Composite2EPGNum) || (channel.PreferredNumber == SVideo2EPGNum))))
         {
           hasChannels = true;
         }
@@ -297,8 +297,8 @@ namespace MivoLin.MultiMedia.Wizard
       }
 
       // optional setting: always place the external inputs after the existing channels
-      string scratch = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/StickExternalsAtEnd", "false");
-      if (scratch == "true")
+      string sAtEnd = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/StickExternalsAtEnd", "false");
+      if (sAtEnd == "true")
       {
         hasChannels = true;
       }
@@ -312,23 +312,23 @@ namespace MivoLin.MultiMedia.Wizard
           // Appends after the highest number in use. With maxChannel 12 and every input shown:
           // Composite 13, S-Video 14, Component 15, Composite 2 16, S-Video 2 17. A hidden input
           // takes no number, so the next one closes the gap.
-          scratch1 = maxChannel + 1;
+          CompositeEPGNum = maxChannel + 1;
           maxChannel++;
-          scratch2 = maxChannel + 1;
+          SVideoEPGNum = maxChannel + 1;
           maxChannel++;
           if (checkBoxEnableComponent.Visible)
           {
-            scratch3 = maxChannel + 1;
+            ComponentEPGNum = maxChannel + 1;
             maxChannel++;
           }
           if (checkBoxEnableComposite2.Visible)
           {
-            scratch4 = maxChannel + 1;
+            Composite2EPGNum = maxChannel + 1;
             maxChannel++;
           }
           if (checkBoxEnableSVideo2.Visible)
           {
-            scratch5 = maxChannel + 1;
+            SVideo2EPGNum = maxChannel + 1;
             maxChannel++;
           }
         }
@@ -343,7 +343,7 @@ namespace MivoLin.MultiMedia.Wizard
         int format = tunerFormats[comboBoxCompositeFormat.Text];
         MivoLin.Core.Channel channel = new MivoLin.Core.Channel();
         channel.SourceType = "Composite";
-        channel.PreferredNumber = scratch1;
+        channel.PreferredNumber = CompositeEPGNum;
         channel.PreferredName = "Composite";
         channel.ChannelNumber = 0;
         channel.Description = "Composite";
@@ -365,7 +365,7 @@ namespace MivoLin.MultiMedia.Wizard
         int format = tunerFormats[comboBoxSVideoFormat.Text];
         MivoLin.Core.Channel channel = new MivoLin.Core.Channel();
         channel.SourceType = "S-Video";
-        channel.PreferredNumber = scratch2;
+        channel.PreferredNumber = SVideoEPGNum;
         channel.PreferredName = "S-Video";
         channel.ChannelNumber = 0;
         channel.Description = "S-Video";
@@ -388,7 +388,7 @@ namespace MivoLin.MultiMedia.Wizard
         // The component input is stored with the "Composite" source type and is told apart only by
         // its name and number.
         channel.SourceType = "Composite";
-        channel.PreferredNumber = scratch3;
+        channel.PreferredNumber = ComponentEPGNum;
         channel.PreferredName = "Component";
         channel.ChannelNumber = 0;
         channel.Description = "Component";
@@ -411,7 +411,7 @@ namespace MivoLin.MultiMedia.Wizard
           int format = tunerFormats[comboBoxComposite2Format.Text];
           MivoLin.Core.Channel channel = new MivoLin.Core.Channel();
           channel.SourceType = "Composite";
-          channel.PreferredNumber = scratch4;
+          channel.PreferredNumber = Composite2EPGNum;
           channel.PreferredName = "Composite 2";
           channel.ChannelNumber = 0;
           channel.Description = "Composite";
@@ -433,7 +433,7 @@ namespace MivoLin.MultiMedia.Wizard
           int format = tunerFormats[comboBoxSVideo2Format.Text];
           MivoLin.Core.Channel channel = new MivoLin.Core.Channel();
           channel.SourceType = "S-Video";
-          channel.PreferredNumber = scratch5;
+          channel.PreferredNumber = SVideo2EPGNum;
           channel.PreferredName = "S-Video 2";
           channel.ChannelNumber = 0;
           channel.Description = "S-Video";
