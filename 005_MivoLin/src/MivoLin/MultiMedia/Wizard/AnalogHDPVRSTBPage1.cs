@@ -175,35 +175,35 @@ namespace MivoLin.MultiMedia.Wizard
 			base.NextPage();
 			// Maps the video index to a device input: 0 Component gives 3, 1 S-Video gives 0, 2
 			// Composite gives 1, and 3 HDMI (appended by GetPageName) gives 4.
-			int num = 3;
+			int source = 3;
 			if (at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
 			{
 				if (this.comboBoxVideoInput.SelectedIndex == 1)
 				{
-					num = 0;
+					source = 0;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 2)
 				{
-					num = 1;
+					source = 1;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 3)
 				{
-					num = 4;
+					source = 4;
 				}
 			}
 			else
 			{
 				if (this.comboBoxVideoInput.SelectedIndex == 1)
 				{
-					num = 0;
+					source = 0;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 2)
 				{
-					num = 1;
+					source = 1;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 3)
 				{
-					num = 4;
+					source = 4;
 				}
 			}
 
@@ -212,17 +212,17 @@ namespace MivoLin.MultiMedia.Wizard
 			// and 2.
 			if (comboBoxChannelCreation.SelectedIndex == 0)
 			{
-				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], source, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 			else if (comboBoxChannelCreation.Text == languageServices.GetTranslation("Internet Lookup (USA only)"))
 			{
-				WizardPage page = new AnalogSTBPageZipCode(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageZipCode(at, countryCodes[comboBoxCountry.Text], source, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 			else
 			{
-				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], source, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(comboBoxAudioInput), 0);
 				((AnalogSTBPageManualSetup)page).CreateChannelRange(Convert.ToInt32(numericUpDownRangeStart.Value), Convert.ToInt32(numericUpDownRangeStop.Value));
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
