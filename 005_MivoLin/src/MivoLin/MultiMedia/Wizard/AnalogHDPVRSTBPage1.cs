@@ -175,35 +175,35 @@ namespace MivoLin.MultiMedia.Wizard
 			base.NextPage();
 			// Maps the video index to a device input: 0 Component gives 3, 1 S-Video gives 0, 2
 			// Composite gives 1, and 3 HDMI (appended by GetPageName) gives 4.
-			int source = 3;
+			int source = AnalogSTBPageManualSetup.SOURCE_COMPONENT;
 			if (at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
 			{
 				if (this.comboBoxVideoInput.SelectedIndex == 1)
 				{
-					source = 0;
+					source = AnalogSTBPageManualSetup.SOURCE_SVIDEO;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 2)
 				{
-					source = 1;
+					source = AnalogSTBPageManualSetup.SOURCE_COMPOSITE;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 3)
 				{
-					source = 4;
+					source = AnalogSTBPageManualSetup.SOURCE_HDMI;
 				}
 			}
 			else
 			{
 				if (this.comboBoxVideoInput.SelectedIndex == 1)
 				{
-					source = 0;
+					source = AnalogSTBPageManualSetup.SOURCE_SVIDEO;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 2)
 				{
-					source = 1;
+					source = AnalogSTBPageManualSetup.SOURCE_COMPOSITE;
 				}
 				if (this.comboBoxVideoInput.SelectedIndex == 3)
 				{
-					source = 4;
+					source = AnalogSTBPageManualSetup.SOURCE_HDMI;
 				}
 			}
 

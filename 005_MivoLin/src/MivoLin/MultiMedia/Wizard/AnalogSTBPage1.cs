@@ -140,7 +140,7 @@ namespace MivoLin.MultiMedia.Wizard
             base.NextPage();
             int inputInstance = 0;
            
-            int source = 0;
+            int source = AnalogSTBPageManualSetup.SOURCE_SVIDEO;
 
             // Indexes 3 and 4 exist only after checkBoxExtraInputs adds them. They select the
             // second input instance, which becomes each channel's BroadcastSource.
@@ -154,7 +154,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
             else if (comboBoxInputSource.SelectedIndex == 3)
             {
-                source = 0;
+                source = AnalogSTBPageManualSetup.SOURCE_SVIDEO;
                 inputInstance = 1;
             }
             else if (comboBoxInputSource.SelectedIndex == 4)
