@@ -114,10 +114,10 @@ namespace MivoLin.MultiMedia.Wizard
 			Cursor = System.Windows.Forms.Cursors.WaitCursor;
 			try
 			{
-				DataService ids = new DataService();
-				String stationId = "49757";
+				DataService dataService = new DataService();
+				String vendorId = "49757";
 				String headendId = "G_" + textBoxZipCode.Text;
-				StationCollection sc = ids.RequestLineupData2(stationId, headendId);
+				StationCollection sc = dataService.RequestLineupData2(vendorId, headendId);
 				rfChannelList = new List<int>();
 				foreach (StationRecord sr in sc.Stations)
 				{

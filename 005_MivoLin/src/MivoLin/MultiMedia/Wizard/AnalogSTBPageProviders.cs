@@ -103,8 +103,8 @@ namespace MivoLin.MultiMedia.Wizard
                 {
                     // The EPGSystem value was compared in lower case, so any capitalisation of
                     // "viaway" selects this source.
-                    string headEndId = "";
-                    foreach (EPGLineup line in ViawayHelper.GetInstance().GetLineupsForZipcode(zipCode.ToString(),out headEndId ))
+                    string reason = "";
+                    foreach (EPGLineup line in ViawayHelper.GetInstance().GetLineupsForZipcode(zipCode.ToString(),out reason ))
                     {
                         comboBoxProviders.Items.Add(line);
                     }

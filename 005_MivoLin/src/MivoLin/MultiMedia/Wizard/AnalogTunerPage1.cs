@@ -130,10 +130,10 @@ namespace MivoLin.MultiMedia.Wizard
             comboBoxChannelCreation.SelectedIndex = 1;
 
             // Explicitly pick cable for some markets
-            string[] countriesWithAntenna = { "USA", "United States", "Austria", "Denmark", "Finland", "Germany", "India", "Netherlands", "Belgium", "Norway", "Sweden", "Switzerland", "Taiwan" };
+            string[] countriesWithCable = { "USA", "United States", "Austria", "Denmark", "Finland", "Germany", "India", "Netherlands", "Belgium", "Norway", "Sweden", "Switzerland", "Taiwan" };
             // Both the English name and its translation are compared with the selected text. A
             // match sets the source to index 1, "Cable".
-            foreach (string c in countriesWithAntenna)
+            foreach (string c in countriesWithCable)
             {
                 if ((c == comboBoxCountry.Text) || (languageServices.GetTranslation(c) == comboBoxCountry.Text))
                 {
