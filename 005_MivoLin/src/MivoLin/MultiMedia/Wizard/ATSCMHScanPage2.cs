@@ -138,8 +138,8 @@ namespace MivoLin.MultiMedia.Wizard
                         Logger.Debug("Channel already in DB: " + c.PreferredNumber + "\t" + c.PreferredName);
                         // For a known channel, the stored instance is mapped to this board. The
                         // scanned instance is not saved.
-                        Channel cc = channelHash[key];
-                        cc.CreateMapping(board);
+                        Channel existingChannel = channelHash[key];
+                        existingChannel.CreateMapping(board);
                     }
                 }
             }

@@ -229,8 +229,8 @@ namespace MivoLin.MultiMedia.Wizard
                     {
                         Logger.Debug("Channel already in DB: " + c.FormattedPreferredNumber + "\t" + c.PreferredName);
                         // Only the stored instance is mapped; the scanned channel is not saved.
-                        Channel c1 = channelHash[key];
-                        c1.CreateMapping(board);
+                        Channel existingChannel = channelHash[key];
+                        existingChannel.CreateMapping(board);
                     }
                 }
             }
