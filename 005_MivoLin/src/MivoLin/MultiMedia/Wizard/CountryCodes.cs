@@ -126,8 +126,7 @@ namespace MivoLin.MultiMedia.Wizard
 
     public String GetCountryName(int countryCode)
     {
-      String countryName = "none";
-      return countryName;
+      return "none";
     }
 
     /// <summary>
