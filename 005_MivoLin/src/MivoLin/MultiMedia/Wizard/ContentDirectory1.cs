@@ -47,7 +47,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onContainerUpdateIdsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine(comparand, value);
                     onContainerUpdateIdsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.containerUpdateIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onContainerUpdateIdsChanged != comparand);
@@ -61,7 +61,7 @@ namespace MivoLin.MultiMedia.Wizard
                     comparand = onContainerUpdateIdsChanged;
                     // Removing a handler that was never added returns the same list, so the loop
                     // ends after one pass.
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove(comparand, value);
                     onContainerUpdateIdsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.containerUpdateIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onContainerUpdateIdsChanged != comparand);
@@ -77,7 +77,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onSystemUpdateIdChanged;
-                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Combine(comparand, value);
                     onSystemUpdateIdChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<uint>>(ref this.systemUpdateIDChanged, stateChangedEventHandler, comparand);
                 }
                 while (onSystemUpdateIdChanged != comparand);
@@ -89,7 +89,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onSystemUpdateIdChanged;
-                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Remove(comparand, value);
                     onSystemUpdateIdChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<uint>>(ref this.systemUpdateIDChanged, stateChangedEventHandler, comparand);
                 }
                 while (onSystemUpdateIdChanged != comparand);
@@ -105,7 +105,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onTransferIDsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine(comparand, value);
                     onTransferIDsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.transferIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onTransferIDsChanged != comparand);
@@ -117,7 +117,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onTransferIDsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove(comparand, value);
                     onTransferIDsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.transferIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onTransferIDsChanged != comparand);
@@ -174,21 +174,21 @@ namespace MivoLin.MultiMedia.Wizard
         {
             if (this.containerUpdateIDsChanged == null)
                 return;
-            this.containerUpdateIDsChanged((Service)this, e);
+            this.containerUpdateIDsChanged(this, e);
         }
 
         protected virtual void OnSystemUpdateIDChanged(StateVariableChangedEventArgs<uint> e)
         {
             if (this.systemUpdateIDChanged == null)
                 return;
-            this.systemUpdateIDChanged((Service)this, e);
+            this.systemUpdateIDChanged(this, e);
         }
 
         protected virtual void OnTransferIDsChanged(StateVariableChangedEventArgs<string> e)
         {
             if (this.transferIDsChanged == null)
                 return;
-            this.transferIDsChanged((Service)this, e);
+            this.transferIDsChanged(this, e);
         }
 
         /// <summary>
@@ -232,12 +232,12 @@ namespace MivoLin.MultiMedia.Wizard
         {
             object[] objArray = this.InvokeAction("Browse", new object[6]
             {
-        (object) objectID,
-        (object) this.ToStringAARGTYPEBrowseFlag(browseFlag),
-        (object) filter,
-        (object) startingIndex,
-        (object) requestedCount,
-        (object) sortCriteria
+        objectID,
+        this.ToStringAARGTYPEBrowseFlag(browseFlag),
+        filter,
+        startingIndex,
+        requestedCount,
+        sortCriteria
             });
             // Outputs are read by position: Result, NumberReturned, TotalMatches, UpdateID. The
             // casts throw InvalidCastException if the returned types differ. For paging, a call
