@@ -196,12 +196,11 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         protected ContentDirectory1.AARGTYPEBrowseFlagEnum ParseAARGTYPEBrowseFlag(string value)
         {
-            string str = value;
-            if (str != null)
+            if (value != null)
             {
-                if (str == "BrowseMetadata")
+                if (value == "BrowseMetadata")
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseMetadata;
-                if (str == "BrowseDirectChildren")
+                if (value == "BrowseDirectChildren")
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseDirectChildren;
             }
             return ContentDirectory1.AARGTYPEBrowseFlagEnum._Unknown;
