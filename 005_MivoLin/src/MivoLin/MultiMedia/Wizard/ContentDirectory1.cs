@@ -138,7 +138,7 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         public static bool CompatibleWith(Service service)
         {
-            return service.ServiceTypeIdentifier == "urn:schemas-upnp-org:service:ContentDirectory:1";
+            return service.ServiceTypeIdentifier == ServiceType;
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace MivoLin.MultiMedia.Wizard
 
         public static ContentDirectory1[] SearchAndCreate(Device baseDevice, bool includingChildDevices)
         {
-            return ContentDirectory1.FromServices(new Services(baseDevice, "urn:schemas-upnp-org:service:ContentDirectory:1", includingChildDevices));
+            return ContentDirectory1.FromServices(new Services(baseDevice, ServiceType, includingChildDevices));
         }
 
         public static ContentDirectory1[] DiscoverAndCreate()
@@ -198,9 +198,9 @@ namespace MivoLin.MultiMedia.Wizard
         {
             if (value != null)
             {
-                if (value == "BrowseMetadata")
+                if (value == csAllowedVal_AARGTYPEBrowseFlag_BrowseMetadata)
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseMetadata;
-                if (value == "BrowseDirectChildren")
+                if (value == csAllowedVal_AARGTYPEBrowseFlag_BrowseDirectChildren)
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseDirectChildren;
             }
             return ContentDirectory1.AARGTYPEBrowseFlagEnum._Unknown;
@@ -214,9 +214,9 @@ namespace MivoLin.MultiMedia.Wizard
             switch (value)
             {
                 case ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseMetadata:
-                    return "BrowseMetadata";
+                    return csAllowedVal_AARGTYPEBrowseFlag_BrowseMetadata;
                 case ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseDirectChildren:
-                    return "BrowseDirectChildren";
+                    return csAllowedVal_AARGTYPEBrowseFlag_BrowseDirectChildren;
                 default:
                     return string.Empty;
             }
@@ -229,7 +229,7 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         public void Browse(string objectID, ContentDirectory1.AARGTYPEBrowseFlagEnum browseFlag, string filter, uint startingIndex, uint requestedCount, string sortCriteria, out string result, out uint numberReturned, out uint totalMatches, out uint updateID)
         {
-            object[] objArray = this.InvokeAction("Browse", new object[6]
+            object[] objArray = this.InvokeAction(csAction_Browse, new object[6]
             {
         objectID,
         this.ToStringAARGTYPEBrowseFlag(browseFlag),
@@ -251,17 +251,17 @@ namespace MivoLin.MultiMedia.Wizard
         public string GetSearchCapabilities()
         {
             // The single output argument is at index 0.
-            return (string)this.InvokeAction("GetSearchCapabilities", new object[0])[0];
+            return (string)this.InvokeAction(csAction_GetSearchCapabilities, new object[0])[0];
         }
 
         public string GetSortCapabilities()
         {
-            return (string)this.InvokeAction("GetSortCapabilities", new object[0])[0];
+            return (string)this.InvokeAction(csAction_GetSortCapabilities, new object[0])[0];
         }
 
         public uint GetSystemUpdateID()
         {
-            return (uint)this.InvokeAction("GetSystemUpdateID", new object[0])[0];
+            return (uint)this.InvokeAction(csAction_GetSystemUpdateID, new object[0])[0];
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 // The generic type must match the variable's declared type, string here. Each
                 // property queries by the constant name, so a renamed constant breaks the lookup.
-                return base.QueryStateVariable<string>("ContainerUpdateIDs");
+                return base.QueryStateVariable<string>(csStateVar_ContainerUpdateIDs);
             }
         }
 
@@ -289,7 +289,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_Index");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPEIndex);
             }
         }
 
@@ -297,7 +297,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_UpdateID");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPEUpdateID);
             }
         }
 
@@ -305,7 +305,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("SystemUpdateID");
+                return base.QueryStateVariable<uint>(csStateVar_SystemUpdateID);
             }
         }
 
@@ -313,7 +313,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("SearchCapabilities");
+                return base.QueryStateVariable<string>(csStateVar_SearchCapabilities);
             }
         }
 
@@ -321,7 +321,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_Result");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEResult);
             }
         }
 
@@ -329,7 +329,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_Count");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPECount);
             }
         }
 
@@ -337,7 +337,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_ObjectID");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEObjectID);
             }
         }
 
@@ -345,7 +345,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_Filter");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEFilter);
             }
         }
 
@@ -353,7 +353,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_SortCriteria");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPESortCriteria);
             }
         }
 
@@ -361,7 +361,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_BrowseFlag");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEBrowseFlag);
             }
         }
 
@@ -388,7 +388,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("TransferIDs");
+                return base.QueryStateVariable<string>(csStateVar_TransferIDs);
             }
         }
 
@@ -396,7 +396,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("SortCapabilities");
+                return base.QueryStateVariable<string>(csStateVar_SortCapabilities);
             }
         }
 
