@@ -47,7 +47,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onContainerUpdateIdsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine(comparand, value);
                     onContainerUpdateIdsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.containerUpdateIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onContainerUpdateIdsChanged != comparand);
@@ -61,7 +61,7 @@ namespace MivoLin.MultiMedia.Wizard
                     comparand = onContainerUpdateIdsChanged;
                     // Removing a handler that was never added returns the same list, so the loop
                     // ends after one pass.
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove(comparand, value);
                     onContainerUpdateIdsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.containerUpdateIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onContainerUpdateIdsChanged != comparand);
@@ -77,7 +77,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onSystemUpdateIdChanged;
-                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Combine(comparand, value);
                     onSystemUpdateIdChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<uint>>(ref this.systemUpdateIDChanged, stateChangedEventHandler, comparand);
                 }
                 while (onSystemUpdateIdChanged != comparand);
@@ -89,7 +89,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onSystemUpdateIdChanged;
-                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<uint> stateChangedEventHandler = (StateVariableChangedEventHandler<uint>)Delegate.Remove(comparand, value);
                     onSystemUpdateIdChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<uint>>(ref this.systemUpdateIDChanged, stateChangedEventHandler, comparand);
                 }
                 while (onSystemUpdateIdChanged != comparand);
@@ -105,7 +105,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onTransferIDsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Combine(comparand, value);
                     onTransferIDsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.transferIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onTransferIDsChanged != comparand);
@@ -117,7 +117,7 @@ namespace MivoLin.MultiMedia.Wizard
                 do
                 {
                     comparand = onTransferIDsChanged;
-                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove((Delegate)comparand, (Delegate)value);
+                    StateVariableChangedEventHandler<string> stateChangedEventHandler = (StateVariableChangedEventHandler<string>)Delegate.Remove(comparand, value);
                     onTransferIDsChanged = Interlocked.CompareExchange<StateVariableChangedEventHandler<string>>(ref this.transferIDsChanged, stateChangedEventHandler, comparand);
                 }
                 while (onTransferIDsChanged != comparand);
@@ -138,7 +138,7 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         public static bool CompatibleWith(Service service)
         {
-            return service.ServiceTypeIdentifier == "urn:schemas-upnp-org:service:ContentDirectory:1";
+            return service.ServiceTypeIdentifier == ServiceType;
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace MivoLin.MultiMedia.Wizard
 
         public static ContentDirectory1[] SearchAndCreate(Device baseDevice, bool includingChildDevices)
         {
-            return ContentDirectory1.FromServices(new Services(baseDevice, "urn:schemas-upnp-org:service:ContentDirectory:1", includingChildDevices));
+            return ContentDirectory1.FromServices(new Services(baseDevice, ServiceType, includingChildDevices));
         }
 
         public static ContentDirectory1[] DiscoverAndCreate()
@@ -174,21 +174,21 @@ namespace MivoLin.MultiMedia.Wizard
         {
             if (this.containerUpdateIDsChanged == null)
                 return;
-            this.containerUpdateIDsChanged((Service)this, e);
+            this.containerUpdateIDsChanged(this, e);
         }
 
         protected virtual void OnSystemUpdateIDChanged(StateVariableChangedEventArgs<uint> e)
         {
             if (this.systemUpdateIDChanged == null)
                 return;
-            this.systemUpdateIDChanged((Service)this, e);
+            this.systemUpdateIDChanged(this, e);
         }
 
         protected virtual void OnTransferIDsChanged(StateVariableChangedEventArgs<string> e)
         {
             if (this.transferIDsChanged == null)
                 return;
-            this.transferIDsChanged((Service)this, e);
+            this.transferIDsChanged(this, e);
         }
 
         /// <summary>
@@ -196,12 +196,11 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         protected ContentDirectory1.AARGTYPEBrowseFlagEnum ParseAARGTYPEBrowseFlag(string value)
         {
-            string str = value;
-            if (str != null)
+            if (value != null)
             {
-                if (str == "BrowseMetadata")
+                if (value == csAllowedVal_AARGTYPEBrowseFlag_BrowseMetadata)
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseMetadata;
-                if (str == "BrowseDirectChildren")
+                if (value == csAllowedVal_AARGTYPEBrowseFlag_BrowseDirectChildren)
                     return ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseDirectChildren;
             }
             return ContentDirectory1.AARGTYPEBrowseFlagEnum._Unknown;
@@ -215,9 +214,9 @@ namespace MivoLin.MultiMedia.Wizard
             switch (value)
             {
                 case ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseMetadata:
-                    return "BrowseMetadata";
+                    return csAllowedVal_AARGTYPEBrowseFlag_BrowseMetadata;
                 case ContentDirectory1.AARGTYPEBrowseFlagEnum.BrowseDirectChildren:
-                    return "BrowseDirectChildren";
+                    return csAllowedVal_AARGTYPEBrowseFlag_BrowseDirectChildren;
                 default:
                     return string.Empty;
             }
@@ -230,14 +229,14 @@ namespace MivoLin.MultiMedia.Wizard
         /// </summary>
         public void Browse(string objectID, ContentDirectory1.AARGTYPEBrowseFlagEnum browseFlag, string filter, uint startingIndex, uint requestedCount, string sortCriteria, out string result, out uint numberReturned, out uint totalMatches, out uint updateID)
         {
-            object[] objArray = this.InvokeAction("Browse", new object[6]
+            object[] objArray = this.InvokeAction(csAction_Browse, new object[6]
             {
-        (object) objectID,
-        (object) this.ToStringAARGTYPEBrowseFlag(browseFlag),
-        (object) filter,
-        (object) startingIndex,
-        (object) requestedCount,
-        (object) sortCriteria
+        objectID,
+        this.ToStringAARGTYPEBrowseFlag(browseFlag),
+        filter,
+        startingIndex,
+        requestedCount,
+        sortCriteria
             });
             // Outputs are read by position: Result, NumberReturned, TotalMatches, UpdateID. The
             // casts throw InvalidCastException if the returned types differ. For paging, a call
@@ -252,17 +251,17 @@ namespace MivoLin.MultiMedia.Wizard
         public string GetSearchCapabilities()
         {
             // The single output argument is at index 0.
-            return (string)this.InvokeAction("GetSearchCapabilities", new object[0])[0];
+            return (string)this.InvokeAction(csAction_GetSearchCapabilities, new object[0])[0];
         }
 
         public string GetSortCapabilities()
         {
-            return (string)this.InvokeAction("GetSortCapabilities", new object[0])[0];
+            return (string)this.InvokeAction(csAction_GetSortCapabilities, new object[0])[0];
         }
 
         public uint GetSystemUpdateID()
         {
-            return (uint)this.InvokeAction("GetSystemUpdateID", new object[0])[0];
+            return (uint)this.InvokeAction(csAction_GetSystemUpdateID, new object[0])[0];
         }
 
         /// <summary>
@@ -282,7 +281,7 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 // The generic type must match the variable's declared type, string here. Each
                 // property queries by the constant name, so a renamed constant breaks the lookup.
-                return base.QueryStateVariable<string>("ContainerUpdateIDs");
+                return base.QueryStateVariable<string>(csStateVar_ContainerUpdateIDs);
             }
         }
 
@@ -290,7 +289,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_Index");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPEIndex);
             }
         }
 
@@ -298,7 +297,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_UpdateID");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPEUpdateID);
             }
         }
 
@@ -306,7 +305,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("SystemUpdateID");
+                return base.QueryStateVariable<uint>(csStateVar_SystemUpdateID);
             }
         }
 
@@ -314,7 +313,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("SearchCapabilities");
+                return base.QueryStateVariable<string>(csStateVar_SearchCapabilities);
             }
         }
 
@@ -322,7 +321,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_Result");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEResult);
             }
         }
 
@@ -330,7 +329,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<uint>("A_ARG_TYPE_Count");
+                return base.QueryStateVariable<uint>(csStateVar_AARGTYPECount);
             }
         }
 
@@ -338,7 +337,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_ObjectID");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEObjectID);
             }
         }
 
@@ -346,7 +345,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_Filter");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEFilter);
             }
         }
 
@@ -354,7 +353,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_SortCriteria");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPESortCriteria);
             }
         }
 
@@ -362,7 +361,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("A_ARG_TYPE_BrowseFlag");
+                return base.QueryStateVariable<string>(csStateVar_AARGTYPEBrowseFlag);
             }
         }
 
@@ -389,7 +388,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("TransferIDs");
+                return base.QueryStateVariable<string>(csStateVar_TransferIDs);
             }
         }
 
@@ -397,7 +396,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             get
             {
-                return base.QueryStateVariable<string>("SortCapabilities");
+                return base.QueryStateVariable<string>(csStateVar_SortCapabilities);
             }
         }
 
