@@ -32,7 +32,7 @@ namespace MivoLin.MultiMedia.Wizard
 		public ATSCMHScanPage1(Board board)
 			: base(board)
 		{
-			at = board;
+			this.board = board;
 			InitializeComponent();
 		}
 
@@ -49,12 +49,12 @@ namespace MivoLin.MultiMedia.Wizard
 			// list null, so the range is used.
 			if (rfChannelList != null)
 			{
-				ATSCMHScanPage2 page = new ATSCMHScanPage2(at, rfChannelList);
+				ATSCMHScanPage2 page = new ATSCMHScanPage2(board, rfChannelList);
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 			else
 			{
-				ATSCMHScanPage2 page = new ATSCMHScanPage2(at, Convert.ToInt32(numericUpDownStartCh.Value), Convert.ToInt32(numericUpDownStopCh.Value));
+				ATSCMHScanPage2 page = new ATSCMHScanPage2(board, Convert.ToInt32(numericUpDownStartCh.Value), Convert.ToInt32(numericUpDownStopCh.Value));
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 		}

@@ -30,7 +30,7 @@ namespace MivoLin.MultiMedia.Wizard
 		public ATSCScanPage1(Board board)
 			: base(board)
 		{
-			at = board;
+			this.board = board;
 			InitializeComponent();
 		}
 
@@ -50,22 +50,22 @@ namespace MivoLin.MultiMedia.Wizard
 				if (SystemSettings.GetInstance().GetSetting("/Settings/IEIT", "false") == "true")
 				{
 					GraceNoteProvider provider = GraceNoteHelper.GetInstance().GetProviders(textBoxZipCode.Text).Find(p => p.providerType == "broadcast");
-					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, provider));
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(board, rfChannelList, provider));
 				}
 				else if (SystemSettings.GetInstance().GetSetting("/Settings/EPGSystem", "default").ToLower() == "viaway")
 				{
 					string reason;
 					EPGLineup lineup = ViawayHelper.GetInstance().GetLineupsForZipcode(textBoxZipCode.Text, out reason).Find(l => l.providerType == "broadcast");
-					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, lineup));
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(board, rfChannelList, lineup));
 				}
 				else
 				{
-					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, rfChannelList, (GraceNoteProvider)null));
+					((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(board, rfChannelList, (GraceNoteProvider)null));
 				}
 			}
 			else
 			{
-				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(at, Convert.ToInt32(numericUpDownStartCh.Value), Convert.ToInt32(numericUpDownStopCh.Value)));
+				((WizardForm)Parent.Parent).AddPage(new ATSCScanPage2(board, Convert.ToInt32(numericUpDownStartCh.Value), Convert.ToInt32(numericUpDownStopCh.Value)));
 			}
 		}
 

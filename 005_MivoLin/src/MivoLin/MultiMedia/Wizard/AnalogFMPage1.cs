@@ -95,11 +95,11 @@ namespace MivoLin.MultiMedia.Wizard
                     if (!channelHash.ContainsKey(key))
                     {
                         Logger.Debug("Creating new channel in DB: " + ch.PreferredNumber + "\t" + ch.PreferredName);
-                        ch.Save(at);
+                        ch.Save(board);
                     }
                     else
                     {
-                        channelHash[key].CreateMapping(at);
+                        channelHash[key].CreateMapping(board);
                     }
                 }
             }
@@ -134,7 +134,7 @@ namespace MivoLin.MultiMedia.Wizard
             if (!scanStarted)
             {
                 scanStarted = true;
-                scanner = new ScanFM(at, comboBoxCountry.Text, countryCodes[comboBoxCountry.Text], 0, 0);
+                scanner = new ScanFM(board, comboBoxCountry.Text, countryCodes[comboBoxCountry.Text], 0, 0);
                 scanner.Start();
                 ((WizardForm)Parent.Parent).ShowStopButton();
             }

@@ -84,7 +84,7 @@ namespace MivoLin.MultiMedia.Wizard
 
 			// This test must stay ahead of the "Colossus" test below, because "Colossus2" also
 			// contains "Colossus" and would otherwise get the other item lists.
-			if(at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez") || at.FriendlyName.Contains("Colossus2"))
+			if(board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez") || board.FriendlyName.Contains("Colossus2"))
 			{
 				comboBoxCompositeAudio.Items.Clear();
 				comboBoxCompositeAudio.Items.Add("RCA Audio Input (Left/Right)");
@@ -97,7 +97,7 @@ namespace MivoLin.MultiMedia.Wizard
 
 				// Only these model numbers also offer SPDIF. The same list guards the HDMI combo
 				// below, so both copies must change together.
-				if (at.ModelNo == 157221 || at.ModelNo == 157220 || at.ModelNo == 157321 || at.ModelNo == 157222 || at.ModelNo == 157320 || at.ModelNo == 152000)
+				if (board.ModelNo == 157221 || board.ModelNo == 157220 || board.ModelNo == 157321 || board.ModelNo == 157222 || board.ModelNo == 157320 || board.ModelNo == 152000)
 				{
 					comboBoxComponentAudio.Items.Add("SPDIF Optical Input");
 				}
@@ -105,7 +105,7 @@ namespace MivoLin.MultiMedia.Wizard
 
 				comboBoxHDMIAudio.Items.Clear();
 				comboBoxHDMIAudio.Items.Add("RCA Audio Input (Left/Right)");
-				if (at.ModelNo == 157221 || at.ModelNo == 157220 || at.ModelNo == 157321 || at.ModelNo == 157222 || at.ModelNo == 157320 || at.ModelNo == 152000)
+				if (board.ModelNo == 157221 || board.ModelNo == 157220 || board.ModelNo == 157321 || board.ModelNo == 157222 || board.ModelNo == 157320 || board.ModelNo == 152000)
 				{
 					comboBoxHDMIAudio.Items.Add("SPDIF Optical Input");
 				}
@@ -130,7 +130,7 @@ namespace MivoLin.MultiMedia.Wizard
 			}
 			else
 			{
-				if(at.FriendlyName.Contains("Colossus"))
+				if(board.FriendlyName.Contains("Colossus"))
 				{
 					// The second input set is offered only here and not in PC mode. NextPage reads
 					// its checkbox's Checked state, which stays false while hidden.
@@ -240,12 +240,12 @@ namespace MivoLin.MultiMedia.Wizard
 				// matches one of the listed names.
 				channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 				channel.AudioInput = GetAudioIndex(comboBoxCompositeAudio);
-				if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+				if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 				{
 					channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 				}
 
-				channel.Save(this.at);
+				channel.Save(this.board);
 				suite.Channels.Add(channel);
 			}
 
@@ -261,12 +261,12 @@ namespace MivoLin.MultiMedia.Wizard
 				channel.BroadcastSource = 0;
 				channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 				channel.AudioInput = GetAudioIndex(comboBoxSVideoAudio);
-				if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+				if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 				{
 					channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 				}
 
-				channel.Save(this.at);
+				channel.Save(this.board);
 				suite.Channels.Add(channel);
 			}
 
@@ -282,12 +282,12 @@ namespace MivoLin.MultiMedia.Wizard
 				channel.BroadcastSource = 0;
 				channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 				channel.AudioInput = GetAudioIndex(comboBoxComponentAudio);
-				if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+				if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 				{
 					channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 				}
 
-				channel.Save(this.at);
+				channel.Save(this.board);
 				suite.Channels.Add(channel);
 			}
 
@@ -303,12 +303,12 @@ namespace MivoLin.MultiMedia.Wizard
 				channel.BroadcastSource = 0;
 				channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 				channel.AudioInput = GetAudioIndex(comboBoxHDMIAudio);
-				if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+				if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 				{
 					channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 				}
 
-				channel.Save(this.at);
+				channel.Save(this.board);
 				suite.Channels.Add(channel);
 			}
 			
@@ -327,12 +327,12 @@ namespace MivoLin.MultiMedia.Wizard
 					channel.BroadcastSource = 1;
 					channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 					channel.AudioInput = GetAudioIndex(comboBoxComposite2Audio);
-					if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+					if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 					{
 						channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 					}
 
-					channel.Save(this.at);
+					channel.Save(this.board);
 					suite.Channels.Add(channel);
 				}
 				if (checkBoxEnableSVideo2.Checked)
@@ -347,12 +347,12 @@ namespace MivoLin.MultiMedia.Wizard
 					channel.BroadcastSource = 1;
 					channel.ServiceType = (int)(ServiceType.ANALOG_TV);
 					channel.AudioInput = GetAudioIndex(comboBoxSVideo2Audio);
-					if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+					if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 					{
 						channel.ServiceType = (int)(ServiceType.MULTIMEDIA);
 					}
 
-					channel.Save(this.at);
+					channel.Save(this.board);
 					suite.Channels.Add(channel);
 				}
 			}

@@ -66,7 +66,7 @@ namespace MivoLin.MultiMedia.Wizard
 		/// </summary>
 		public override String GetPageName()
 		{
-			if (at.FriendlyName.Contains("Colossus2"))
+			if (board.FriendlyName.Contains("Colossus2"))
 			{
 				if (!comboBoxVideoInput.Items.Contains("HDMI"))
 				{
@@ -75,7 +75,7 @@ namespace MivoLin.MultiMedia.Wizard
 				
 				return "Colossus2 STB Setup";
 			}
-			else if (at.FriendlyName.Contains("Colossus"))
+			else if (board.FriendlyName.Contains("Colossus"))
 			{
 				if (!comboBoxVideoInput.Items.Contains("HDMI"))
 				{
@@ -84,7 +84,7 @@ namespace MivoLin.MultiMedia.Wizard
 				
 				return "Colossus STB Setup";
 			}
-			else if (at.FriendlyName.Contains("StreamEez"))
+			else if (board.FriendlyName.Contains("StreamEez"))
 			{
 				if (!comboBoxVideoInput.Items.Contains("HDMI"))
 				{
@@ -93,7 +93,7 @@ namespace MivoLin.MultiMedia.Wizard
 				
 				return "StreamEez STB Setup";
 			}
-			else if (at.FriendlyName.Contains("HD PVR 2"))
+			else if (board.FriendlyName.Contains("HD PVR 2"))
 			{
 				if (!comboBoxVideoInput.Items.Contains("HDMI"))
 				{
@@ -111,22 +111,22 @@ namespace MivoLin.MultiMedia.Wizard
 			RecursivelyTranslate(this);
 			// Colossus2 has to be caught here, before the plain "Colossus" test below, because
 			// both names contain "Colossus".
-			if (at.FriendlyName.Contains("StreamEez") || at.FriendlyName.Contains("HD PVR 2") || 
-				at.FriendlyName.Contains("Colossus2"))
+			if (board.FriendlyName.Contains("StreamEez") || board.FriendlyName.Contains("HD PVR 2") || 
+				board.FriendlyName.Contains("Colossus2"))
 			{
 				comboBoxAudioInput.Items.Clear();
 				comboBoxAudioInput.Items.Add("RCA Audio Input (Left/Right)");
-				Logger.Debug("Siena model: " + at.ModelNo.ToString());
+				Logger.Debug("Siena model: " + board.ModelNo.ToString());
 				// SPDIF is offered only on these model numbers. Keep this list in step with the
 				// one in comboBoxVideoInput_SelectedIndexChanged.
-				if (at.ModelNo == 157221 || at.ModelNo == 157220 || 
-					at.ModelNo == 157321 || at.ModelNo == 157222 || 
-					at.ModelNo == 157320 || at.ModelNo == 152000)
+				if (board.ModelNo == 157221 || board.ModelNo == 157220 || 
+					board.ModelNo == 157321 || board.ModelNo == 157222 || 
+					board.ModelNo == 157320 || board.ModelNo == 152000)
 				{
 					comboBoxAudioInput.Items.Add("SPDIF Optical Input");
 				}
 			}
-			else if (at.FriendlyName.Contains("Colossus"))
+			else if (board.FriendlyName.Contains("Colossus"))
 			{
 				comboBoxAudioInput.Items.Clear();
 				comboBoxAudioInput.Items.Add("RCA Audio Input (Left/Right)");
@@ -176,7 +176,7 @@ namespace MivoLin.MultiMedia.Wizard
 			// Maps the video index to a device input: 0 Component gives 3, 1 S-Video gives 0, 2
 			// Composite gives 1, and 3 HDMI (appended by GetPageName) gives 4.
 			int num = 3;
-			if (at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+			if (board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
 			{
 				if (this.comboBoxVideoInput.SelectedIndex == 1)
 				{
@@ -212,17 +212,17 @@ namespace MivoLin.MultiMedia.Wizard
 			// and 2.
 			if (comboBoxChannelCreation.SelectedIndex == 0)
 			{
-				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageManualSetup(board, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 			else if (comboBoxChannelCreation.Text == languageServices.GetTranslation("Internet Lookup (USA only)"))
 			{
-				WizardPage page = new AnalogSTBPageZipCode(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageZipCode(board, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(this.comboBoxAudioInput), 0);
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
 			else
 			{
-				WizardPage page = new AnalogSTBPageManualSetup(at, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(comboBoxAudioInput), 0);
+				WizardPage page = new AnalogSTBPageManualSetup(board, countryCodes[comboBoxCountry.Text], num, 0, checkBoxUseIRBlaster.Checked, true, GetAudioIndex(comboBoxAudioInput), 0);
 				((AnalogSTBPageManualSetup)page).CreateChannelRange(Convert.ToInt32(numericUpDownRangeStart.Value), Convert.ToInt32(numericUpDownRangeStop.Value));
 				((WizardForm)Parent.Parent).AddPage(page);
 			}
@@ -249,9 +249,9 @@ namespace MivoLin.MultiMedia.Wizard
 
 		private void comboBoxVideoInput_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (at.FriendlyName.Contains("StreamEez") ||
-				at.FriendlyName.Contains("HD PVR 2") ||
-				at.FriendlyName.Contains("Colossus2"))
+			if (board.FriendlyName.Contains("StreamEez") ||
+				board.FriendlyName.Contains("HD PVR 2") ||
+				board.FriendlyName.Contains("Colossus2"))
 			{
 				// After the rebuild, the earlier audio choice is restored by position, not by
 				// text. An HDMI video input instead selects the HDMI audio item, whose index Add
@@ -259,9 +259,9 @@ namespace MivoLin.MultiMedia.Wizard
 				int idx = comboBoxAudioInput.SelectedIndex;
 				comboBoxAudioInput.Items.Clear();
 				comboBoxAudioInput.Items.Add("RCA Audio Input (Left/Right)");
-				if (at.ModelNo == 157221 || at.ModelNo == 157220 || 
-					at.ModelNo == 157321 || at.ModelNo == 157222 || 
-					at.ModelNo == 157320 || at.ModelNo == 152000)
+				if (board.ModelNo == 157221 || board.ModelNo == 157220 || 
+					board.ModelNo == 157321 || board.ModelNo == 157222 || 
+					board.ModelNo == 157320 || board.ModelNo == 152000)
 				{
 					comboBoxAudioInput.Items.Add("SPDIF Optical Input");
 				}
@@ -279,7 +279,7 @@ namespace MivoLin.MultiMedia.Wizard
 					this.comboBoxAudioInput.SelectedIndex = 0;
 				}
 			}
-			else if (at.FriendlyName.Contains("Colossus"))
+			else if (board.FriendlyName.Contains("Colossus"))
 			{
 				int idx = comboBoxAudioInput.SelectedIndex;
 				comboBoxAudioInput.Items.Clear();

@@ -122,13 +122,13 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 MivoLin.Core.Logger.Error(ex.ToString());
                 MessageBox.Show("WinTV is unable to contact the internet service that supplies channel information. \r\n\r\nCheck your internet or firewall settings and try again, or manually enter your channels.");
-                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(at));
+                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(board));
             }
             catch (Exception ex)
             {
                 MivoLin.Core.Logger.Error(ex.ToString());
                 MessageBox.Show(ex.ToString());
-                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(at));
+                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(board));
             }
             Cursor = Cursors.Default;
         }
@@ -166,7 +166,7 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 chan.ServiceType = (int)NativeMMS.BroadcastServiceType.NBIP_STB_SERVICE;
                 chan.AudioInput = audioSource;
-                if (at.FriendlyName.Contains("Colossus") || at.FriendlyName.Contains("HD PVR 2") || at.FriendlyName.Contains("StreamEez"))
+                if (board.FriendlyName.Contains("Colossus") || board.FriendlyName.Contains("HD PVR 2") || board.FriendlyName.Contains("StreamEez"))
                 {
                     chan.ServiceType = (int)NativeMMS.BroadcastServiceType.NBIP_SERVICE_TYPE_ANALOGTV;
                 }
@@ -186,12 +186,12 @@ namespace MivoLin.MultiMedia.Wizard
                     if (!channelHash.ContainsKey(key))
                     {
                         Logger.Debug("Creating new channel in DB: " + chan.PreferredNumber + "\t" + chan.PreferredName);
-                        chan.Save(at);
+                        chan.Save(board);
                         suite.Channels.Add(chan);
                     }
                     else
                     {
-                        channelHash[key].CreateMapping(at);
+                        channelHash[key].CreateMapping(board);
                     }
                 }
             }

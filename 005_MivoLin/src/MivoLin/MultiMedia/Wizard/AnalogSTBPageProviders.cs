@@ -64,11 +64,11 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 return "HD-PVR STB Setup";
             }
-            if (at.FriendlyName.Contains("DCR"))
+            if (board.FriendlyName.Contains("DCR"))
             {
                 return "Digital Cable Setup";
             }
-            if (at.FriendlyName.Contains("DLNA"))
+            if (board.FriendlyName.Contains("DLNA"))
             {
                 return "Digital Cable Setup";
             }
@@ -124,7 +124,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
                         // This tests Description, not FriendlyName. DCR devices are offered only
                         // "digital_cable" providers.
-                        if (at.Description.Contains("DCR"))
+                        if (board.Description.Contains("DCR"))
                         {
                             if (providerInfo.ServiceType == "digital_cable")
                                 comboBoxProviders.Items.Add(new ProviderItem(providerInfo));
@@ -146,7 +146,7 @@ namespace MivoLin.MultiMedia.Wizard
                 okToProceed = false;
                 MivoLin.Core.Logger.Error(ex.ToString());
                 MessageBox.Show("WinTV is unable to contact the internet service that supplies channel information. \r\n\r\nCheck your internet or firewall settings and try again, or manually enter your channels.");
-                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(at));
+                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(board));
             }
             catch (Exception ex)
             {
@@ -155,7 +155,7 @@ namespace MivoLin.MultiMedia.Wizard
                 okToProceed = false;
                 MivoLin.Core.Logger.Error(ex.ToString());
                 MessageBox.Show(ex.ToString());
-                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(at));
+                ((WizardForm)Parent.Parent).SetPage(new NewDevicePage(board));
             }
             Cursor = Cursors.Default;
         }
@@ -174,9 +174,9 @@ namespace MivoLin.MultiMedia.Wizard
                 if (comboBoxProviders.SelectedItem is ProviderItem)
                 {
                     ProviderItem item = (ProviderItem)comboBoxProviders.SelectedItem;
-                    if (at.Description.Contains("DCR"))
+                    if (board.Description.Contains("DCR"))
                     {
-                        DCRScanPage1 myWizardPage = new DCRScanPage1(at, true, item.providerInfo.ProviderId);
+                        DCRScanPage1 myWizardPage = new DCRScanPage1(board, true, item.providerInfo.ProviderId);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
@@ -184,7 +184,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
 
                         AnalogSTBPageChannels myWizardPage;
-                        myWizardPage = new AnalogSTBPageChannels(at, item.providerInfo.ProviderId, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
+                        myWizardPage = new AnalogSTBPageChannels(board, item.providerInfo.ProviderId, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
@@ -192,9 +192,9 @@ namespace MivoLin.MultiMedia.Wizard
                 else if (comboBoxProviders.SelectedItem is EPGLineup)
                 {
                     EPGLineup item = (EPGLineup)comboBoxProviders.SelectedItem;
-                    if (at.Description.Contains("DCR"))
+                    if (board.Description.Contains("DCR"))
                     {
-                        DCRScanPage1 myWizardPage = new DCRScanPage1(at, true, item.providerID);
+                        DCRScanPage1 myWizardPage = new DCRScanPage1(board, true, item.providerID);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
@@ -202,7 +202,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
 
                         AnalogSTBPageChannels myWizardPage;
-                        myWizardPage = new AnalogSTBPageChannels(at, item.providerID, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
+                        myWizardPage = new AnalogSTBPageChannels(board, item.providerID, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
@@ -212,15 +212,15 @@ namespace MivoLin.MultiMedia.Wizard
                     // Items from the IEIT source end up here. This is the only branch that leads
                     // to the DLNA scan.
                     GraceNoteProvider item = (GraceNoteProvider)comboBoxProviders.SelectedItem;
-                    if (at.Description.Contains("DCR"))
+                    if (board.Description.Contains("DCR"))
                     {
-                        DCRScanPage1 myWizardPage = new DCRScanPage1(at, true, item.providerID);
+                        DCRScanPage1 myWizardPage = new DCRScanPage1(board, true, item.providerID);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
-                    else if (at.Description.Contains("DLNA"))
+                    else if (board.Description.Contains("DLNA"))
                     {
-                        DLNAScanPage1 myWizardPage = new DLNAScanPage1(at, true, item.providerID);
+                        DLNAScanPage1 myWizardPage = new DLNAScanPage1(board, true, item.providerID);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }
@@ -228,7 +228,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
 
                         AnalogSTBPageChannels myWizardPage;
-                        myWizardPage = new AnalogSTBPageChannels(at, item.providerID, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
+                        myWizardPage = new AnalogSTBPageChannels(board, item.providerID, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
                         ((WizardForm)Parent.Parent).AddPage(myWizardPage);
                         return;
                     }

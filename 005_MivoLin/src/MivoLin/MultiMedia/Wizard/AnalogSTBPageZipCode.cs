@@ -55,11 +55,11 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 return "HD-PVR STB Setup";
             }
-            if (at.FriendlyName.Contains("DCR"))
+            if (board.FriendlyName.Contains("DCR"))
             {
                 return "Digital Cable Setup";
             }
-            if (at.FriendlyName.Contains("DLNA"))
+            if (board.FriendlyName.Contains("DLNA"))
             {
                 return "Digital Cable Setup";
             }
@@ -104,7 +104,7 @@ namespace MivoLin.MultiMedia.Wizard
             int zipCode = int.Parse(textBoxZipCode.Text);
 
             AnalogSTBPageProviders myWizardPage;
-            myWizardPage = new AnalogSTBPageProviders(at, zipCode, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
+            myWizardPage = new AnalogSTBPageProviders(board, zipCode, countryCode, source, fixedChannel, useBlaster, hdpvrMode, audioSource, inputInstance);
             ((WizardForm)Parent.Parent).AddPage(myWizardPage);
 
         }

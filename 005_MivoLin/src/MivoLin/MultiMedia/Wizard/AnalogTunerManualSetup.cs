@@ -95,12 +95,12 @@ namespace MivoLin.MultiMedia.Wizard
                 if (!channelHash.ContainsKey(key))
                 {
                     Logger.Debug("Creating new channel in DB: " + ch.PreferredNumber + "\t" + ch.PreferredName);
-                    ch.Save(at);
+                    ch.Save(board);
                     suiteATV.Channels.Add(ch);
                 }
                 else
                 {
-                    channelHash[key].CreateMapping(at);
+                    channelHash[key].CreateMapping(board);
                 }
             }
 

@@ -162,14 +162,14 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 // Index 0 is "Manual Entry". Parent.Parent is cast to WizardForm, so the page must
                 // sit two levels below the form.
-                WizardPage page = new AnalogTunerManualSetup(at, countryCodes[comboBoxCountry.Text], 
+                WizardPage page = new AnalogTunerManualSetup(board, countryCodes[comboBoxCountry.Text], 
                                                              comboBoxBroadcastSource.SelectedIndex,
                                                              tunerFormats[comboBoxTunerFormat.Text], false);
                 ((WizardForm)Parent.Parent).AddPage(page);
             }
             else if (comboBoxChannelCreation.SelectedIndex == 1)
             {
-                WizardPage page = new AnalogTunerPage2(at, comboBoxCountry.Text, countryCodes[comboBoxCountry.Text], 
+                WizardPage page = new AnalogTunerPage2(board, comboBoxCountry.Text, countryCodes[comboBoxCountry.Text], 
                                                        comboBoxBroadcastSource.SelectedIndex,
                                                        tunerFormats[comboBoxTunerFormat.Text], false);
                 ((WizardForm)Parent.Parent).AddPage(page);

@@ -168,7 +168,7 @@ namespace MivoLin.MultiMedia.Wizard
             // then GenPCI.ini, is read for sources 1 to 5.
             MivoLin.Core.Logger.Debug("Checking for NTSC");
 
-            if (at.SupportsATSC)
+            if (board.SupportsATSC)
             {
                 MivoLin.Core.Logger.Debug("Device supports ATSC, so must be NTSC");
                 return true;
@@ -189,68 +189,68 @@ namespace MivoLin.MultiMedia.Wizard
             // Check all sources, usb and pci
             MivoLin.Core.Logger.Debug("About to check each source");
 
-            if (reader.GetSectionNames().Contains(at.FriendlyName))
+            if (reader.GetSectionNames().Contains(board.FriendlyName))
             {
                 // A missing key reads as 0. The value 1 is the NTSC_M bit in AnalogTunerPage1's
                 // format table.
-                if (reader.ReadInteger(at.FriendlyName, "SOURCE_1_TUNER_FORMAT", 0) == 1)
+                if (reader.ReadInteger(board.FriendlyName, "SOURCE_1_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("USB SOURCE_1_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (reader.ReadInteger(at.FriendlyName, "SOURCE_2_TUNER_FORMAT", 0) == 1)
+                if (reader.ReadInteger(board.FriendlyName, "SOURCE_2_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("USB SOURCE_2_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (reader.ReadInteger(at.FriendlyName, "SOURCE_3_TUNER_FORMAT", 0) == 1)
+                if (reader.ReadInteger(board.FriendlyName, "SOURCE_3_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("USB SOURCE_3_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (reader.ReadInteger(at.FriendlyName, "SOURCE_4_TUNER_FORMAT", 0) == 1)
+                if (reader.ReadInteger(board.FriendlyName, "SOURCE_4_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("USB SOURCE_4_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (reader.ReadInteger(at.FriendlyName, "SOURCE_5_TUNER_FORMAT", 0) == 1)
+                if (reader.ReadInteger(board.FriendlyName, "SOURCE_5_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("USB SOURCE_5_TUNER_FORMAT=1");
                     return true;
                 }
             }
 
-            if (pciReader.GetSectionNames().Contains(at.FriendlyName))
+            if (pciReader.GetSectionNames().Contains(board.FriendlyName))
             {
-                if (pciReader.ReadInteger(at.FriendlyName, "SOURCE_1_TUNER_FORMAT", 0) == 1)
+                if (pciReader.ReadInteger(board.FriendlyName, "SOURCE_1_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("PCI SOURCE_1_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (pciReader.ReadInteger(at.FriendlyName, "SOURCE_2_TUNER_FORMAT", 0) == 1)
+                if (pciReader.ReadInteger(board.FriendlyName, "SOURCE_2_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("PCI SOURCE_2_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (pciReader.ReadInteger(at.FriendlyName, "SOURCE_3_TUNER_FORMAT", 0) == 1)
+                if (pciReader.ReadInteger(board.FriendlyName, "SOURCE_3_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("PCI SOURCE_3_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (pciReader.ReadInteger(at.FriendlyName, "SOURCE_4_TUNER_FORMAT", 0) == 1)
+                if (pciReader.ReadInteger(board.FriendlyName, "SOURCE_4_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("PCI SOURCE_4_TUNER_FORMAT=1");
                     return true;
                 }
 
-                if (pciReader.ReadInteger(at.FriendlyName, "SOURCE_5_TUNER_FORMAT", 0) == 1)
+                if (pciReader.ReadInteger(board.FriendlyName, "SOURCE_5_TUNER_FORMAT", 0) == 1)
                 {
                     MivoLin.Core.Logger.Debug("PCI SOURCE_5_TUNER_FORMAT=1");
                     return true;
@@ -310,7 +310,7 @@ namespace MivoLin.MultiMedia.Wizard
                             ch.PreferredNumber = nextChannelNumber++;
                         }
                         Logger.Debug("Creating new channel in DB: " + ch.PreferredNumber + "\t" + ch.PreferredName);
-                        ch.Save(at);
+                        ch.Save(board);
                         suiteATV.Channels.Add(ch);
                     }
                     else
@@ -318,7 +318,7 @@ namespace MivoLin.MultiMedia.Wizard
                         Logger.Debug("Channel already in DB: " + ch.PreferredNumber + "\t" + ch.PreferredName);
                         Channel existingChannel = channelHash[key];
                         // An existing channel is mapped, not saved again or added to the suite.
-                        existingChannel.CreateMapping(at);
+                        existingChannel.CreateMapping(board);
                     }
                 }
             }

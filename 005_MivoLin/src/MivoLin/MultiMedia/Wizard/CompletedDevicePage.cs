@@ -78,20 +78,20 @@ namespace MivoLin.MultiMedia.Wizard
         {
             //serial no conversion , get mac address
             string macAddr = "000DFE"
-                            + string.Format("{0:X2}", (at.SerialNo & 0x00FF0000) >> 0x10)
-                            + string.Format("{0:X2}", (at.SerialNo & 0x0000FF00) >> 0x8)
-                            + string.Format("{0:X2}", (at.SerialNo & 0x000000FF));
+                            + string.Format("{0:X2}", (board.SerialNo & 0x00FF0000) >> 0x10)
+                            + string.Format("{0:X2}", (board.SerialNo & 0x0000FF00) >> 0x8)
+                            + string.Format("{0:X2}", (board.SerialNo & 0x000000FF));
 
             //if mac
-            if ((at.SerialNo & 0xFF000000) != 0xF0000000)
+            if ((board.SerialNo & 0xFF000000) != 0xF0000000)
             {
                 // Any other top byte shows the whole serial in decimal instead. For example,
                 // 0x0012D687 gives "1234567".
-                macAddr = string.Format("{0:D}", at.SerialNo);
+                macAddr = string.Format("{0:D}", board.SerialNo);
             }
             // Every "DLNA" in the friendly name is removed. The space next to it stays, so the
             // text can end up with a double space.
-            labelDeviceName.Text = at.FriendlyName.Replace("DLNA", "") + " (" + macAddr + ")";
+            labelDeviceName.Text = board.FriendlyName.Replace("DLNA", "") + " (" + macAddr + ")";
 
 
             // The box stays hidden unless there is at least one channel. A hidden, unchecked box
@@ -109,7 +109,7 @@ namespace MivoLin.MultiMedia.Wizard
 
             // For model 299000 only, the activation text replaces the "Press 'Next'" label and
             // auto-start is forced on.
-            if (at.ModelNo == 299000)
+            if (board.ModelNo == 299000)
             {
                 label3.Visible = false;
                 freeNet_Text1.Visible = true;

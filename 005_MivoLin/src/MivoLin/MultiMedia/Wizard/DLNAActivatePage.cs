@@ -30,12 +30,12 @@ namespace MivoLin.MultiMedia.Wizard
     private void DLNAActivatePage_Load(object sender, EventArgs e)
     {
       RecursivelyTranslate(this);
-      labelDeviceName.Text = at.FriendlyName.Replace("DLNA", "") + " (" + at.SerialNo + ")";
+      labelDeviceName.Text = board.FriendlyName.Replace("DLNA", "") + " (" + board.SerialNo + ")";
     }
 
     public override void NextPage()
     {
-      ((WizardForm)Parent.Parent).AddPage(new DLNAScanPage1(at, enableEncrypted, providerID));
+      ((WizardForm)Parent.Parent).AddPage(new DLNAScanPage1(board, enableEncrypted, providerID));
     }
 
     #region Component Designer generated code

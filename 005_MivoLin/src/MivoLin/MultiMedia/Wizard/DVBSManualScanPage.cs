@@ -33,7 +33,7 @@ namespace MivoLin.MultiMedia.Wizard
         public DVBSManualScanPage(Board board, bool enableEncrypted)
             : base(board)
         {
-            at = board;
+            this.board = board;
             this.enableEncrypted = enableEncrypted;
 
             InitializeComponent();
@@ -73,7 +73,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
 
             // Only the first DVB-S source's LNBs are listed, because of the break below.
-            foreach (BoardSource bs in at.Sources)
+            foreach (BoardSource bs in board.Sources)
             {
                 if (bs is BoardSourceDVBS)
                 {
@@ -180,7 +180,7 @@ namespace MivoLin.MultiMedia.Wizard
                     if (channelHash.ContainsKey(key) == false)
                     {
                         Logger.Debug("Creating new channel in DB: " + newChan.PreferredNumber + "  " + newChan.PreferredName);
-                        newChan.Save(at);
+                        newChan.Save(board);
                         (newChan.Description.ToLower().Contains("radio") ? suiteDigitalRadio : suiteDigitalTV).Channels.Add(newChan);
                     }
                     //This was a re-scan, so don't create a duplicate channel in the channel table... but make sure to set the tuner mapping.
@@ -188,7 +188,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
                         Logger.Debug("Not creating duplicate channel in DB: " + newChan.PreferredNumber + "  " + newChan.PreferredName);
                         Channel c = channelHash[key];
-                        c.CreateMapping(at);
+                        c.CreateMapping(board);
                     }
                 }
             }
@@ -216,7 +216,7 @@ namespace MivoLin.MultiMedia.Wizard
                 xmlString += "</satellites>\r\n";
 
                 List<BoardSourceDVBS.LNB> lnbs = null;
-                foreach (MivoLin.Core.BoardSource source in at.Sources)
+                foreach (MivoLin.Core.BoardSource source in board.Sources)
                 {
                     if (source is MivoLin.Core.BoardSourceDVBS)
                     {
@@ -231,7 +231,7 @@ namespace MivoLin.MultiMedia.Wizard
                     lnb.SatelliteName = "0.0 Manual Freq Scan";
                 }
 
-                scanner = new ScanDVBS(at, xmlString);
+                scanner = new ScanDVBS(board, xmlString);
 
                 scanner.Start();
                 ((WizardForm)Parent.Parent).ShowStopButton();

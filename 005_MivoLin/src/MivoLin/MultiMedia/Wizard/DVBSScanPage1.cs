@@ -33,7 +33,7 @@ namespace MivoLin.MultiMedia.Wizard
       : base(board)
     {
       //Save board reference
-      at = board;
+      this.board = board;
       //Load LNB
       foreach (MivoLin.Core.BoardSource src in board.Sources)
       {
@@ -161,7 +161,7 @@ namespace MivoLin.MultiMedia.Wizard
         }
       }
       //Save the LNB to the database
-      foreach (MivoLin.Core.BoardSource src in at.Sources)
+      foreach (MivoLin.Core.BoardSource src in board.Sources)
       {
         if (src is MivoLin.Core.BoardSourceDVBS)
         {
@@ -173,12 +173,12 @@ namespace MivoLin.MultiMedia.Wizard
       if (comboBoxTypeOfScan.SelectedIndex == 0)
       {
         //This is the auto scan page
-        DVBSScanPage2 page2 = new DVBSScanPage2(at, checkBoxEnableEncrypted.Checked);
+        DVBSScanPage2 page2 = new DVBSScanPage2(board, checkBoxEnableEncrypted.Checked);
         (Parent.Parent as WizardForm).AddPage(page2);
       }
       else
       {
-        DVBSManualScanPage page2 = new DVBSManualScanPage(at, checkBoxEnableEncrypted.Checked);
+        DVBSManualScanPage page2 = new DVBSManualScanPage(board, checkBoxEnableEncrypted.Checked);
         (Parent.Parent as WizardForm).AddPage(page2);
       }
     }

@@ -37,7 +37,7 @@ namespace MivoLin.MultiMedia.Wizard
 
         public DVBSScanPage2(Board board, bool enableEncrypted) : base(board)
         {
-            at = board;
+            this.board = board;
             this.enableEncrypted = enableEncrypted;
             scanner = new ScanDVBS(board, null);
             InitializeComponent();
@@ -176,7 +176,7 @@ namespace MivoLin.MultiMedia.Wizard
                     if (!channelHash.ContainsKey(key))
                     {
                         Logger.Debug("Creating new channel in DB: " + channel.PreferredNumber + "  " + channel.PreferredName);
-                        channel.Save(at);
+                        channel.Save(board);
 
                         if (channel.Description.ToLower().Contains("radio"))
                         {
@@ -200,7 +200,7 @@ namespace MivoLin.MultiMedia.Wizard
                             dbChannel.Save();
                         }
 
-                        dbChannel.CreateMapping(at);
+                        dbChannel.CreateMapping(board);
                     }
 
 

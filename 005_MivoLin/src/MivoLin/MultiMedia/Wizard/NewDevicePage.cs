@@ -181,9 +181,9 @@ namespace MivoLin.MultiMedia.Wizard
             if (File.Exists(path + "\\GenUSB.ini") || File.Exists(path + "\\GenPCI.ini"))
             {
                 IniReader reader = new IniReader(path + "\\GenUSB.ini");
-                if (reader.GetSectionNames().Contains(at.FriendlyName))
+                if (reader.GetSectionNames().Contains(board.FriendlyName))
                 {
-                    if (reader.ReadInteger(at.FriendlyName, "ANALOG_NO_EXT_INPUTS", 0) == 1)
+                    if (reader.ReadInteger(board.FriendlyName, "ANALOG_NO_EXT_INPUTS", 0) == 1)
                     {
                         return false;
                     }
@@ -191,9 +191,9 @@ namespace MivoLin.MultiMedia.Wizard
                 else
                 {
                     reader = new IniReader(path + "\\GenPCI.ini");
-                    if (reader.GetSectionNames().Contains(at.FriendlyName))
+                    if (reader.GetSectionNames().Contains(board.FriendlyName))
                     {
-                        if (reader.ReadInteger(at.FriendlyName, "ANALOG_NO_EXT_INPUTS", 0) == 1)
+                        if (reader.ReadInteger(board.FriendlyName, "ANALOG_NO_EXT_INPUTS", 0) == 1)
                         {
                             return false;
                         }
@@ -221,16 +221,16 @@ namespace MivoLin.MultiMedia.Wizard
             if (File.Exists(path + "\\GenUSB.ini"))
             {
                 IniReader reader = new IniReader(path + "\\GenUSB.ini");
-                if (reader.GetSectionNames().Contains(at.FriendlyName))
+                if (reader.GetSectionNames().Contains(board.FriendlyName))
                 {
-                    if (reader.ReadInteger(at.FriendlyName, "ANALOG_NO_TUNER", 0) == 1)
+                    if (reader.ReadInteger(board.FriendlyName, "ANALOG_NO_TUNER", 0) == 1)
                     {
                         return true;
                     }
                 }
                 else
                 {
-                    Logger.Debug("Unable to find device in GenUSB: " + at.FriendlyName);
+                    Logger.Debug("Unable to find device in GenUSB: " + board.FriendlyName);
                 }
             }
             else
@@ -241,16 +241,16 @@ namespace MivoLin.MultiMedia.Wizard
             if (File.Exists(path + "\\GenPCI.ini"))
             {
                 IniReader reader = new IniReader(path + "\\GenPCI.ini");
-                if (reader.GetSectionNames().Contains(at.FriendlyName))
+                if (reader.GetSectionNames().Contains(board.FriendlyName))
                 {
-                    if (reader.ReadInteger(at.FriendlyName, "ANALOG_NO_TUNER", 0) == 1)
+                    if (reader.ReadInteger(board.FriendlyName, "ANALOG_NO_TUNER", 0) == 1)
                     {
                         return true;
                     }
                 }
                 else
                 {
-                    Logger.Debug("Unable to find device in GenPCI: " + at.FriendlyName);
+                    Logger.Debug("Unable to find device in GenPCI: " + board.FriendlyName);
                 }
             }
             else
@@ -269,16 +269,16 @@ namespace MivoLin.MultiMedia.Wizard
         {
             // When the top byte is 0xF0, the serial shows as "000DFE" plus the low three bytes in
             // hex. For example, 0xF0123456 gives "000DFE123456".
-            string serial = "000DFE" + string.Format("{0:X2}", (at.SerialNo & 0x00FF0000) >> 16) +
-                string.Format("{0:X2}", (at.SerialNo & 0x0000FF00) >> 8) +
-                string.Format("{0:X2}", (at.SerialNo & 0x000000FF));
+            string serial = "000DFE" + string.Format("{0:X2}", (board.SerialNo & 0x00FF0000) >> 16) +
+                string.Format("{0:X2}", (board.SerialNo & 0x0000FF00) >> 8) +
+                string.Format("{0:X2}", (board.SerialNo & 0x000000FF));
 
             // Any other serial replaces the hex form with decimal. For example, 0x00123456 gives
             // "1193046".
-            if ((at.SerialNo & 0xFF000000) != 0xF0000000)
-                serial = string.Format("{0:D}", at.SerialNo);
+            if ((board.SerialNo & 0xFF000000) != 0xF0000000)
+                serial = string.Format("{0:D}", board.SerialNo);
             // "DLNA" is removed from the displayed name only.
-            labelDeviceName.Text = at.FriendlyName.Replace("DLNA", "") + " (" + serial + ")";
+            labelDeviceName.Text = board.FriendlyName.Replace("DLNA", "") + " (" + serial + ")";
 
             List<CheckBox> checkBoxes = new List<CheckBox>();
             checkBoxes.Add(checkBox1);
@@ -303,22 +303,22 @@ namespace MivoLin.MultiMedia.Wizard
             bool isAudioType = false;
             // A name match here withholds the standard analog options. Set Top Box, Game Consoles
             // and PC are offered instead.
-            if (at.FriendlyName.Contains("WinTV-HD-PVR") ||
-                at.FriendlyName.Contains("HD PVR 2") ||
-                at.FriendlyName.Contains("StreamEez") ||
-                at.FriendlyName.Contains("Colossus"))
+            if (board.FriendlyName.Contains("WinTV-HD-PVR") ||
+                board.FriendlyName.Contains("HD PVR 2") ||
+                board.FriendlyName.Contains("StreamEez") ||
+                board.FriendlyName.Contains("Colossus"))
             {
                 isAudioType = true;
             }
 
-            Logger.Debug("NewDevicePage_Load (model:" + at.ModelNo + ", serial:" + at.SerialNo + ")");
+            Logger.Debug("NewDevicePage_Load (model:" + board.ModelNo + ", serial:" + board.SerialNo + ")");
 
             Logger.Debug("Country detected as: " + SystemSettings.GetInstance().GetCountryName());
 
-            if (at.SupportsDVBT) 
+            if (board.SupportsDVBT) 
             {
                 Logger.Debug("Supports DVB-T");
-                if (at.SupportsDVBT2)
+                if (board.SupportsDVBT2)
                 {
                     // The Tag decides the setup type. The label below may say DMB-T or ISDB-Tb,
                     // but the box still sets up as DVB-T.
@@ -331,30 +331,30 @@ namespace MivoLin.MultiMedia.Wizard
 
                 // The model checks win over the ShowISDB-Tb setting, which must be exactly "true"
                 // to apply.
-                if (at.ModelNo >= 50000 && at.ModelNo <= 50999)
+                if (board.ModelNo >= 50000 && board.ModelNo <= 50999)
                     checkBoxes[count++].Text = "Digital DMB-T";
-                else if (at.ModelNo >= 128000 && at.ModelNo <= 128999)
+                else if (board.ModelNo >= 128000 && board.ModelNo <= 128999)
                     checkBoxes[count++].Text = "Digital DMB-T";
-                else if (at.ModelNo == 134009 || at.ModelNo == 134049 || 
-                    at.ModelNo == 134109 || at.ModelNo == 134149 || 
-                    at.ModelNo == 134209 || at.ModelNo == 134309)
+                else if (board.ModelNo == 134009 || board.ModelNo == 134049 || 
+                    board.ModelNo == 134109 || board.ModelNo == 134149 || 
+                    board.ModelNo == 134209 || board.ModelNo == 134309)
                     checkBoxes[count++].Text = "Digital DMB-T";
                 else if (SystemSettings.GetInstance().GetSetting("/Settings/ShowISDB-Tb", "false") == "true")
                     checkBoxes[count++].Text = "Digital ISDB-Tb";
-                else if(at.SupportsDVBT2)
+                else if(board.SupportsDVBT2)
                     checkBoxes[count++].Text = "Digital DVB-T/T2";
                 else
                     checkBoxes[count++].Text = "Digital DVB-T";
             }
 
-            if (at.SupportsDVBC) 
+            if (board.SupportsDVBC) 
             {
                 Logger.Debug("Supports DVB-C");
                 checkBoxes[count].Tag = "DVB-C";
                 checkBoxes[count++].Text = "Digital DVB-C";
             }
 
-            if (at.SupportsDVBS) 
+            if (board.SupportsDVBS) 
             {
                 Logger.Debug("Supports DVB-S");
                 checkBoxes[count].Tag = "DVB-S";
@@ -362,32 +362,32 @@ namespace MivoLin.MultiMedia.Wizard
 
                 labelText = "Digital DVB-S";
                 // These model ranges only change the label; the Tag stays "DVB-S".
-                if (at.ModelNo >= 69000 && at.ModelNo <= 69999)
+                if (board.ModelNo >= 69000 && board.ModelNo <= 69999)
                     labelText = "Digital DVB-S/DVB-S2";
-                else if (at.ModelNo >= 121000 && at.ModelNo <= 121999)
+                else if (board.ModelNo >= 121000 && board.ModelNo <= 121999)
                     labelText = "Digital DVB-S/DVB-S2";
-                else if (at.ModelNo >= 139000 && at.ModelNo <= 139999)
+                else if (board.ModelNo >= 139000 && board.ModelNo <= 139999)
                     labelText = "Digital DVB-S/DVB-S2";
-                else if (at.ModelNo >= 150000 && at.ModelNo <= 150999)
+                else if (board.ModelNo >= 150000 && board.ModelNo <= 150999)
                     labelText = "Digital DVB-S/DVB-S2";
                 checkBoxes[count++].Text = labelText;
             }
 
-            if (at.SupportsATSC) 
+            if (board.SupportsATSC) 
             {
                 Logger.Debug("Supports ATSC");
                 checkBoxes[count].Tag = "ATSC";
                 checkBoxes[count++].Text = "Digital ATSC";
             }
 
-            if (at.SupportsATSCMH) 
+            if (board.SupportsATSCMH) 
             {
                 Logger.Debug("Supports ATSC MH");
                 checkBoxes[count].Tag = "ATSC-M/H";
                 checkBoxes[count++].Text = "Digital ATSC-M/H";
             }
 
-            if (at.SupportsQAM) 
+            if (board.SupportsQAM) 
             {
                 Logger.Debug("Supports QAM");
                 checkBoxes[count].Tag = "QAM";
@@ -407,11 +407,11 @@ namespace MivoLin.MultiMedia.Wizard
             // also don't show analog setup options for first version of Colossus
             if (supportsAnalog)
             {
-                if (at.SupportsAnalogTuner && !isAudioType)
+                if (board.SupportsAnalogTuner && !isAudioType)
                 {
                     Logger.Debug("Supports Analog");
-                    if (at.ModelNo != 92001 && // HD PVR 1
-                        at.ModelNo != 122000 && // 1st version of Colossus 
+                    if (board.ModelNo != 92001 && // HD PVR 1
+                        board.ModelNo != 122000 && // 1st version of Colossus 
                         !IsCompositeSvideoOnly())
                     {
                         checkBoxes[count].Tag = "Analog-Tuner";
@@ -421,7 +421,7 @@ namespace MivoLin.MultiMedia.Wizard
 
                 // The Set Top Box option also needs the IR blaster setting to be exactly "true"
                 // and external inputs not disabled in the ini files.
-                if (at.SupportsAnalog && !isAudioType &&
+                if (board.SupportsAnalog && !isAudioType &&
                     SystemSettings.GetInstance().GetSetting("/Settings/SupportsIRBlaster", "false") == "true" &&
                     HasExternalInputs())
                 {
@@ -431,7 +431,7 @@ namespace MivoLin.MultiMedia.Wizard
 
                 // This option is keyed on SupportsAnalogTuner, while the Set Top Box option above
                 // is keyed on SupportsAnalog.
-                if (at.SupportsAnalogTuner && !isAudioType &&
+                if (board.SupportsAnalogTuner && !isAudioType &&
                     HasExternalInputs())
                 {
                     checkBoxes[count].Tag = "Analog-Externals";
@@ -440,7 +440,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
 
             // HD PVR/audio type driver
-            if (at.SupportsAnalog)
+            if (board.SupportsAnalog)
             {
                 // These options sit outside the EnableAnalog check, so that setting does not hide
                 // them.
@@ -452,7 +452,7 @@ namespace MivoLin.MultiMedia.Wizard
                 }
             }
 
-            if (at.SupportsAnalogTuner)
+            if (board.SupportsAnalogTuner)
             {
                 if (isAudioType)
                 {
@@ -472,26 +472,26 @@ namespace MivoLin.MultiMedia.Wizard
                 }
             }
 
-            if (at.SupportsFMRadio && SystemSettings.GetInstance().GetSetting("/Settings/SupportsFMRadio", "true") == "true") 
+            if (board.SupportsFMRadio && SystemSettings.GetInstance().GetSetting("/Settings/SupportsFMRadio", "true") == "true") 
             {
                 Logger.Debug("Supports FM");
                 checkBoxes[count].Tag = "Analog-FM Radio";
                 checkBoxes[count++].Text = "Analog FM Radio";
             }
 
-            if (at.SupportsDCR)
+            if (board.SupportsDCR)
             {
                 Logger.Debug("Supports DCR");
                 checkBoxes[count].Tag = "DCR";
                 checkBoxes[count++].Text = "Digital Cable (CableCard)";
             }
 
-            if (at.SupportsDLNA)
+            if (board.SupportsDLNA)
             {
                 Logger.Debug("Supports DLNA");
                 checkBoxes[count].Tag = "DLNA";
                 // One model number gets a different label; the Tag is "DLNA" either way.
-                if (at.ModelNo == 0x0000AAAC)
+                if (board.ModelNo == 0x0000AAAC)
                 {
                     checkBoxes[count++].Text = "Virtual Headend";
                 }

@@ -8,8 +8,7 @@ namespace MivoLin.MultiMedia.Wizard
   {
     #region Variables
     protected LanguageServices languageServices;
-    protected MivoLin.Core.Board at;
-    protected MivoLin.Core.Board board => at;
+    protected MivoLin.Core.Board board;
     #endregion
 
     #region Constructors
@@ -30,7 +29,7 @@ namespace MivoLin.MultiMedia.Wizard
     {
       if (languageServices == null)
         languageServices = LanguageServices.GetInstance();
-      at = board;
+      this.board = board;
       // Only controls that already exist are translated. A base constructor runs before the
       // derived page's constructor body, so controls a derived page adds later are not covered by
       // this call.
