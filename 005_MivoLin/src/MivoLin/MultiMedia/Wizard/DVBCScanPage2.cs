@@ -46,7 +46,7 @@ namespace MivoLin.MultiMedia.Wizard
         {
             return "Digital DVB-C Scan";
         }
-        private void DVBTScanPage1_Load(object sender, EventArgs e)
+        private void DVBCScanPage2_Load(object sender, EventArgs e)
         {
             timer1.Interval = 500;
 			timer1.Start();
@@ -363,7 +363,7 @@ namespace MivoLin.MultiMedia.Wizard
             this.Controls.Add(this.listViewChannels);
             this.Name = "DVBTScanPage2";
             this.Size = new System.Drawing.Size(413, 265);
-            this.Load += new System.EventHandler(this.DVBTScanPage1_Load);
+            this.Load += new System.EventHandler(this.DVBCScanPage2_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

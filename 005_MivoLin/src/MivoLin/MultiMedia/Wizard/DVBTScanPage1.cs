@@ -70,7 +70,7 @@ namespace MivoLin.MultiMedia.Wizard
             ((WizardForm)Parent.Parent).AddPage(new DVBTScanPage2(board, checkBoxEnableEncrypted.Checked));
         }
 
-        private void DVBSScanPage1_Load(object sender, EventArgs e)
+        private void DVBTScanPage1_Load(object sender, EventArgs e)
         {
             RecursivelyTranslate(this); 
 
@@ -234,7 +234,7 @@ namespace MivoLin.MultiMedia.Wizard
             this.Controls.Add(this.label1);
             this.Name = "DVBTScanPage1";
             this.Size = new System.Drawing.Size(413, 265);
-            this.Load += new System.EventHandler(this.DVBSScanPage1_Load);
+            this.Load += new System.EventHandler(this.DVBTScanPage1_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -91,7 +91,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
         }
 
-        private void DVBTScanPage1_Load(object sender, EventArgs e)
+        private void DVBTScanPage2_Load(object sender, EventArgs e)
         {
             timer1.Interval = 500;
             // The timer starts before the scanner is created below. A Forms timer ticks on the UI
@@ -549,7 +549,7 @@ namespace MivoLin.MultiMedia.Wizard
             this.Controls.Add(this.listViewChannels);
             this.Name = "DVBTScanPage2";
             this.Size = new System.Drawing.Size(413, 265);
-            this.Load += new System.EventHandler(this.DVBTScanPage1_Load);
+            this.Load += new System.EventHandler(this.DVBTScanPage2_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -44,7 +44,7 @@ namespace MivoLin.MultiMedia.Wizard
 			QAMScanPage2 page = new QAMScanPage2(board, Convert.ToInt32(this.numericUpDownStartCh.Value), Convert.ToInt32(this.numericUpDownStopCh.Value), this.comboBoxFrequencies.SelectedIndex);
 			((WizardForm)this.Parent.Parent).AddPage(page);
 		}
-		private void DVBSScanPage1_Load(object sender, EventArgs e)
+		private void QAMScanPage1_Load(object sender, EventArgs e)
 		{
 			RecursivelyTranslate(this);
 			this.comboBoxFrequencies.SelectedIndex = 0;
@@ -200,7 +200,7 @@ namespace MivoLin.MultiMedia.Wizard
 			this.Controls.Add(this.label1);
 			this.Name = "QAMScanPage1";
 			this.Size = new System.Drawing.Size(413, 265);
-			this.Load += new System.EventHandler(this.DVBSScanPage1_Load);
+			this.Load += new System.EventHandler(this.QAMScanPage1_Load);
 			((System.ComponentModel.ISupportInitialize)(this.numericUpDownStartCh)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.numericUpDownStopCh)).EndInit();
 			this.ResumeLayout(false);
