@@ -187,7 +187,7 @@ namespace MivoLin.MultiMedia.Wizard
     {
       // Translation runs before any items are added below.
       base.RecursivelyTranslate(this);
-      string countryCode = MivoLin.Core.SystemSettings.GetInstance().GetCountryName();
+      string countryName = MivoLin.Core.SystemSettings.GetInstance().GetCountryName();
       if (NativeMMS.UtilityHelper.WinTVCIIsPresent())
       {
         checkBoxEnableEncrypted.Checked = true; //Enables encrypted if we find the Norrinix ci
@@ -243,10 +243,10 @@ namespace MivoLin.MultiMedia.Wizard
       string defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region[@name=\"Default\"]/DefaultLof2", "11300");
       
       //Read region specific settings
-      defaultSatellite = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultSatellite", defaultSatellite);
-      defaultLof1 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLof1", defaultLof1);
-      defaultLofSwitch = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLofSwitch", defaultLofSwitch);
-      defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLof2", defaultLof2);
+      defaultSatellite = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultSatellite", defaultSatellite);
+      defaultLof1 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLof1", defaultLof1);
+      defaultLofSwitch = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLofSwitch", defaultLofSwitch);
+      defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLof2", defaultLof2);
 
       // FindString does a prefix match and returns -1 when nothing matches. Setting -1 clears the
       // selection, hence the reset to "-None-".
