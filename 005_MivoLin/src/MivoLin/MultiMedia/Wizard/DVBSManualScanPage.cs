@@ -77,8 +77,8 @@ namespace MivoLin.MultiMedia.Wizard
             {
                 if (bs is BoardSourceDVBS)
                 {
-                    BoardSourceDVBS dbt = (BoardSourceDVBS)bs;
-                    foreach (BoardSourceDVBS.LNB lnb in dbt.LNBs)
+                    BoardSourceDVBS dvbsSource = (BoardSourceDVBS)bs;
+                    foreach (BoardSourceDVBS.LNB lnb in dvbsSource.LNBs)
                     {
                         comboBoxSatellite.Items.Add(lnb.SatelliteName);
                     }
@@ -317,13 +317,13 @@ namespace MivoLin.MultiMedia.Wizard
         {
             comboBoxFrequency.Items.Clear();
             comboBoxSymbolRate.Items.Clear();
-            XmlNodeList sats;
-            sats = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
-            foreach (XmlNode sat in sats)
+            XmlNodeList transponders;
+            transponders = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
+            foreach (XmlNode transponder in transponders)
             {
                 // Integer division by 1000, so 11778000 becomes 11778. int.Parse throws if the
                 // attribute is not an integer.
-                int frequency = int.Parse(sat.Attributes.GetNamedItem("frequency").InnerText) / 1000;
+                int frequency = int.Parse(transponder.Attributes.GetNamedItem("frequency").InnerText) / 1000;
                 comboBoxFrequency.Items.Add(frequency.ToString());
             }
             if (comboBoxFrequency.Items.Count > 0)
@@ -335,18 +335,18 @@ namespace MivoLin.MultiMedia.Wizard
         private void comboBoxFrequency_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             comboBoxSymbolRate.Items.Clear();
-            XmlNodeList sats;
-            sats = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
-            foreach (XmlNode sat in sats)
+            XmlNodeList transponders;
+            transponders = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
+            foreach (XmlNode transponder in transponders)
             {
                 // The match holds only when the file stores the value exactly as the shown number
                 // followed by "000".
-                if (sat.Attributes.GetNamedItem("frequency").InnerText == comboBoxFrequency.Text + "000")
+                if (transponder.Attributes.GetNamedItem("frequency").InnerText == comboBoxFrequency.Text + "000")
                 {
-                    comboBoxSymbolRate.Items.Add(sat.Attributes.GetNamedItem("symbol_rate").InnerText);
+                    comboBoxSymbolRate.Items.Add(transponder.Attributes.GetNamedItem("symbol_rate").InnerText);
                     string polarisation = "H";
                     // The file may give polarisation as 1/2 or H/V; any other value stays H.
-                    switch (sat.Attributes.GetNamedItem("polarization").InnerText)
+                    switch (transponder.Attributes.GetNamedItem("polarization").InnerText)
                     {
                         case "1":
                             polarisation = "H";
