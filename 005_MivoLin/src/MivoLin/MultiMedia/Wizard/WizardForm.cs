@@ -34,7 +34,7 @@ namespace MivoLin.MultiMedia.Wizard
             this.board = board;
             this.lastNewDevice = lastNewDevice;
             languageServices = LanguageServices.GetInstance();
-            pages.Add((WizardPage)new NewDevicePage(board));
+            pages.Add(new NewDevicePage(board));
 
             InitializeComponent();
 
