@@ -354,13 +354,13 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "   </OPTION>\r\n";
 				request += "  </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
 
 					if (doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/SERIES/GN_ID") != null)
 					{
@@ -425,13 +425,13 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "   </OPTION>\r\n";
 				request += "  </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
                     XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/SYNOPSIS");
 					if (node != null)
 					{
@@ -729,15 +729,15 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "  </OPTION>\r\n";
 				request += " </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					Dictionary<string, EPGEvent> events = new Dictionary<string, EPGEvent>();
 
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
 
 					foreach (XmlNode node in doc.SelectNodes("/RESPONSES/RESPONSE/TVGRID/*"))
 					{
