@@ -82,14 +82,14 @@ namespace MivoLin.MultiMedia.Wizard
 			try
 			{
 				string folder = SystemSettings.GetInstance().GetDataDirectory() + "Channel Icons\\";
-				string data = folder+shortName+".png";
+				string file = folder+shortName+".png";
 
-				if (!IsInsideFolder(folder, data))
+				if (!IsInsideFolder(folder, file))
 				{
 					return;
 				}
 
-				if (!File.Exists(data))
+				if (!File.Exists(file))
 				{
 					byte[] bytes;
 
@@ -98,7 +98,7 @@ namespace MivoLin.MultiMedia.Wizard
 						bytes = client.DownloadData(url);								
 					}
 					
-					File.WriteAllBytes(data, bytes);
+					File.WriteAllBytes(file, bytes);
 				}
 			}
 			catch (Exception) { }
