@@ -313,11 +313,11 @@ namespace MivoLin.MultiMedia.Wizard
 					doc.XmlResolver = null;
 					doc.LoadXml(result);
 
-					XmlNode node2 = doc.SelectSingleNode("/RESPONSES/RESPONSE/SERIES/URL");
-					if (node2 != null)
+					XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/SERIES/URL");
+					if (node != null)
 					{
-						url = node2.InnerText;
-						url = url + "?width=" + node2.Attributes["WIDTH"].InnerText + "&height=" + node2.Attributes["HEIGHT"].InnerText;
+						url = node.InnerText;
+						url = url + "?width=" + node.Attributes["WIDTH"].InnerText + "&height=" + node.Attributes["HEIGHT"].InnerText;
 					}
 				}
 			}
@@ -385,22 +385,22 @@ namespace MivoLin.MultiMedia.Wizard
 					}
 					else if (doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL") != null)
 					{
-						XmlNode node2 = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL");
+						XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL");
 
-						if (node2 != null)
+						if (node != null)
 						{
 							// check if its already downloaded
 							if (!File.Exists(file))
 							{
-								Console.WriteLine(" downloading: " + node2.InnerText);
+								Console.WriteLine(" downloading: " + node.InnerText);
 								using (WebClient wc = new WebClient())
 								{
-									wc.DownloadFile(node2.InnerText, file);
+									wc.DownloadFile(node.InnerText, file);
 								}
 							}
 
-							returnURL = node2.InnerText;
-							returnURL = returnURL + "?width=" + node2.Attributes["WIDTH"].InnerText + "&height=" + node2.Attributes["HEIGHT"].InnerText;
+							returnURL = node.InnerText;
+							returnURL = returnURL + "?width=" + node.Attributes["WIDTH"].InnerText + "&height=" + node.Attributes["HEIGHT"].InnerText;
 							result = file;
 						}
 					}
