@@ -1017,12 +1017,12 @@ namespace MivoLin.MultiMedia.Wizard
 					// cache the artwork
 					if (!File.Exists(file))
 					{
-						string url2 = null;
-						GetInstance().DownloadArtworkForShow(e.gnID, e.groupID, out url2);
-						if (url2 != null)
+						string artworkURL = null;
+						GetInstance().DownloadArtworkForShow(e.gnID, e.groupID, out artworkURL);
+						if (artworkURL != null)
 						{
-							Logger.Debug("Updating url to: "+url2);
-							EPGManager.GetInstance().UpdateArtwork(e, url2);
+							Logger.Debug("Updating url to: "+artworkURL);
+							EPGManager.GetInstance().UpdateArtwork(e, artworkURL);
 						}
 					}
 				}
