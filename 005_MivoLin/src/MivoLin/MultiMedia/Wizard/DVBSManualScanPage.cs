@@ -54,15 +54,15 @@ namespace MivoLin.MultiMedia.Wizard
             string file = SystemSettings.GetInstance().GetDataDirectory() + @"satellites.xml";
             satelliteDoc.Load(file);
 
-            System.Windows.Forms.MenuItem menuItem0 = new System.Windows.Forms.MenuItem("Select All");
-            menuItem0.Click += new System.EventHandler(menuItemSelectAll_Click);
-            System.Windows.Forms.MenuItem menuItem1 = new System.Windows.Forms.MenuItem("Deselect All");
-            menuItem1.Click += new System.EventHandler(menuItemDeselectAll_Click);
-            System.Windows.Forms.MenuItem menuItem2 = new System.Windows.Forms.MenuItem("Select Encrypted");
-            menuItem2.Click += new System.EventHandler(menuItemSelectEncrypted_Click);
-            System.Windows.Forms.MenuItem menuItem3 = new System.Windows.Forms.MenuItem("Deselect Encrypted");
-            menuItem3.Click += new System.EventHandler(menuItemDeselectEncrypted_Click);
-            ContextMenu channelMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] { menuItem0, menuItem1, menuItem2, menuItem3 });
+            System.Windows.Forms.MenuItem menuItemSelectAll = new System.Windows.Forms.MenuItem("Select All");
+            menuItemSelectAll.Click += new System.EventHandler(menuItemSelectAll_Click);
+            System.Windows.Forms.MenuItem menuItemDeselectAll = new System.Windows.Forms.MenuItem("Deselect All");
+            menuItemDeselectAll.Click += new System.EventHandler(menuItemDeselectAll_Click);
+            System.Windows.Forms.MenuItem menuItemSelectEncrypted = new System.Windows.Forms.MenuItem("Select Encrypted");
+            menuItemSelectEncrypted.Click += new System.EventHandler(menuItemSelectEncrypted_Click);
+            System.Windows.Forms.MenuItem menuItemDeselectEncrypted = new System.Windows.Forms.MenuItem("Deselect Encrypted");
+            menuItemDeselectEncrypted.Click += new System.EventHandler(menuItemDeselectEncrypted_Click);
+            ContextMenu channelMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] { menuItemSelectAll, menuItemDeselectAll, menuItemSelectEncrypted, menuItemDeselectEncrypted });
             listViewChannels.ContextMenu = channelMenu;
             foreach (Channel c in Channel.GetAllChannels())
             {
