@@ -576,30 +576,30 @@ namespace MivoLin.MultiMedia.Wizard
 						result[channelGN] = new List<EPGEvent>();
 					}
 				
-					EPGEvent obj = new EPGEvent();
-					obj.name = (string)details["Title"];
-					obj.subtitle = (string)details["SubTitle"];
-					obj.description = (string)details["LongDescription"];
-					obj.rank = int.Parse((string)details["Rank"]);
-					obj.gnID = (string)details["ProgramId"];
-					obj.groupID = "";
-					obj.artworkURL = (string)details["ImageUrl"];
-					obj.genre1 = (string)details["IPCatagories"];
+					EPGEvent evt = new EPGEvent();
+					evt.name = (string)details["Title"];
+					evt.subtitle = (string)details["SubTitle"];
+					evt.description = (string)details["LongDescription"];
+					evt.rank = int.Parse((string)details["Rank"]);
+					evt.gnID = (string)details["ProgramId"];
+					evt.groupID = "";
+					evt.artworkURL = (string)details["ImageUrl"];
+					evt.genre1 = (string)details["IPCatagories"];
 					if (!string.IsNullOrEmpty((string)details["Season"]) && !string.IsNullOrEmpty((string)details["Episode"]))
 					{
-						obj.season = int.Parse((string)details["Season"]);
-						obj.episode = int.Parse((string)details["Episode"]);
+						evt.season = int.Parse((string)details["Season"]);
+						evt.episode = int.Parse((string)details["Episode"]);
 					}
 				
 					string timeStr = (string)details["StartTime"];
 					DateTime timeVal = DateTime.ParseExact(timeStr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-					obj.startTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
+					evt.startTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
 				
 					timeStr = (string)details["EndTime"];
 					timeVal = DateTime.ParseExact(timeStr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-					obj.endTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
+					evt.endTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
 				
-					result[channelGN].Add(obj);
+					result[channelGN].Add(evt);
 				}			
 			} 
 			catch (Exception e) 
@@ -677,24 +677,24 @@ namespace MivoLin.MultiMedia.Wizard
 				{
 				    JObject details = (JObject) c;
 
-					EPGEvent obj = new EPGEvent();
-					obj.name = (string)details["Title"];
-					obj.subtitle = (string)details["SubTitle"];
-					obj.description = (string)details["LongDescription"];
-					obj.rank = int.Parse((string)details["Rank"]);
-					obj.gnID = (string)details["ProgramId"];
-					obj.groupID = "";
-					obj.artworkURL = (string)details["ImageUrl"];
+					EPGEvent evt = new EPGEvent();
+					evt.name = (string)details["Title"];
+					evt.subtitle = (string)details["SubTitle"];
+					evt.description = (string)details["LongDescription"];
+					evt.rank = int.Parse((string)details["Rank"]);
+					evt.gnID = (string)details["ProgramId"];
+					evt.groupID = "";
+					evt.artworkURL = (string)details["ImageUrl"];
 
 					string timeStr = (string)details["StartTime"];
 					DateTime timeVal = DateTime.ParseExact (timeStr, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
-					obj.startTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
+					evt.startTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
 
 					timeStr = (string)details["EndTime"];
 					timeVal = DateTime.ParseExact (timeStr, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
-					obj.endTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
+					evt.endTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
 
-					result.Add(obj);
+					result.Add(evt);
 				}
 			} 
 			catch (Exception ex) 
@@ -743,15 +743,15 @@ namespace MivoLin.MultiMedia.Wizard
 					{
 						if (node.Name == "TVPROGRAM")
 						{
-							EPGEvent obj = new EPGEvent();
-							obj.name = node.SelectSingleNode("TITLE").InnerText;
+							EPGEvent evt = new EPGEvent();
+							evt.name = node.SelectSingleNode("TITLE").InnerText;
 							if (node.SelectSingleNode("TITLE_SUB") != null)
-								obj.subtitle = node.SelectSingleNode("TITLE_SUB").InnerText;
+								evt.subtitle = node.SelectSingleNode("TITLE_SUB").InnerText;
 							if (node.SelectSingleNode("RANK") != null)
-								obj.rank = int.Parse(node.SelectSingleNode("RANK").InnerText);
-							obj.groupID = node.SelectSingleNode("GROUPREF").InnerText;
+								evt.rank = int.Parse(node.SelectSingleNode("RANK").InnerText);
+							evt.groupID = node.SelectSingleNode("GROUPREF").InnerText;
 
-							events[node.SelectSingleNode("GN_ID").InnerText] = obj;
+							events[node.SelectSingleNode("GN_ID").InnerText] = evt;
 						}
 						else if (node.Name == "TVAIRING")
 						{
