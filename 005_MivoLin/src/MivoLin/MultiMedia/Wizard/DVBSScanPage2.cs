@@ -255,15 +255,15 @@ namespace MivoLin.MultiMedia.Wizard
                 }
 
                 allChannels.AddRange(channels);
-                string extra = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
+                string channelsFoundStatus = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 // Singular wording when exactly one channel is known.
                 if (allChannels.Count == 1)
                 {
-                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
+                    channelsFoundStatus = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;
-                f.SetLowerStatus(extra);
+                f.SetLowerStatus(channelsFoundStatus);
 
                 // Channels with an LCN go through the number helper before those without, so they
                 // claim their numbers first.

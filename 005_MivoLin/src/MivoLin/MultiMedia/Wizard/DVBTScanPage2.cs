@@ -435,14 +435,14 @@ namespace MivoLin.MultiMedia.Wizard
                 CheckForExtraLCNs();
 
                 allChannels.AddRange(channels);
-                string extra = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
+                string channelsFoundStatus = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 if (allChannels.Count == 1)
                 {
-                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
+                    channelsFoundStatus = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;
-                f.SetLowerStatus(extra);
+                f.SetLowerStatus(channelsFoundStatus);
 
 
                 // This runs after CheckForExtraLCNs, so channels that just got an LCN from the map
