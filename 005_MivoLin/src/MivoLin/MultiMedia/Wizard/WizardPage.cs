@@ -97,22 +97,22 @@ namespace MivoLin.MultiMedia.Wizard
     protected MivoLin.Core.ChannelSuite SortSuite(MivoLin.Core.ChannelSuite suite)
     {
       //first sort them by logical lcn
-      SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>> tmp = new SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>>();
+      SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>> channelsByNumber = new SortedDictionary<Tuple<int, int>, List<MivoLin.Core.Channel>>();
       foreach (MivoLin.Core.Channel c in suite.Channels)
       {
         // The key is the major then the minor number, so 7.100 sorts before 8.0. Channels with
         // equal numbers share a key and keep the order they had in the suite.
         Tuple<int, int> key = Tuple.Create(c.PreferredNumber, c.PreferredMinor);
-        if (!tmp.ContainsKey(key))
-          tmp[key] = new List<MivoLin.Core.Channel>();
-        tmp[key].Add(c);
+        if (!channelsByNumber.ContainsKey(key))
+          channelsByNumber[key] = new List<MivoLin.Core.Channel>();
+        channelsByNumber[key].Add(c);
       }
       // The suite passed in is changed in place; returning it is only for convenience.
       suite.Channels = new List<MivoLin.Core.Channel>();
       // SortedDictionary lists its keys in ascending order, which gives the channel order.
-      foreach (Tuple<int, int> key in tmp.Keys)
+      foreach (Tuple<int, int> key in channelsByNumber.Keys)
       {
-        suite.Channels.AddRange(tmp[key]);
+        suite.Channels.AddRange(channelsByNumber[key]);
       }
 
       return suite;
