@@ -33,7 +33,7 @@ namespace MivoLin.MultiMedia.Wizard
         public DVBSManualScanPage(Board board, bool enableEncrypted)
             : base(board)
         {
-            at = board;
+            this.board = board;
             this.enableEncrypted = enableEncrypted;
 
             InitializeComponent();
@@ -54,15 +54,15 @@ namespace MivoLin.MultiMedia.Wizard
             string file = SystemSettings.GetInstance().GetDataDirectory() + @"satellites.xml";
             satelliteDoc.Load(file);
 
-            System.Windows.Forms.MenuItem menuItem0 = new System.Windows.Forms.MenuItem("Select All");
-            menuItem0.Click += new System.EventHandler(menuItemSelectAll_Click);
-            System.Windows.Forms.MenuItem menuItem1 = new System.Windows.Forms.MenuItem("Deselect All");
-            menuItem1.Click += new System.EventHandler(menuItemDeselectAll_Click);
-            System.Windows.Forms.MenuItem menuItem2 = new System.Windows.Forms.MenuItem("Select Encrypted");
-            menuItem2.Click += new System.EventHandler(menuItemSelectEncrypted_Click);
-            System.Windows.Forms.MenuItem menuItem3 = new System.Windows.Forms.MenuItem("Deselect Encrypted");
-            menuItem3.Click += new System.EventHandler(menuItemDeselectEncrypted_Click);
-            ContextMenu channelMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] { menuItem0, menuItem1, menuItem2, menuItem3 });
+            System.Windows.Forms.MenuItem menuItemSelectAll = new System.Windows.Forms.MenuItem("Select All");
+            menuItemSelectAll.Click += new System.EventHandler(menuItemSelectAll_Click);
+            System.Windows.Forms.MenuItem menuItemDeselectAll = new System.Windows.Forms.MenuItem("Deselect All");
+            menuItemDeselectAll.Click += new System.EventHandler(menuItemDeselectAll_Click);
+            System.Windows.Forms.MenuItem menuItemSelectEncrypted = new System.Windows.Forms.MenuItem("Select Encrypted");
+            menuItemSelectEncrypted.Click += new System.EventHandler(menuItemSelectEncrypted_Click);
+            System.Windows.Forms.MenuItem menuItemDeselectEncrypted = new System.Windows.Forms.MenuItem("Deselect Encrypted");
+            menuItemDeselectEncrypted.Click += new System.EventHandler(menuItemDeselectEncrypted_Click);
+            ContextMenu channelMenu = new ContextMenu(new System.Windows.Forms.MenuItem[] { menuItemSelectAll, menuItemDeselectAll, menuItemSelectEncrypted, menuItemDeselectEncrypted });
             listViewChannels.ContextMenu = channelMenu;
             foreach (Channel c in Channel.GetAllChannels())
             {
@@ -73,12 +73,12 @@ namespace MivoLin.MultiMedia.Wizard
             }
 
             // Only the first DVB-S source's LNBs are listed, because of the break below.
-            foreach (BoardSource bs in at.Sources)
+            foreach (BoardSource bs in board.Sources)
             {
                 if (bs is BoardSourceDVBS)
                 {
-                    BoardSourceDVBS dbt = (BoardSourceDVBS)bs;
-                    foreach (BoardSourceDVBS.LNB lnb in dbt.LNBs)
+                    BoardSourceDVBS dvbsSource = (BoardSourceDVBS)bs;
+                    foreach (BoardSourceDVBS.LNB lnb in dvbsSource.LNBs)
                     {
                         comboBoxSatellite.Items.Add(lnb.SatelliteName);
                     }
@@ -180,7 +180,7 @@ namespace MivoLin.MultiMedia.Wizard
                     if (channelHash.ContainsKey(key) == false)
                     {
                         Logger.Debug("Creating new channel in DB: " + newChan.PreferredNumber + "  " + newChan.PreferredName);
-                        newChan.Save(at);
+                        newChan.Save(board);
                         (newChan.Description.ToLower().Contains("radio") ? suiteDigitalRadio : suiteDigitalTV).Channels.Add(newChan);
                     }
                     //This was a re-scan, so don't create a duplicate channel in the channel table... but make sure to set the tuner mapping.
@@ -188,7 +188,7 @@ namespace MivoLin.MultiMedia.Wizard
                     {
                         Logger.Debug("Not creating duplicate channel in DB: " + newChan.PreferredNumber + "  " + newChan.PreferredName);
                         Channel c = channelHash[key];
-                        c.CreateMapping(at);
+                        c.CreateMapping(board);
                     }
                 }
             }
@@ -216,7 +216,7 @@ namespace MivoLin.MultiMedia.Wizard
                 xmlString += "</satellites>\r\n";
 
                 List<BoardSourceDVBS.LNB> lnbs = null;
-                foreach (MivoLin.Core.BoardSource source in at.Sources)
+                foreach (MivoLin.Core.BoardSource source in board.Sources)
                 {
                     if (source is MivoLin.Core.BoardSourceDVBS)
                     {
@@ -231,7 +231,7 @@ namespace MivoLin.MultiMedia.Wizard
                     lnb.SatelliteName = "0.0 Manual Freq Scan";
                 }
 
-                scanner = new ScanDVBS(at, xmlString);
+                scanner = new ScanDVBS(board, xmlString);
 
                 scanner.Start();
                 ((WizardForm)Parent.Parent).ShowStopButton();
@@ -317,13 +317,13 @@ namespace MivoLin.MultiMedia.Wizard
         {
             comboBoxFrequency.Items.Clear();
             comboBoxSymbolRate.Items.Clear();
-            XmlNodeList sats;
-            sats = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
-            foreach (XmlNode sat in sats)
+            XmlNodeList transponders;
+            transponders = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
+            foreach (XmlNode transponder in transponders)
             {
                 // Integer division by 1000, so 11778000 becomes 11778. int.Parse throws if the
                 // attribute is not an integer.
-                int frequency = int.Parse(sat.Attributes.GetNamedItem("frequency").InnerText) / 1000;
+                int frequency = int.Parse(transponder.Attributes.GetNamedItem("frequency").InnerText) / 1000;
                 comboBoxFrequency.Items.Add(frequency.ToString());
             }
             if (comboBoxFrequency.Items.Count > 0)
@@ -335,18 +335,18 @@ namespace MivoLin.MultiMedia.Wizard
         private void comboBoxFrequency_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             comboBoxSymbolRate.Items.Clear();
-            XmlNodeList sats;
-            sats = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
-            foreach (XmlNode sat in sats)
+            XmlNodeList transponders;
+            transponders = satelliteDoc.SelectNodes("/satellites/sat[@name=\"" + comboBoxSatellite.Text + "\"]/transponder");
+            foreach (XmlNode transponder in transponders)
             {
                 // The match holds only when the file stores the value exactly as the shown number
                 // followed by "000".
-                if (sat.Attributes.GetNamedItem("frequency").InnerText == comboBoxFrequency.Text + "000")
+                if (transponder.Attributes.GetNamedItem("frequency").InnerText == comboBoxFrequency.Text + "000")
                 {
-                    comboBoxSymbolRate.Items.Add(sat.Attributes.GetNamedItem("symbol_rate").InnerText);
+                    comboBoxSymbolRate.Items.Add(transponder.Attributes.GetNamedItem("symbol_rate").InnerText);
                     string polarisation = "H";
                     // The file may give polarisation as 1/2 or H/V; any other value stays H.
-                    switch (sat.Attributes.GetNamedItem("polarization").InnerText)
+                    switch (transponder.Attributes.GetNamedItem("polarization").InnerText)
                     {
                         case "1":
                             polarisation = "H";

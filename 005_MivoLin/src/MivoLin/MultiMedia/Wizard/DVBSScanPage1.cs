@@ -33,7 +33,7 @@ namespace MivoLin.MultiMedia.Wizard
       : base(board)
     {
       //Save board reference
-      at = board;
+      this.board = board;
       //Load LNB
       foreach (MivoLin.Core.BoardSource src in board.Sources)
       {
@@ -161,7 +161,7 @@ namespace MivoLin.MultiMedia.Wizard
         }
       }
       //Save the LNB to the database
-      foreach (MivoLin.Core.BoardSource src in at.Sources)
+      foreach (MivoLin.Core.BoardSource src in board.Sources)
       {
         if (src is MivoLin.Core.BoardSourceDVBS)
         {
@@ -173,12 +173,12 @@ namespace MivoLin.MultiMedia.Wizard
       if (comboBoxTypeOfScan.SelectedIndex == 0)
       {
         //This is the auto scan page
-        DVBSScanPage2 page2 = new DVBSScanPage2(at, checkBoxEnableEncrypted.Checked);
+        DVBSScanPage2 page2 = new DVBSScanPage2(board, checkBoxEnableEncrypted.Checked);
         (Parent.Parent as WizardForm).AddPage(page2);
       }
       else
       {
-        DVBSManualScanPage page2 = new DVBSManualScanPage(at, checkBoxEnableEncrypted.Checked);
+        DVBSManualScanPage page2 = new DVBSManualScanPage(board, checkBoxEnableEncrypted.Checked);
         (Parent.Parent as WizardForm).AddPage(page2);
       }
     }
@@ -187,7 +187,7 @@ namespace MivoLin.MultiMedia.Wizard
     {
       // Translation runs before any items are added below.
       base.RecursivelyTranslate(this);
-      string countryCode = MivoLin.Core.SystemSettings.GetInstance().GetCountryName();
+      string countryName = MivoLin.Core.SystemSettings.GetInstance().GetCountryName();
       if (NativeMMS.UtilityHelper.WinTVCIIsPresent())
       {
         checkBoxEnableEncrypted.Checked = true; //Enables encrypted if we find the Norrinix ci
@@ -243,10 +243,10 @@ namespace MivoLin.MultiMedia.Wizard
       string defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region[@name=\"Default\"]/DefaultLof2", "11300");
       
       //Read region specific settings
-      defaultSatellite = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultSatellite", defaultSatellite);
-      defaultLof1 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLof1", defaultLof1);
-      defaultLofSwitch = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLofSwitch", defaultLofSwitch);
-      defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryCode + "\"]/DefaultLof2", defaultLof2);
+      defaultSatellite = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultSatellite", defaultSatellite);
+      defaultLof1 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLof1", defaultLof1);
+      defaultLofSwitch = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLofSwitch", defaultLofSwitch);
+      defaultLof2 = MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/Region" + "[@name=\"" + countryName + "\"]/DefaultLof2", defaultLof2);
 
       // FindString does a prefix match and returns -1 when nothing matches. Setting -1 clears the
       // selection, hence the reset to "-None-".

@@ -37,7 +37,7 @@ namespace MivoLin.MultiMedia.Wizard
 
         public DVBSScanPage2(Board board, bool enableEncrypted) : base(board)
         {
-            at = board;
+            this.board = board;
             this.enableEncrypted = enableEncrypted;
             scanner = new ScanDVBS(board, null);
             InitializeComponent();
@@ -176,7 +176,7 @@ namespace MivoLin.MultiMedia.Wizard
                     if (!channelHash.ContainsKey(key))
                     {
                         Logger.Debug("Creating new channel in DB: " + channel.PreferredNumber + "  " + channel.PreferredName);
-                        channel.Save(at);
+                        channel.Save(board);
 
                         if (channel.Description.ToLower().Contains("radio"))
                         {
@@ -200,7 +200,7 @@ namespace MivoLin.MultiMedia.Wizard
                             dbChannel.Save();
                         }
 
-                        dbChannel.CreateMapping(at);
+                        dbChannel.CreateMapping(board);
                     }
 
 
@@ -255,15 +255,15 @@ namespace MivoLin.MultiMedia.Wizard
                 }
 
                 allChannels.AddRange(channels);
-                string extra = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
+                string channelsFoundStatus = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 // Singular wording when exactly one channel is known.
                 if (allChannels.Count == 1)
                 {
-                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
+                    channelsFoundStatus = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;
-                f.SetLowerStatus(extra);
+                f.SetLowerStatus(channelsFoundStatus);
 
                 // Channels with an LCN go through the number helper before those without, so they
                 // claim their numbers first.

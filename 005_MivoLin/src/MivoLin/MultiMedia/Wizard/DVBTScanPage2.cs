@@ -91,7 +91,7 @@ namespace MivoLin.MultiMedia.Wizard
             }
         }
 
-        private void DVBTScanPage1_Load(object sender, EventArgs e)
+        private void DVBTScanPage2_Load(object sender, EventArgs e)
         {
             timer1.Interval = 500;
             // The timer starts before the scanner is created below. A Forms timer ticks on the UI
@@ -435,14 +435,14 @@ namespace MivoLin.MultiMedia.Wizard
                 CheckForExtraLCNs();
 
                 allChannels.AddRange(channels);
-                string extra = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
+                string channelsFoundStatus = allChannels.Count + " " + LanguageServices.GetInstance().GetTranslation("channels found");
                 if (allChannels.Count == 1)
                 {
-                    extra = LanguageServices.GetInstance().GetTranslation("1 channel found");
+                    channelsFoundStatus = LanguageServices.GetInstance().GetTranslation("1 channel found");
                 }
 
                 WizardForm f = (WizardForm)this.Parent.Parent;
-                f.SetLowerStatus(extra);
+                f.SetLowerStatus(channelsFoundStatus);
 
 
                 // This runs after CheckForExtraLCNs, so channels that just got an LCN from the map
@@ -549,7 +549,7 @@ namespace MivoLin.MultiMedia.Wizard
             this.Controls.Add(this.listViewChannels);
             this.Name = "DVBTScanPage2";
             this.Size = new System.Drawing.Size(413, 265);
-            this.Load += new System.EventHandler(this.DVBTScanPage1_Load);
+            this.Load += new System.EventHandler(this.DVBTScanPage2_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

@@ -82,14 +82,14 @@ namespace MivoLin.MultiMedia.Wizard
 			try
 			{
 				string folder = SystemSettings.GetInstance().GetDataDirectory() + "Channel Icons\\";
-				string data = folder+shortName+".png";
+				string file = folder+shortName+".png";
 
-				if (!IsInsideFolder(folder, data))
+				if (!IsInsideFolder(folder, file))
 				{
 					return;
 				}
 
-				if (!File.Exists(data))
+				if (!File.Exists(file))
 				{
 					byte[] bytes;
 
@@ -98,7 +98,7 @@ namespace MivoLin.MultiMedia.Wizard
 						bytes = client.DownloadData(url);								
 					}
 					
-					File.WriteAllBytes(data, bytes);
+					File.WriteAllBytes(file, bytes);
 				}
 			}
 			catch (Exception) { }
@@ -313,11 +313,11 @@ namespace MivoLin.MultiMedia.Wizard
 					doc.XmlResolver = null;
 					doc.LoadXml(result);
 
-					XmlNode node2 = doc.SelectSingleNode("/RESPONSES/RESPONSE/SERIES/URL");
-					if (node2 != null)
+					XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/SERIES/URL");
+					if (node != null)
 					{
-						url = node2.InnerText;
-						url = url + "?width=" + node2.Attributes["WIDTH"].InnerText + "&height=" + node2.Attributes["HEIGHT"].InnerText;
+						url = node.InnerText;
+						url = url + "?width=" + node.Attributes["WIDTH"].InnerText + "&height=" + node.Attributes["HEIGHT"].InnerText;
 					}
 				}
 			}
@@ -354,13 +354,13 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "   </OPTION>\r\n";
 				request += "  </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
 
 					if (doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/SERIES/GN_ID") != null)
 					{
@@ -385,22 +385,22 @@ namespace MivoLin.MultiMedia.Wizard
 					}
 					else if (doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL") != null)
 					{
-						XmlNode node2 = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL");
+						XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/URL");
 
-						if (node2 != null)
+						if (node != null)
 						{
 							// check if its already downloaded
 							if (!File.Exists(file))
 							{
-								Console.WriteLine(" downloading: " + node2.InnerText);
+								Console.WriteLine(" downloading: " + node.InnerText);
 								using (WebClient wc = new WebClient())
 								{
-									wc.DownloadFile(node2.InnerText, file);
+									wc.DownloadFile(node.InnerText, file);
 								}
 							}
 
-							returnURL = node2.InnerText;
-							returnURL = returnURL + "?width=" + node2.Attributes["WIDTH"].InnerText + "&height=" + node2.Attributes["HEIGHT"].InnerText;
+							returnURL = node.InnerText;
+							returnURL = returnURL + "?width=" + node.Attributes["WIDTH"].InnerText + "&height=" + node.Attributes["HEIGHT"].InnerText;
 							result = file;
 						}
 					}
@@ -425,13 +425,13 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "   </OPTION>\r\n";
 				request += "  </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
                     XmlNode node = doc.SelectSingleNode("/RESPONSES/RESPONSE/TVPROGRAM/SYNOPSIS");
 					if (node != null)
 					{
@@ -576,30 +576,30 @@ namespace MivoLin.MultiMedia.Wizard
 						result[channelGN] = new List<EPGEvent>();
 					}
 				
-					EPGEvent obj = new EPGEvent();
-					obj.name = (string)details["Title"];
-					obj.subtitle = (string)details["SubTitle"];
-					obj.description = (string)details["LongDescription"];
-					obj.rank = int.Parse((string)details["Rank"]);
-					obj.gnID = (string)details["ProgramId"];
-					obj.groupID = "";
-					obj.artworkURL = (string)details["ImageUrl"];
-					obj.genre1 = (string)details["IPCatagories"];
+					EPGEvent evt = new EPGEvent();
+					evt.name = (string)details["Title"];
+					evt.subtitle = (string)details["SubTitle"];
+					evt.description = (string)details["LongDescription"];
+					evt.rank = int.Parse((string)details["Rank"]);
+					evt.gnID = (string)details["ProgramId"];
+					evt.groupID = "";
+					evt.artworkURL = (string)details["ImageUrl"];
+					evt.genre1 = (string)details["IPCatagories"];
 					if (!string.IsNullOrEmpty((string)details["Season"]) && !string.IsNullOrEmpty((string)details["Episode"]))
 					{
-						obj.season = int.Parse((string)details["Season"]);
-						obj.episode = int.Parse((string)details["Episode"]);
+						evt.season = int.Parse((string)details["Season"]);
+						evt.episode = int.Parse((string)details["Episode"]);
 					}
 				
 					string timeStr = (string)details["StartTime"];
 					DateTime timeVal = DateTime.ParseExact(timeStr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-					obj.startTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
+					evt.startTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
 				
 					timeStr = (string)details["EndTime"];
 					timeVal = DateTime.ParseExact(timeStr, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
-					obj.endTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
+					evt.endTime = DateTime.SpecifyKind(timeVal, DateTimeKind.Utc);
 				
-					result[channelGN].Add(obj);
+					result[channelGN].Add(evt);
 				}			
 			} 
 			catch (Exception e) 
@@ -677,24 +677,24 @@ namespace MivoLin.MultiMedia.Wizard
 				{
 				    JObject details = (JObject) c;
 
-					EPGEvent obj = new EPGEvent();
-					obj.name = (string)details["Title"];
-					obj.subtitle = (string)details["SubTitle"];
-					obj.description = (string)details["LongDescription"];
-					obj.rank = int.Parse((string)details["Rank"]);
-					obj.gnID = (string)details["ProgramId"];
-					obj.groupID = "";
-					obj.artworkURL = (string)details["ImageUrl"];
+					EPGEvent evt = new EPGEvent();
+					evt.name = (string)details["Title"];
+					evt.subtitle = (string)details["SubTitle"];
+					evt.description = (string)details["LongDescription"];
+					evt.rank = int.Parse((string)details["Rank"]);
+					evt.gnID = (string)details["ProgramId"];
+					evt.groupID = "";
+					evt.artworkURL = (string)details["ImageUrl"];
 
 					string timeStr = (string)details["StartTime"];
 					DateTime timeVal = DateTime.ParseExact (timeStr, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
-					obj.startTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
+					evt.startTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
 
 					timeStr = (string)details["EndTime"];
 					timeVal = DateTime.ParseExact (timeStr, "M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
-					obj.endTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
+					evt.endTime = DateTime.SpecifyKind(timeVal,DateTimeKind.Utc);
 
-					result.Add(obj);
+					result.Add(evt);
 				}
 			} 
 			catch (Exception ex) 
@@ -729,29 +729,29 @@ namespace MivoLin.MultiMedia.Wizard
 				request += "  </OPTION>\r\n";
 				request += " </QUERY>\r\n";
 
-				string test = DoQuery(request);
+				string answer = DoQuery(request);
 
-				if (test.Contains("STATUS=\"OK\""))
+				if (answer.Contains("STATUS=\"OK\""))
 				{
 					Dictionary<string, EPGEvent> events = new Dictionary<string, EPGEvent>();
 
 					XmlDocument doc = new XmlDocument();
 					doc.XmlResolver = null;
-					doc.LoadXml(test);
+					doc.LoadXml(answer);
 
 					foreach (XmlNode node in doc.SelectNodes("/RESPONSES/RESPONSE/TVGRID/*"))
 					{
 						if (node.Name == "TVPROGRAM")
 						{
-							EPGEvent obj = new EPGEvent();
-							obj.name = node.SelectSingleNode("TITLE").InnerText;
+							EPGEvent evt = new EPGEvent();
+							evt.name = node.SelectSingleNode("TITLE").InnerText;
 							if (node.SelectSingleNode("TITLE_SUB") != null)
-								obj.subtitle = node.SelectSingleNode("TITLE_SUB").InnerText;
+								evt.subtitle = node.SelectSingleNode("TITLE_SUB").InnerText;
 							if (node.SelectSingleNode("RANK") != null)
-								obj.rank = int.Parse(node.SelectSingleNode("RANK").InnerText);
-							obj.groupID = node.SelectSingleNode("GROUPREF").InnerText;
+								evt.rank = int.Parse(node.SelectSingleNode("RANK").InnerText);
+							evt.groupID = node.SelectSingleNode("GROUPREF").InnerText;
 
-							events[node.SelectSingleNode("GN_ID").InnerText] = obj;
+							events[node.SelectSingleNode("GN_ID").InnerText] = evt;
 						}
 						else if (node.Name == "TVAIRING")
 						{
@@ -1017,12 +1017,12 @@ namespace MivoLin.MultiMedia.Wizard
 					// cache the artwork
 					if (!File.Exists(file))
 					{
-						string url2 = null;
-						GetInstance().DownloadArtworkForShow(e.gnID, e.groupID, out url2);
-						if (url2 != null)
+						string artworkURL = null;
+						GetInstance().DownloadArtworkForShow(e.gnID, e.groupID, out artworkURL);
+						if (artworkURL != null)
 						{
-							Logger.Debug("Updating url to: "+url2);
-							EPGManager.GetInstance().UpdateArtwork(e, url2);
+							Logger.Debug("Updating url to: "+artworkURL);
+							EPGManager.GetInstance().UpdateArtwork(e, artworkURL);
 						}
 					}
 				}
