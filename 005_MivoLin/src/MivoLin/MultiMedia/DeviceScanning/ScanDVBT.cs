@@ -309,17 +309,17 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     {
                         MivoLin.Core.Logger.Debug("This TSID is " + tsid);
                         // If any service carries an LCN in the SDT, the NIT wait below is skipped.
-                        bool isEitherUKDVBTorDVBC = false;
+                        bool gotLCN = false;
                         foreach (XmlNode node in doc.SelectNodes("/ServiceInformation/ServiceDescriptorTable/Service"))
                         {
                             if (node.SelectSingleNode("LCN") != null)
                             {
                                 MivoLin.Core.Logger.Debug("One or more channels in this mux have LCN info: \r\n" + node.InnerXml);
-                                isEitherUKDVBTorDVBC = true;
+                                gotLCN = true;
                                 break;
                             }
                         }
-                        if (!isEitherUKDVBTorDVBC)
+                        if (!gotLCN)
                         {
                             // The first pass without LCNs starts an extraWaitLCN window if the
                             // NIT, or the NIT for this TSID, has not arrived yet.
