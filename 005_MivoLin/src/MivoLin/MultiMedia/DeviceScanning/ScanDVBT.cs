@@ -369,14 +369,14 @@ namespace MivoLin.MultiMedia.DeviceScanning
                         {
                             onid = int.Parse(doc.SelectSingleNode("/ServiceInformation/ServiceDescriptorTable/OriginalNetworkID").InnerText);
                         }
-                        bool acExpert = false;
+                        bool fromVirtualChannelTable = false;
                         // With no SDT services, the TerrestrialVirtualChannelTable is used
                         // instead, which changes how type, SID, name and number are read below.
                         XmlNodeList nodes = doc.SelectNodes("/ServiceInformation/ServiceDescriptorTable/Service");
                         if (nodes.Count == 0)
                         {
                             nodes = doc.SelectNodes("/ServiceInformation/TerrestrialVirtualChannelTable/Channel");
-                            acExpert = true;
+                            fromVirtualChannelTable = true;
                         }
                         foreach (XmlNode node in nodes)
                         {
@@ -387,7 +387,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
                             XmlNode streamsNode = node.SelectSingleNode("Streams");
                             serviceType = this.CheckStreamType(serviceType, streamsNode);
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 // Virtual-channel ServiceType 3 is mapped to radio (2), 7 to HEVC
                                 // (31), and anything else to MPEG-2 SD (1).
@@ -403,7 +403,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
                             int sid = 0;
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 sid = int.Parse(node.SelectSingleNode("ProgramNumber").InnerText);
                             }
@@ -443,7 +443,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
                             var dvbChannel = new Channel();
                             string preferredName = "";
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 preferredName = node.SelectSingleNode("ShortName").InnerText;
                             }
@@ -519,7 +519,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                         MivoLin.Core.Logger.Debug("...channel.preferredNumber=" + dvbChannel.PreferredNumber);
                                     }
                                 }
-                                if (acExpert)
+                                if (fromVirtualChannelTable)
                                 {
                                     dvbChannel.PreferredNumber = int.Parse(node.SelectSingleNode("Major").InnerText);
                                     dvbChannel.PreferredMinor = int.Parse(node.SelectSingleNode("Minor").InnerText);
