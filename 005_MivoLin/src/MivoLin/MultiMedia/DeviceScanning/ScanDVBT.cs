@@ -666,12 +666,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
 				if (needsOffsetScanning == true)
                 {
-					int internalCarrierBandwidth = 0;
+					int carrierOffset = 0;
 					// 7 MHz channels use a 125 kHz offset, others 166 kHz.
 					if (scanBandwidth[scanFrequencyIndex] == 7)	
-					  internalCarrierBandwidth = 125;
+					  carrierOffset = 125;
 					else
-					  internalCarrierBandwidth = 166;	
+					  carrierOffset = 166;	
 					
 					// Stages cycle CENTER, then ABOVE (+offset), then BELOW (-offset), then back
 					// to CENTER.
@@ -679,13 +679,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
 					{
 						frequency = scanFrequencies[scanFrequencyIndex];
                         bandwidth = scanBandwidth[scanFrequencyIndex];
-                        storedOffsetSize = internalCarrierBandwidth;
+                        storedOffsetSize = carrierOffset;
                         offsetStage = OffsetStage.ABOVE;
 					} else if (offsetStage == OffsetStage.ABOVE)
                     {
                         frequency = scanFrequencies[scanFrequencyIndex];
                         bandwidth = scanBandwidth[scanFrequencyIndex];
-                        storedOffsetSize = -internalCarrierBandwidth;
+                        storedOffsetSize = -carrierOffset;
                         offsetStage = OffsetStage.BELOW;
 					} else if (offsetStage == OffsetStage.BELOW)
                     {
