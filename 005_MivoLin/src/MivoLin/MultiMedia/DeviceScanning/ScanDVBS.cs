@@ -670,7 +670,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                     int lcn = 0;
                                     if (serviceNode.SelectSingleNode("LCN") != null)
                                     {
-                                        lcn = (int)(int.Parse(serviceNode.SelectSingleNode("LCN").InnerText));
+                                        lcn = int.Parse(serviceNode.SelectSingleNode("LCN").InnerText);
                                         newChannel.LCN = lcn;
                                     }
 

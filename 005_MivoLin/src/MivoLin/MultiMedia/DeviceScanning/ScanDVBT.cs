@@ -201,7 +201,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 // the minimum and maximum waits count down.
                 tunedSince = tunedSince.AddMilliseconds(3000);
  				
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)((double)frequency/1000)).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
  				
                 Logger.Debug(status1);
  				
@@ -267,7 +267,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     // Results that arrive before minWaitTime has passed since tuning may still
                     // belong to the previous mux, so they are dropped; the timeout still runs
                     // below.
-                    if (this.minWaitTime != 0 && this.tunedSince.AddMilliseconds((double)this.minWaitTime) > DateTime.Now)
+                    if (this.minWaitTime != 0 && this.tunedSince.AddMilliseconds(this.minWaitTime) > DateTime.Now)
                     {
                         TimeSpan elapsedSinceTuned = new TimeSpan(DateTime.Now.Ticks - this.tunedSince.Ticks);
                         MivoLin.Core.Logger.Debug("Less than DVB-T minimum wait time. Ignoring scan results. (" + (int)elapsedSinceTuned.TotalMilliseconds + "ms since tuning)");
@@ -328,13 +328,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable") == null)
                                 {
                                     MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for LCN data... (1)");
-                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds((double)this.extraWaitLCN);
+                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds(this.extraWaitLCN);
                                     return foundChannels;
                                 }
                                 if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
                                 {
                                     MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for LCN data for this tsid...");
-                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds((double)this.extraWaitLCN);
+                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds(this.extraWaitLCN);
                                     return foundChannels;
                                 }
                             }
@@ -631,7 +631,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 }
             }
             // Moves on once the wait time has run out, or at once when this mux gave any channels.
-            if (tunedSince.AddMilliseconds((double)internalWaitTime) < DateTime.Now || foundChannels.Count > 0)
+            if (tunedSince.AddMilliseconds(internalWaitTime) < DateTime.Now || foundChannels.Count > 0)
             {
                 lastTransportStreamKey = transportStreamKey;
 
@@ -713,7 +713,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 lcnWaitUntil = DateTime.MinValue;
 
                 tunedSince = DateTime.Now;
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)((double)frequency/1000)).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
                 if (needsOffsetScanning == true)
                 {
                     if (storedOffsetSize > 0)
