@@ -18,7 +18,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private int[] scanSymbolRate;
     private int[] scanBandwidth;
     private int MinPhysicalChannel;
-    private int MaxPhysicalChannel;
+    private int frequencyCount;
     private int scanFrequencyIndex;
     private int maxWaitTime;
     private int minWaitLCN;
@@ -47,11 +47,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
         + "\"]/region[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCRegion", "All Regions") + "\"]";
       XmlNode regionNode = cableDoc.SelectSingleNode(region) ?? cableDoc.SelectSingleNode("/cable/country/region");
       scanNodes = regionNode.SelectNodes("transponder");
-      MaxPhysicalChannel = scanNodes.Count;
-      scanFrequencies = new int[MaxPhysicalChannel];
-      scanSymbolRate = new int[MaxPhysicalChannel];
-      scanModulation = new int[MaxPhysicalChannel];
-      for (int i = 0; i < MaxPhysicalChannel; i++)
+      frequencyCount = scanNodes.Count;
+      scanFrequencies = new int[frequencyCount];
+      scanSymbolRate = new int[frequencyCount];
+      scanModulation = new int[frequencyCount];
+      for (int i = 0; i < frequencyCount; i++)
       {
         XmlElement node = (XmlElement)scanNodes[i];
         scanFrequencies[i] = int.Parse(node.GetAttribute("frequency"));
@@ -64,7 +64,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
       alreadyGot = new List<string>();
       // One hidden service per transponder, keyed by its index (Start makes its own for the first).
       physicalChannelServiceIDMap = new Dictionary<int, int>();
-      for (scanFrequencyIndex = 1; scanFrequencyIndex < MaxPhysicalChannel; scanFrequencyIndex++)
+      for (scanFrequencyIndex = 1; scanFrequencyIndex < frequencyCount; scanFrequencyIndex++)
       {
         physicalChannelServiceIDMap[scanFrequencyIndex] = CreateFakeService();
       }
@@ -142,7 +142,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         Logger.Debug("Start@1.3");
         tunedSince = DateTime.Now;
         // scanFrequencies holds kHz: 346000 is shown as 346.000 MHz.
-        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
         Logger.Debug(status1 + "  S/R:" + scanSymbolRate[scanFrequencyIndex] + "  Modulation:" + scanModulation[scanFrequencyIndex] );
         Logger.Debug("Start@1.4");
         firstMux = true;
@@ -393,7 +393,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
       if (tunedSince.AddMilliseconds(wait) < DateTime.Now || channels.Count > 0)
       {
         scanFrequencyIndex++;
-        if (scanFrequencyIndex >= MaxPhysicalChannel)
+        if (scanFrequencyIndex >= frequencyCount)
         {
           nativeHelper.StopScanningTransponder();
           RemoveFakeServices();
@@ -408,7 +408,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         // Resets the LCN wait so the next mux gets its own wait.
         lcnWaitUntil = DateTime.MinValue;
         Logger.Debug("set lcnWaitUntil = DateTime.MinValue");
-        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
         Logger.Debug(status1 + "  S/R:" + scanSymbolRate[scanFrequencyIndex] + "  Modulation:" + scanModulation[scanFrequencyIndex]);
       }
       return channels;

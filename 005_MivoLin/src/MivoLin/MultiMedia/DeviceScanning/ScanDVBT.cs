@@ -22,7 +22,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         int[] scanFrequencies;
         int[] scanBandwidth;
         int MinPhysicalChannel;
-        int MaxPhysicalChannel;
+        int frequencyCount;
         int scanFrequencyIndex = 0;
         int frequency;
         int bandwidth;
@@ -102,7 +102,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 scanFrequencies = new int[] { frequency };
                 scanBandwidth = new int[] { known == null ? 8 : int.Parse(known.Value) };
             }
-            MaxPhysicalChannel = scanFrequencies.Length;
+            frequencyCount = scanFrequencies.Length;
 
             maxWaitTime = GetDeviceSpecificWaitTime("DVBT", int.Parse(settings.GetSetting("/Settings/ScanWaitDVBT", "5000")));
             minWaitTime = GetDeviceSpecificWaitTime("DVBTMin", 0);
@@ -112,7 +112,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
             // One hidden service per tuning step: each frequency, and with offset scanning each
             // frequency plus and minus the carrier offset too.
-            for (int i = 0; i < MaxPhysicalChannel; i++)
+            for (int i = 0; i < frequencyCount; i++)
             {
                 this.frequency = scanFrequencies[i];
                 bandwidth = scanBandwidth[i];
@@ -201,7 +201,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 // the minimum and maximum waits count down.
                 tunedSince = tunedSince.AddMilliseconds(3000);
  				
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
  				
                 Logger.Debug(status1);
  				
@@ -653,9 +653,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
                         offsetStage = OffsetStage.BELOW;
                 }
 		
-                // MaxPhysicalChannel serves as the count of frequencies here, and reaching it ends
-                // the scan.
-                if (scanFrequencyIndex >= MaxPhysicalChannel)
+                // Reaching the count of frequencies ends the scan.
+                if (scanFrequencyIndex >= frequencyCount)
                 {
                     nativeHelper.StopScanningTransponder();
 					RemoveFakeServices();
@@ -713,7 +712,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 lcnWaitUntil = DateTime.MinValue;
 
                 tunedSince = DateTime.Now;
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
                 if (needsOffsetScanning == true)
                 {
                     if (storedOffsetSize > 0)
