@@ -15,7 +15,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private int countryCode;
     private int broadcastSource;
     private int tunerFormat;
-    private Dictionary<int, int> physicalChannelServiceIDMap = new Dictionary<int, int>();
+    private Dictionary<int, int> frequencyServiceIDMap = new Dictionary<int, int>();
     private int maxWaitTime = 500;
     private Dictionary<int, Channel> run = new Dictionary<int, Channel>();
     /// <summary>
@@ -24,10 +24,10 @@ namespace MivoLin.MultiMedia.DeviceScanning
     /// </summary>
     private bool doSmartScan = true;
     private string countryName;
-    private int minPhysicalChannel = 2;
-    private int maxPhysicalChannel = 11;
+    private int minFrequency = 2;
+    private int maxFrequency = 11;
     private int frequencyStepSize = 100000;
-    private int currentPhysicalChannel = 2;
+    private int currentFrequency = 2;
     private DateTime tunedSince;
     private int runLength = 0;
     private int presentCount = 0;
@@ -62,10 +62,10 @@ namespace MivoLin.MultiMedia.DeviceScanning
     public override bool Start()
     {
       RemoveFakeServices();
-      // These are frequencies in Hz, despite the field names. Defaults are 87.0 to 108.0 MHz in
+      // Frequencies are in Hz. Defaults are 87.0 to 108.0 MHz in
       // 0.1 MHz steps, which gives 211 steps.
-      minPhysicalChannel = 87000000;
-      maxPhysicalChannel = 108000000;
+      minFrequency = 87000000;
+      maxFrequency = 108000000;
       frequencyStepSize = 100000;
       string filename = SystemSettings.GetInstance().GetDataDirectory() + "fm.xml";
       if (System.IO.File.Exists(filename))
@@ -83,8 +83,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
           }
           if (node != null)
           {
-            minPhysicalChannel = int.Parse(node.Attributes["startFrequency"].InnerText);
-            maxPhysicalChannel = int.Parse(node.Attributes["stopFrequency"].InnerText);
+            minFrequency = int.Parse(node.Attributes["startFrequency"].InnerText);
+            maxFrequency = int.Parse(node.Attributes["stopFrequency"].InnerText);
             frequencyStepSize = int.Parse(node.Attributes["stepSize"].InnerText);
           }
         }
@@ -93,18 +93,18 @@ namespace MivoLin.MultiMedia.DeviceScanning
           Logger.Error("Unexpected error loading settings from fm.xml: " + ex.ToString());
         }
       }
-      currentPhysicalChannel = minPhysicalChannel;
-      while (currentPhysicalChannel <= maxPhysicalChannel)
+      currentFrequency = minFrequency;
+      while (currentFrequency <= maxFrequency)
       {
         // One placeholder service per frequency, keyed by exact Hz. The sweep later adds the same
         // step, so it hits the same keys.
-        physicalChannelServiceIDMap[currentPhysicalChannel] = CreateFakeService();
-        currentPhysicalChannel += frequencyStepSize;
+        frequencyServiceIDMap[currentFrequency] = CreateFakeService();
+        currentFrequency += frequencyStepSize;
       }
-      currentPhysicalChannel = minPhysicalChannel;
+      currentFrequency = minFrequency;
       nativeHelper = new TVServer();
-      nativeHelper.StartScanningTransponder(board, physicalChannelServiceIDMap[currentPhysicalChannel]);
-      status1 = translatedTextScanning + " " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+      nativeHelper.StartScanningTransponder(board, frequencyServiceIDMap[currentFrequency]);
+      status1 = translatedTextScanning + " " + (currentFrequency / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
       Logger.Debug(status1);
       tunedSince = DateTime.Now;
       return base.Start();
@@ -119,7 +119,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
     public override int GetFreqActual()
     {
-      return currentPhysicalChannel; 
+      return currentFrequency; 
     }
 
     public override int GetChannelNumber()
@@ -166,7 +166,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         if (presentCount >= 1)
         {
           Channel ch = new Channel();
-          ch.PreferredName = "FM " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+          ch.PreferredName = "FM " + (currentFrequency / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
           ch.Description = "FM";
           ch.SourceType = "FM";
           ch.Country = GetCountryCode();
@@ -176,8 +176,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
           ch.TunerFormat = GetTunerFormat();
           ch.ServiceType = 2;
           // The number is in tens of kHz: 98,100,000 Hz becomes 9810.
-          ch.LCN = (int)(currentPhysicalChannel / 10000.00);
-          ch.PreferredNumber = (int)(currentPhysicalChannel / 10000.00);
+          ch.LCN = (int)(currentFrequency / 10000.00);
+          ch.PreferredNumber = (int)(currentFrequency / 10000.00);
           ch.ImpliedMapping = board;
           if (doSmartScan)
           {
@@ -189,7 +189,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
           }
         }
         // A run ends at a frequency without signal, or at the last step of the band.
-        if (presentCount < 1 || currentPhysicalChannel + frequencyStepSize > maxPhysicalChannel)
+        if (presentCount < 1 || currentFrequency + frequencyStepSize > maxFrequency)
         {
           if (doSmartScan)
           {
@@ -217,8 +217,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
           }
           runLength = 0;
         }
-        currentPhysicalChannel += frequencyStepSize;
-        if (currentPhysicalChannel > maxPhysicalChannel)
+        currentFrequency += frequencyStepSize;
+        if (currentFrequency > maxFrequency)
         {
           // Past the last step the scan finishes, and the final frequency is never retuned.
           nativeHelper.StopScanningTransponder();
@@ -229,13 +229,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
         }
         else
         {
-          Logger.Debug("Scanning physical channel:" + currentPhysicalChannel + "@1");
-          int serviceId = physicalChannelServiceIDMap[currentPhysicalChannel];
+          Logger.Debug("Scanning physical channel:" + currentFrequency + "@1");
+          int serviceId = frequencyServiceIDMap[currentFrequency];
           nativeHelper.StartScanningTransponder(board, serviceId);
-          Logger.Debug("Scanning physical channel:" + currentPhysicalChannel + "@2");
+          Logger.Debug("Scanning physical channel:" + currentFrequency + "@2");
           presentCount = 0;
           tunedSince = DateTime.Now;
-          status1 = translatedTextScanning + " " + (currentPhysicalChannel / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
+          status1 = translatedTextScanning + " " + (currentFrequency / (double)1000000).ToString("N2") + " " + languageServices.GetTranslation("MHz");
           Logger.Debug(status1);
         }
       }
