@@ -52,7 +52,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         TVServer nativeHelper;
         bool needsOffsetScanning = false;
         Dictionary<string, int> lcnMap;
-        Dictionary<int, int> physicalChannelServiceIDMap;
+        Dictionary<int, int> frequencyServiceIDMap;
 		int singleFrequency;
 		/// <summary>
 		/// Holds ":" plus the TSID of the previous step, used to spot a tuner still returning the
@@ -108,7 +108,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
             minWaitTime = GetDeviceSpecificWaitTime("DVBTMin", 0);
             extraWaitLCN = int.Parse(settings.GetSetting("/Settings/ScanWaitLCN", "3000"));
             alreadyGot = new List<string>();
-            physicalChannelServiceIDMap = new Dictionary<int, int>();
+            frequencyServiceIDMap = new Dictionary<int, int>();
 
             // One hidden service per tuning step: each frequency, and with offset scanning each
             // frequency plus and minus the carrier offset too.
@@ -120,7 +120,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 foreach (int step in needsOffsetScanning ? new int[] { 0, offset, -offset } : new int[] { 0 })
                 {
                     storedOffsetSize = step;
-                    physicalChannelServiceIDMap[this.frequency + step] = CreateFakeService();
+                    frequencyServiceIDMap[this.frequency + step] = CreateFakeService();
                 }
             }
             storedOffsetSize = 0;
@@ -188,7 +188,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
                 // The fake service map is keyed by frequency plus offset; a missing key throws and
                 // makes Start return false.
-                int fakeService = physicalChannelServiceIDMap[frequency + storedOffsetSize];
+                int fakeService = frequencyServiceIDMap[frequency + storedOffsetSize];
 
               
                 Logger.Debug("Start@1.2 Will do StartScanningTransponder");
@@ -703,7 +703,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 				
                 // Every frequency and offset combination must have a fake service in the map, or
                 // this throws out of CheckForChannels.
-                int fakeService = physicalChannelServiceIDMap[frequency + storedOffsetSize];
+                int fakeService = frequencyServiceIDMap[frequency + storedOffsetSize];
                 nativeHelper.StartScanningTransponder(board, fakeService);
 			
                 firstMux = false;
