@@ -286,13 +286,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
               {
                 Channel ch = new Channel();
                 string name = n.SelectSingleNode("ServiceName").InnerText;
-                int lcn = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
+                int preferredNumber = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
 
-                int lcn2 = 0;
+                int lcn = 0;
                 if (n.SelectSingleNode("LCN") != null)
                 {
-                  lcn2 = int.Parse(n.SelectSingleNode("LCN").InnerText);
-                  ch.LCN = lcn2;
+                  lcn = int.Parse(n.SelectSingleNode("LCN").InnerText);
+                  ch.LCN = lcn;
                 }
                 if (overrideNode != null)
                 {
@@ -302,7 +302,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                   }
                   if (overrideNode.SelectSingleNode("LCN") != null)
                   {
-                    lcn = int.Parse(overrideNode.SelectSingleNode("LCN").InnerText);
+                    preferredNumber = int.Parse(overrideNode.SelectSingleNode("LCN").InnerText);
                   }
                 }
                 ch.SourceType = "DVB-C";
@@ -310,7 +310,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 ch.Frequency = scanFrequencies[scanFrequencyIndex];
                 ch.Modulation = mod;
                 ch.SymbolRate = symbolRate;
-                ch.PreferredNumber = lcn;
+                ch.PreferredNumber = preferredNumber;
                 ch.PreferredName = name;
                 ch.SID = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
                 ch.TSID = tsid;
@@ -325,8 +325,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 ch.PreferredNumber = 0;
                 if (n.SelectSingleNode("LCN") != null)
                 {
-                  lcn2 = int.Parse(n.SelectSingleNode("LCN").InnerText);
-                  ch.LCN = lcn2;
+                  lcn = int.Parse(n.SelectSingleNode("LCN").InnerText);
+                  ch.LCN = lcn;
                 }
                 ch.ServiceType = type;
                 string typeText = "";
