@@ -26,7 +26,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private DateTime lcnWaitUntil;
 
     private List<string> alreadyGot;
-    private Dictionary<int, int> physicalChannelServiceIDMap;
+    private Dictionary<int, int> transponderServiceIDMap;
     private bool firstMux;
     private XmlNodeList scanNodes;
     private DateTime tunedSince;
@@ -63,10 +63,10 @@ namespace MivoLin.MultiMedia.DeviceScanning
       lcnWaitUntil = DateTime.MinValue;
       alreadyGot = new List<string>();
       // One hidden service per transponder, keyed by its index (Start makes its own for the first).
-      physicalChannelServiceIDMap = new Dictionary<int, int>();
+      transponderServiceIDMap = new Dictionary<int, int>();
       for (scanFrequencyIndex = 1; scanFrequencyIndex < frequencyCount; scanFrequencyIndex++)
       {
-        physicalChannelServiceIDMap[scanFrequencyIndex] = CreateFakeService();
+        transponderServiceIDMap[scanFrequencyIndex] = CreateFakeService();
       }
       scanFrequencyIndex = 0;
     }
@@ -402,7 +402,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
           return channels;
         }
         // Index-based key into the service map, unlike FM, which keys by frequency.
-        int serviceId = physicalChannelServiceIDMap[scanFrequencyIndex];
+        int serviceId = transponderServiceIDMap[scanFrequencyIndex];
         nativeHelper.StartScanningTransponder(board, serviceId);
         tunedSince = DateTime.Now;
         // Resets the LCN wait so the next mux gets its own wait.
