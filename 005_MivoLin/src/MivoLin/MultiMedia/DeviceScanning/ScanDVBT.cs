@@ -354,13 +354,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
                         }
-                        bool tryGetSignalQuality = false;
+                        bool checkQuality = false;
                         if (MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/CheckQualityDuringScan", "true") == "true")
                         {
                             MivoLin.Core.Logger.Debug("Received XML");
                             quality = this.nativeHelper.GetSignalQuality();
                             MivoLin.Core.Logger.Debug("Received XML from scan, with reported quality: " + quality);
-                            tryGetSignalQuality = true;
+                            checkQuality = true;
                         }
                         MivoLin.Core.Logger.Debug("Received XML from scan: \r\n" + values.Replace("\n", "\r\n"));
 
@@ -590,7 +590,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 			                    });
                                 // With quality checking on, services are reported again even if
                                 // already found, so a later, stronger mux can replace them.
-                                if (!this.alreadyGot.Contains(existingChannelKeyString) || tryGetSignalQuality)
+                                if (!this.alreadyGot.Contains(existingChannelKeyString) || checkQuality)
                                 {
                                     foundChannels.Add(dvbChannel);
                                     alreadyGot.Add(existingChannelKeyString);
