@@ -525,44 +525,44 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                     dvbChannel.PreferredMinor = int.Parse(node.SelectSingleNode("Minor").InnerText);
                                 }
                                 dvbChannel.ServiceType = serviceType;
-                                string scanType = "";
+                                string typeText = "";
                                 if (serviceType == 1)
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("SD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("SD");
                                 }
                                 else if (serviceType == 2)
                                 {
-                                    scanType = languageServices.GetTranslation("Digital Radio");
+                                    typeText = languageServices.GetTranslation("Digital Radio");
                                 }
                                 else if (serviceType == 10)
                                 {
-                                    scanType = languageServices.GetTranslation("Digital Radio") + " (AAC)";
+                                    typeText = languageServices.GetTranslation("Digital Radio") + " (AAC)";
                                 }
                                 else if (serviceType == 17)
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("HD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("HD");
                                 }
                                 else if (serviceType == 22)
                                 {
-                                    scanType = "H.264 " + languageServices.GetTranslation("SD");
+                                    typeText = "H.264 " + languageServices.GetTranslation("SD");
                                 }
                                 else if (serviceType == 25)
                                 {
-                                    scanType = "H.264 " + languageServices.GetTranslation("HD");
+                                    typeText = "H.264 " + languageServices.GetTranslation("HD");
                                 }
                                 else if (serviceType == 31 || serviceType == 4132)
                                 {
-                                    scanType = "HEVC";
+                                    typeText = "HEVC";
                                 }
                                 else
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("SD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("SD");
                                 }
                                 // Uses the broadcast encryption flag; the special-case override
                                 // below changes the flag but not this text.
                                 if (dvbChannel.Encrypted)
                                 {
-                                    scanType += " - encrypted";
+                                    typeText += " - encrypted";
                                 }
                                 if (specialCaseNode != null && specialCaseNode.SelectSingleNode("Encrypted") != null)
                                 {
@@ -575,7 +575,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                         dvbChannel.Encrypted = true;
                                     }
                                 }
-                                dvbChannel.Description = scanType;
+                                dvbChannel.Description = typeText;
                                 dvbChannel.ImpliedMapping = this.board;
 
                                 MivoLin.Core.Logger.Debug("Channel:" + dvbChannel.PreferredName + ",  Freq:" + dvbChannel.Frequency + ", Offset:" + dvbChannel.Offset);
