@@ -80,7 +80,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
           string lineupXml = client.DownloadString(lineupUrl);
           // Keyed by guide number, so a repeated number keeps only its last entry and the values
           // come out in ascending channel order.
-          SortedList<int, Channel> unprotectedChannels = new SortedList<int, Channel>();
+          SortedList<int, Channel> subscribedChannels = new SortedList<int, Channel>();
 
           XmlDocument doc = new XmlDocument();
           doc.LoadXml(lineupXml);
@@ -132,14 +132,14 @@ namespace MivoLin.MultiMedia.DeviceScanning
               }
               // The indexer overwrites instead of throwing, so a duplicate guide number does not
               // abort the load.
-              unprotectedChannels[lcn] = ch;
+              subscribedChannels[lcn] = ch;
             }
           }
-          foreach (Channel ch in unprotectedChannels.Values)
+          foreach (Channel ch in subscribedChannels.Values)
           {
             lineupChannels.Add(ch);
           }
-          Logger.Debug("ScanDCR.Start() got " + unprotectedChannels.Count + " channels from lineup.xml");
+          Logger.Debug("ScanDCR.Start() got " + subscribedChannels.Count + " channels from lineup.xml");
           status1 = translatedTextScanComplete;
         }
         catch (Exception ex)
