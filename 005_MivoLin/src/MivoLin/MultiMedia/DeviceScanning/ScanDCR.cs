@@ -247,11 +247,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
               // SCANNING: 634000000 (us-bcast:27)
               status1 = line;
               string tail = line.Substring(line.IndexOf('(') + 1);
-              string[] words2 = tail.Split(new char[] { ',', ' ', ')' });
+              string[] words = tail.Split(new char[] { ',', ' ', ')' });
               // For "SCANNING: 634000000 (us-bcast:27)" the table is "us-bcast" and the number is
               // "27".
-              channelMapTable = words2[0].Substring(0, words2[0].IndexOf(':'));
-              channelMapNumber = words2[0].Substring(words2[0].IndexOf(':') + 1);
+              channelMapTable = words[0].Substring(0, words[0].IndexOf(':'));
+              channelMapNumber = words[0].Substring(words[0].IndexOf(':') + 1);
             }
             else if (line.ToLower().StartsWith("failed"))
             {
