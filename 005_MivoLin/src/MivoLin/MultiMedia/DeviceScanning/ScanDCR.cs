@@ -110,10 +110,9 @@ namespace MivoLin.MultiMedia.DeviceScanning
             {
               string name = node.SelectSingleNode("GuideName").InnerText;
               var guideNumberString = node.SelectSingleNode("GuideNumber").InnerText;
-              var lcnString = guideNumberString;
               // The guide number is used as the LCN, preferred number and SID, and ChannelNumber
               // and Frequency stay 0 for lineup channels.
-              var lcn = int.Parse(lcnString);
+              var lcn = int.Parse(guideNumberString);
               int type = 0;
               Channel ch = new Channel();
               ch.SourceType = "DCR";
