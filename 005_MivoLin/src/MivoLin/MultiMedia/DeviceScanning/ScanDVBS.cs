@@ -803,14 +803,14 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
 
-                            string sid = "";
+                            string name = "";
                             if (serviceNode.SelectSingleNode("ServiceName") != null)
                             {
-                                sid = "   Name:" + serviceNode.SelectSingleNode("ServiceName").InnerText;
+                                name = "   Name:" + serviceNode.SelectSingleNode("ServiceName").InnerText;
                             }
 
 
-                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + SID + sid);
+                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + SID + name);
                         }
 
                         // Adds one row per parsed service table, in the same tab-separated column
