@@ -141,12 +141,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
 
             Core.BoardSourceDVBS.LNB lnb = null;
-            foreach (Core.BoardSourceDVBS.LNB l2 in lnbs)
+            foreach (Core.BoardSourceDVBS.LNB candidate in lnbs)
             {
-                if (l2.SatelliteName == satelliteName)
+                if (candidate.SatelliteName == satelliteName)
                 {
-                    lnb = l2;
-                    lnbIndex = lnbs.IndexOf(l2);
+                    lnb = candidate;
+                    lnbIndex = lnbs.IndexOf(candidate);
                     break;
                 }
             }
