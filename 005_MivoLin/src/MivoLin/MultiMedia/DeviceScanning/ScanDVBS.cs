@@ -387,19 +387,19 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
                 string polarityString = "";
                 // These labels cover values 1 to 4 only; any other value gives an empty label.
-                if (polarization == 1)
+                if (polarization == (int)PolarizationType.POLARIZATION_HORIZONTAL)
                 {
                     polarityString = "(H)";
                 }
-                else if (polarization == 2)
+                else if (polarization == (int)PolarizationType.POLARIZATION_VERTICAL)
                 {
                     polarityString = "(V)";
                 }
-                else if (polarization == 3)
+                else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_LEFT)
                 {
                     polarityString = "(L)";
                 }
-                else if (polarization == 4)
+                else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_RIGHT)
                 {
                     polarityString = "(R)";
                 }
@@ -929,19 +929,19 @@ namespace MivoLin.MultiMedia.DeviceScanning
                         tunedSince = DateTime.Now;
 
                         string polarityString = "";
-                        if (polarization == 1)
+                        if (polarization == (int)PolarizationType.POLARIZATION_HORIZONTAL)
                         {
                             polarityString = "(H)";
                         }
-                        else if (polarization == 2)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_VERTICAL)
                         {
                             polarityString = "(V)";
                         }
-                        else if (polarization == 3)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_LEFT)
                         {
                             polarityString = "(L)";
                         }
-                        else if (polarization == 4)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_RIGHT)
                         {
                             polarityString = "(R)";
                         }
