@@ -247,23 +247,23 @@ namespace MivoLin.MultiMedia.DeviceScanning
             // this call.
             int internalWaitTime = maxWaitTime;
             quality = 0;
-            string values = null;
+            string xml = null;
 
-            values = nativeHelper.GetServiceDescription();
+            xml = nativeHelper.GetServiceDescription();
 			
-            if (values != null && values.Length > 0)
+            if (xml != null && xml.Length > 0)
             {
                 try
                 {
                     // An XML declaration is added because the native description has none; line
                     // endings become CRLF for the log.
-                    values = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n" + values.Replace("\n", "\r\n");
+                    xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n" + xml.Replace("\n", "\r\n");
                     // Every "&" is escaped, including ones that already begin an entity, so that
                     // raw ampersands in service names do not stop LoadXml.
-                    values = values.Replace("&", "&amp;");
+                    xml = xml.Replace("&", "&amp;");
                      
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(values);
+                    doc.LoadXml(xml);
                     // Results that arrive before minWaitTime has passed since tuning may still
                     // belong to the previous mux, so they are dropped; the timeout still runs
                     // below.
@@ -275,7 +275,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     }
                     // In the first second after tuning, data without a Streams element is treated
                     // as incomplete, since CheckStreamType needs the stream list.
-                    if (this.tunedSince.AddMilliseconds(1000.0) > DateTime.Now && !values.Contains("<Streams>"))
+                    if (this.tunedSince.AddMilliseconds(1000.0) > DateTime.Now && !xml.Contains("<Streams>"))
                     {
                         MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for stream data...");
                         return foundChannels;
@@ -362,7 +362,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             MivoLin.Core.Logger.Debug("Received XML from scan, with reported quality: " + quality);
                             checkQuality = true;
                         }
-                        MivoLin.Core.Logger.Debug("Received XML from scan: \r\n" + values.Replace("\n", "\r\n"));
+                        MivoLin.Core.Logger.Debug("Received XML from scan: \r\n" + xml.Replace("\n", "\r\n"));
 
                         int onid = 0;
                         if (doc.SelectSingleNode("/ServiceInformation/ServiceDescriptorTable/OriginalNetworkID") != null)

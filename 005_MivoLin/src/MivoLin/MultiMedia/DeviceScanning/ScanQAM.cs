@@ -111,25 +111,25 @@ namespace MivoLin.MultiMedia.DeviceScanning
         {
             List<Channel> foundChannels = new List<Channel>();
 
-            string values = null;
+            string xml = null;
 
             // Service data is not read in the first second after tuning, so tables from the
             // previous channel are not taken for this one.
             if (tunedSince.AddMilliseconds(1000) < DateTime.Now)
             {
-                values = nativeHelper.GetServiceDescription();
+                xml = nativeHelper.GetServiceDescription();
             }
 
-            if (values != null && values.Length > 0)
+            if (xml != null && xml.Length > 0)
             {
                 try
                 {
                     // Every "&" is escaped so that raw ampersands in names do not stop LoadXml;
                     // unlike DVB-T, no XML declaration is added.
-                    values = values.Replace("&", "&amp;");
-                    Logger.Debug("Received XML from scan (QAM channel " + currentPhysicalChannel + "): \r\n" + values.Replace("\n", "\r\n"));
+                    xml = xml.Replace("&", "&amp;");
+                    Logger.Debug("Received XML from scan (QAM channel " + currentPhysicalChannel + "): \r\n" + xml.Replace("\n", "\r\n"));
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(values);
+                    doc.LoadXml(xml);
 
 					int tsid = 0;
 					if (doc.SelectSingleNode("/ServiceInformation/ServiceDescriptorTable/TransportStreamID") != null)
