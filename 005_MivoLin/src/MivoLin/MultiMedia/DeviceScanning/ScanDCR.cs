@@ -80,7 +80,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
           string lineupXml = client.DownloadString(lineupUrl);
           // Keyed by guide number, so a repeated number keeps only its last entry and the values
           // come out in ascending channel order.
-          SortedList<int, Channel> unprotectedChannels = new SortedList<int, Channel>();
+          SortedList<int, Channel> subscribedChannels = new SortedList<int, Channel>();
 
           XmlDocument doc = new XmlDocument();
           doc.LoadXml(lineupXml);
@@ -110,10 +110,9 @@ namespace MivoLin.MultiMedia.DeviceScanning
             {
               string name = node.SelectSingleNode("GuideName").InnerText;
               var guideNumberString = node.SelectSingleNode("GuideNumber").InnerText;
-              var lcnString = guideNumberString;
               // The guide number is used as the LCN, preferred number and SID, and ChannelNumber
               // and Frequency stay 0 for lineup channels.
-              var lcn = int.Parse(lcnString);
+              var lcn = int.Parse(guideNumberString);
               int type = 0;
               Channel ch = new Channel();
               ch.SourceType = "DCR";
@@ -132,14 +131,14 @@ namespace MivoLin.MultiMedia.DeviceScanning
               }
               // The indexer overwrites instead of throwing, so a duplicate guide number does not
               // abort the load.
-              unprotectedChannels[lcn] = ch;
+              subscribedChannels[lcn] = ch;
             }
           }
-          foreach (Channel ch in unprotectedChannels.Values)
+          foreach (Channel ch in subscribedChannels.Values)
           {
             lineupChannels.Add(ch);
           }
-          Logger.Debug("ScanDCR.Start() got " + unprotectedChannels.Count + " channels from lineup.xml");
+          Logger.Debug("ScanDCR.Start() got " + subscribedChannels.Count + " channels from lineup.xml");
           status1 = translatedTextScanComplete;
         }
         catch (Exception ex)
@@ -247,11 +246,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
               // SCANNING: 634000000 (us-bcast:27)
               status1 = line;
               string tail = line.Substring(line.IndexOf('(') + 1);
-              string[] words2 = tail.Split(new char[] { ',', ' ', ')' });
+              string[] words = tail.Split(new char[] { ',', ' ', ')' });
               // For "SCANNING: 634000000 (us-bcast:27)" the table is "us-bcast" and the number is
               // "27".
-              channelMapTable = words2[0].Substring(0, words2[0].IndexOf(':'));
-              channelMapNumber = words2[0].Substring(words2[0].IndexOf(':') + 1);
+              channelMapTable = words[0].Substring(0, words[0].IndexOf(':'));
+              channelMapNumber = words[0].Substring(words[0].IndexOf(':') + 1);
             }
             else if (line.ToLower().StartsWith("failed"))
             {

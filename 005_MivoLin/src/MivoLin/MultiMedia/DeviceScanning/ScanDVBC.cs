@@ -18,7 +18,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private int[] scanSymbolRate;
     private int[] scanBandwidth;
     private int MinPhysicalChannel;
-    private int MaxPhysicalChannel;
+    private int frequencyCount;
     private int scanFrequencyIndex;
     private int maxWaitTime;
     private int minWaitLCN;
@@ -26,7 +26,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
     private DateTime lcnWaitUntil;
 
     private List<string> alreadyGot;
-    private Dictionary<int, int> physicalChannelServiceIDMap;
+    private Dictionary<int, int> transponderServiceIDMap;
     private bool firstMux;
     private XmlNodeList scanNodes;
     private DateTime tunedSince;
@@ -47,11 +47,11 @@ namespace MivoLin.MultiMedia.DeviceScanning
         + "\"]/region[@name=\"" + settings.GetSetting("/Settings/Region[@name=\"Default\"]/DefaultDVBCRegion", "All Regions") + "\"]";
       XmlNode regionNode = cableDoc.SelectSingleNode(region) ?? cableDoc.SelectSingleNode("/cable/country/region");
       scanNodes = regionNode.SelectNodes("transponder");
-      MaxPhysicalChannel = scanNodes.Count;
-      scanFrequencies = new int[MaxPhysicalChannel];
-      scanSymbolRate = new int[MaxPhysicalChannel];
-      scanModulation = new int[MaxPhysicalChannel];
-      for (int i = 0; i < MaxPhysicalChannel; i++)
+      frequencyCount = scanNodes.Count;
+      scanFrequencies = new int[frequencyCount];
+      scanSymbolRate = new int[frequencyCount];
+      scanModulation = new int[frequencyCount];
+      for (int i = 0; i < frequencyCount; i++)
       {
         XmlElement node = (XmlElement)scanNodes[i];
         scanFrequencies[i] = int.Parse(node.GetAttribute("frequency"));
@@ -63,10 +63,10 @@ namespace MivoLin.MultiMedia.DeviceScanning
       lcnWaitUntil = DateTime.MinValue;
       alreadyGot = new List<string>();
       // One hidden service per transponder, keyed by its index (Start makes its own for the first).
-      physicalChannelServiceIDMap = new Dictionary<int, int>();
-      for (scanFrequencyIndex = 1; scanFrequencyIndex < MaxPhysicalChannel; scanFrequencyIndex++)
+      transponderServiceIDMap = new Dictionary<int, int>();
+      for (scanFrequencyIndex = 1; scanFrequencyIndex < frequencyCount; scanFrequencyIndex++)
       {
-        physicalChannelServiceIDMap[scanFrequencyIndex] = CreateFakeService();
+        transponderServiceIDMap[scanFrequencyIndex] = CreateFakeService();
       }
       scanFrequencyIndex = 0;
     }
@@ -142,7 +142,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         Logger.Debug("Start@1.3");
         tunedSince = DateTime.Now;
         // scanFrequencies holds kHz: 346000 is shown as 346.000 MHz.
-        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
         Logger.Debug(status1 + "  S/R:" + scanSymbolRate[scanFrequencyIndex] + "  Modulation:" + scanModulation[scanFrequencyIndex] );
         Logger.Debug("Start@1.4");
         firstMux = true;
@@ -286,13 +286,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
               {
                 Channel ch = new Channel();
                 string name = n.SelectSingleNode("ServiceName").InnerText;
-                int lcn = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
+                int preferredNumber = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
 
-                int lcn2 = 0;
+                int lcn = 0;
                 if (n.SelectSingleNode("LCN") != null)
                 {
-                  lcn2 = int.Parse(n.SelectSingleNode("LCN").InnerText);
-                  ch.LCN = lcn2;
+                  lcn = int.Parse(n.SelectSingleNode("LCN").InnerText);
+                  ch.LCN = lcn;
                 }
                 if (overrideNode != null)
                 {
@@ -302,7 +302,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                   }
                   if (overrideNode.SelectSingleNode("LCN") != null)
                   {
-                    lcn = int.Parse(overrideNode.SelectSingleNode("LCN").InnerText);
+                    preferredNumber = int.Parse(overrideNode.SelectSingleNode("LCN").InnerText);
                   }
                 }
                 ch.SourceType = "DVB-C";
@@ -310,7 +310,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 ch.Frequency = scanFrequencies[scanFrequencyIndex];
                 ch.Modulation = mod;
                 ch.SymbolRate = symbolRate;
-                ch.PreferredNumber = lcn;
+                ch.PreferredNumber = preferredNumber;
                 ch.PreferredName = name;
                 ch.SID = int.Parse(n.SelectSingleNode("ServiceID").InnerText);
                 ch.TSID = tsid;
@@ -325,8 +325,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 ch.PreferredNumber = 0;
                 if (n.SelectSingleNode("LCN") != null)
                 {
-                  lcn2 = int.Parse(n.SelectSingleNode("LCN").InnerText);
-                  ch.LCN = lcn2;
+                  lcn = int.Parse(n.SelectSingleNode("LCN").InnerText);
+                  ch.LCN = lcn;
                 }
                 ch.ServiceType = type;
                 string typeText = "";
@@ -393,7 +393,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
       if (tunedSince.AddMilliseconds(wait) < DateTime.Now || channels.Count > 0)
       {
         scanFrequencyIndex++;
-        if (scanFrequencyIndex >= MaxPhysicalChannel)
+        if (scanFrequencyIndex >= frequencyCount)
         {
           nativeHelper.StopScanningTransponder();
           RemoveFakeServices();
@@ -402,13 +402,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
           return channels;
         }
         // Index-based key into the service map, unlike FM, which keys by frequency.
-        int serviceId = physicalChannelServiceIDMap[scanFrequencyIndex];
+        int serviceId = transponderServiceIDMap[scanFrequencyIndex];
         nativeHelper.StartScanningTransponder(board, serviceId);
         tunedSince = DateTime.Now;
         // Resets the LCN wait so the next mux gets its own wait.
         lcnWaitUntil = DateTime.MinValue;
         Logger.Debug("set lcnWaitUntil = DateTime.MinValue");
-        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+        status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + (scanFrequencies[scanFrequencyIndex] / 1000.00).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
         Logger.Debug(status1 + "  S/R:" + scanSymbolRate[scanFrequencyIndex] + "  Modulation:" + scanModulation[scanFrequencyIndex]);
       }
       return channels;

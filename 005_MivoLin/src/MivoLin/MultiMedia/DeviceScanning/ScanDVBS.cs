@@ -141,12 +141,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
 
             Core.BoardSourceDVBS.LNB lnb = null;
-            foreach (Core.BoardSourceDVBS.LNB l2 in lnbs)
+            foreach (Core.BoardSourceDVBS.LNB candidate in lnbs)
             {
-                if (l2.SatelliteName == satelliteName)
+                if (candidate.SatelliteName == satelliteName)
                 {
-                    lnb = l2;
-                    lnbIndex = lnbs.IndexOf(l2);
+                    lnb = candidate;
+                    lnbIndex = lnbs.IndexOf(candidate);
                     break;
                 }
             }
@@ -387,19 +387,19 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
                 string polarityString = "";
                 // These labels cover values 1 to 4 only; any other value gives an empty label.
-                if (polarization == 1)
+                if (polarization == (int)PolarizationType.POLARIZATION_HORIZONTAL)
                 {
                     polarityString = "(H)";
                 }
-                else if (polarization == 2)
+                else if (polarization == (int)PolarizationType.POLARIZATION_VERTICAL)
                 {
                     polarityString = "(V)";
                 }
-                else if (polarization == 3)
+                else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_LEFT)
                 {
                     polarityString = "(L)";
                 }
-                else if (polarization == 4)
+                else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_RIGHT)
                 {
                     polarityString = "(R)";
                 }
@@ -670,7 +670,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                     int lcn = 0;
                                     if (serviceNode.SelectSingleNode("LCN") != null)
                                     {
-                                        lcn = (int)(int.Parse(serviceNode.SelectSingleNode("LCN").InnerText));
+                                        lcn = int.Parse(serviceNode.SelectSingleNode("LCN").InnerText);
                                         newChannel.LCN = lcn;
                                     }
 
@@ -803,14 +803,14 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
 
-                            string sid = "";
+                            string name = "";
                             if (serviceNode.SelectSingleNode("ServiceName") != null)
                             {
-                                sid = "   Name:" + serviceNode.SelectSingleNode("ServiceName").InnerText;
+                                name = "   Name:" + serviceNode.SelectSingleNode("ServiceName").InnerText;
                             }
 
 
-                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + SID + sid);
+                            Logger.Debug("Skipping service type: 0x" + serviceType.ToString("X") + "   SID:" + SID + name);
                         }
 
                         // Adds one row per parsed service table, in the same tab-separated column
@@ -929,19 +929,19 @@ namespace MivoLin.MultiMedia.DeviceScanning
                         tunedSince = DateTime.Now;
 
                         string polarityString = "";
-                        if (polarization == 1)
+                        if (polarization == (int)PolarizationType.POLARIZATION_HORIZONTAL)
                         {
                             polarityString = "(H)";
                         }
-                        else if (polarization == 2)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_VERTICAL)
                         {
                             polarityString = "(V)";
                         }
-                        else if (polarization == 3)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_LEFT)
                         {
                             polarityString = "(L)";
                         }
-                        else if (polarization == 4)
+                        else if (polarization == (int)PolarizationType.POLARIZATION_CIRCULAR_RIGHT)
                         {
                             polarityString = "(R)";
                         }

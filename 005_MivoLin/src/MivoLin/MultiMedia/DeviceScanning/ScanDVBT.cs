@@ -22,7 +22,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         int[] scanFrequencies;
         int[] scanBandwidth;
         int MinPhysicalChannel;
-        int MaxPhysicalChannel;
+        int frequencyCount;
         int scanFrequencyIndex = 0;
         int frequency;
         int bandwidth;
@@ -52,7 +52,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
         TVServer nativeHelper;
         bool needsOffsetScanning = false;
         Dictionary<string, int> lcnMap;
-        Dictionary<int, int> physicalChannelServiceIDMap;
+        Dictionary<int, int> frequencyServiceIDMap;
 		int singleFrequency;
 		/// <summary>
 		/// Holds ":" plus the TSID of the previous step, used to spot a tuner still returning the
@@ -102,17 +102,17 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 scanFrequencies = new int[] { frequency };
                 scanBandwidth = new int[] { known == null ? 8 : int.Parse(known.Value) };
             }
-            MaxPhysicalChannel = scanFrequencies.Length;
+            frequencyCount = scanFrequencies.Length;
 
             maxWaitTime = GetDeviceSpecificWaitTime("DVBT", int.Parse(settings.GetSetting("/Settings/ScanWaitDVBT", "5000")));
             minWaitTime = GetDeviceSpecificWaitTime("DVBTMin", 0);
             extraWaitLCN = int.Parse(settings.GetSetting("/Settings/ScanWaitLCN", "3000"));
             alreadyGot = new List<string>();
-            physicalChannelServiceIDMap = new Dictionary<int, int>();
+            frequencyServiceIDMap = new Dictionary<int, int>();
 
             // One hidden service per tuning step: each frequency, and with offset scanning each
             // frequency plus and minus the carrier offset too.
-            for (int i = 0; i < MaxPhysicalChannel; i++)
+            for (int i = 0; i < frequencyCount; i++)
             {
                 this.frequency = scanFrequencies[i];
                 bandwidth = scanBandwidth[i];
@@ -120,7 +120,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 foreach (int step in needsOffsetScanning ? new int[] { 0, offset, -offset } : new int[] { 0 })
                 {
                     storedOffsetSize = step;
-                    physicalChannelServiceIDMap[this.frequency + step] = CreateFakeService();
+                    frequencyServiceIDMap[this.frequency + step] = CreateFakeService();
                 }
             }
             storedOffsetSize = 0;
@@ -188,7 +188,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
                 // The fake service map is keyed by frequency plus offset; a missing key throws and
                 // makes Start return false.
-                int fakeService = physicalChannelServiceIDMap[frequency + storedOffsetSize];
+                int fakeService = frequencyServiceIDMap[frequency + storedOffsetSize];
 
               
                 Logger.Debug("Start@1.2 Will do StartScanningTransponder");
@@ -201,7 +201,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 // the minimum and maximum waits count down.
                 tunedSince = tunedSince.AddMilliseconds(3000);
  				
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)((double)frequency/1000)).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz");
  				
                 Logger.Debug(status1);
  				
@@ -247,27 +247,27 @@ namespace MivoLin.MultiMedia.DeviceScanning
             // this call.
             int internalWaitTime = maxWaitTime;
             quality = 0;
-            string values = null;
+            string xml = null;
 
-            values = nativeHelper.GetServiceDescription();
+            xml = nativeHelper.GetServiceDescription();
 			
-            if (values != null && values.Length > 0)
+            if (xml != null && xml.Length > 0)
             {
                 try
                 {
                     // An XML declaration is added because the native description has none; line
                     // endings become CRLF for the log.
-                    values = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n" + values.Replace("\n", "\r\n");
+                    xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\r\n" + xml.Replace("\n", "\r\n");
                     // Every "&" is escaped, including ones that already begin an entity, so that
                     // raw ampersands in service names do not stop LoadXml.
-                    values = values.Replace("&", "&amp;");
+                    xml = xml.Replace("&", "&amp;");
                      
                     XmlDocument doc = new XmlDocument();
-                    doc.LoadXml(values);
+                    doc.LoadXml(xml);
                     // Results that arrive before minWaitTime has passed since tuning may still
                     // belong to the previous mux, so they are dropped; the timeout still runs
                     // below.
-                    if (this.minWaitTime != 0 && this.tunedSince.AddMilliseconds((double)this.minWaitTime) > DateTime.Now)
+                    if (this.minWaitTime != 0 && this.tunedSince.AddMilliseconds(this.minWaitTime) > DateTime.Now)
                     {
                         TimeSpan elapsedSinceTuned = new TimeSpan(DateTime.Now.Ticks - this.tunedSince.Ticks);
                         MivoLin.Core.Logger.Debug("Less than DVB-T minimum wait time. Ignoring scan results. (" + (int)elapsedSinceTuned.TotalMilliseconds + "ms since tuning)");
@@ -275,7 +275,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     }
                     // In the first second after tuning, data without a Streams element is treated
                     // as incomplete, since CheckStreamType needs the stream list.
-                    if (this.tunedSince.AddMilliseconds(1000.0) > DateTime.Now && !values.Contains("<Streams>"))
+                    if (this.tunedSince.AddMilliseconds(1000.0) > DateTime.Now && !xml.Contains("<Streams>"))
                     {
                         MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for stream data...");
                         return foundChannels;
@@ -309,17 +309,17 @@ namespace MivoLin.MultiMedia.DeviceScanning
                     {
                         MivoLin.Core.Logger.Debug("This TSID is " + tsid);
                         // If any service carries an LCN in the SDT, the NIT wait below is skipped.
-                        bool isEitherUKDVBTorDVBC = false;
+                        bool gotLCN = false;
                         foreach (XmlNode node in doc.SelectNodes("/ServiceInformation/ServiceDescriptorTable/Service"))
                         {
                             if (node.SelectSingleNode("LCN") != null)
                             {
                                 MivoLin.Core.Logger.Debug("One or more channels in this mux have LCN info: \r\n" + node.InnerXml);
-                                isEitherUKDVBTorDVBC = true;
+                                gotLCN = true;
                                 break;
                             }
                         }
-                        if (!isEitherUKDVBTorDVBC)
+                        if (!gotLCN)
                         {
                             // The first pass without LCNs starts an extraWaitLCN window if the
                             // NIT, or the NIT for this TSID, has not arrived yet.
@@ -328,13 +328,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable") == null)
                                 {
                                     MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for LCN data... (1)");
-                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds((double)this.extraWaitLCN);
+                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds(this.extraWaitLCN);
                                     return foundChannels;
                                 }
                                 if (doc.SelectSingleNode("/ServiceInformation/NetworkInformationTable[@TSID=" + tsid + "]") == null)
                                 {
                                     MivoLin.Core.Logger.Debug("Got service info, but waiting a bit longer for LCN data for this tsid...");
-                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds((double)this.extraWaitLCN);
+                                    this.lcnWaitUntil = DateTime.Now.AddMilliseconds(this.extraWaitLCN);
                                     return foundChannels;
                                 }
                             }
@@ -354,29 +354,29 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
                         }
-                        bool tryGetSignalQuality = false;
+                        bool checkQuality = false;
                         if (MivoLin.Core.SystemSettings.GetInstance().GetSetting("/Settings/CheckQualityDuringScan", "true") == "true")
                         {
                             MivoLin.Core.Logger.Debug("Received XML");
                             quality = this.nativeHelper.GetSignalQuality();
                             MivoLin.Core.Logger.Debug("Received XML from scan, with reported quality: " + quality);
-                            tryGetSignalQuality = true;
+                            checkQuality = true;
                         }
-                        MivoLin.Core.Logger.Debug("Received XML from scan: \r\n" + values.Replace("\n", "\r\n"));
+                        MivoLin.Core.Logger.Debug("Received XML from scan: \r\n" + xml.Replace("\n", "\r\n"));
 
                         int onid = 0;
                         if (doc.SelectSingleNode("/ServiceInformation/ServiceDescriptorTable/OriginalNetworkID") != null)
                         {
                             onid = int.Parse(doc.SelectSingleNode("/ServiceInformation/ServiceDescriptorTable/OriginalNetworkID").InnerText);
                         }
-                        bool acExpert = false;
+                        bool fromVirtualChannelTable = false;
                         // With no SDT services, the TerrestrialVirtualChannelTable is used
                         // instead, which changes how type, SID, name and number are read below.
                         XmlNodeList nodes = doc.SelectNodes("/ServiceInformation/ServiceDescriptorTable/Service");
                         if (nodes.Count == 0)
                         {
                             nodes = doc.SelectNodes("/ServiceInformation/TerrestrialVirtualChannelTable/Channel");
-                            acExpert = true;
+                            fromVirtualChannelTable = true;
                         }
                         foreach (XmlNode node in nodes)
                         {
@@ -387,7 +387,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
                             XmlNode streamsNode = node.SelectSingleNode("Streams");
                             serviceType = this.CheckStreamType(serviceType, streamsNode);
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 // Virtual-channel ServiceType 3 is mapped to radio (2), 7 to HEVC
                                 // (31), and anything else to MPEG-2 SD (1).
@@ -403,7 +403,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                 }
                             }
                             int sid = 0;
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 sid = int.Parse(node.SelectSingleNode("ProgramNumber").InnerText);
                             }
@@ -443,7 +443,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                             }
                             var dvbChannel = new Channel();
                             string preferredName = "";
-                            if (acExpert)
+                            if (fromVirtualChannelTable)
                             {
                                 preferredName = node.SelectSingleNode("ShortName").InnerText;
                             }
@@ -519,50 +519,50 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                         MivoLin.Core.Logger.Debug("...channel.preferredNumber=" + dvbChannel.PreferredNumber);
                                     }
                                 }
-                                if (acExpert)
+                                if (fromVirtualChannelTable)
                                 {
                                     dvbChannel.PreferredNumber = int.Parse(node.SelectSingleNode("Major").InnerText);
                                     dvbChannel.PreferredMinor = int.Parse(node.SelectSingleNode("Minor").InnerText);
                                 }
                                 dvbChannel.ServiceType = serviceType;
-                                string scanType = "";
+                                string typeText = "";
                                 if (serviceType == 1)
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("SD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("SD");
                                 }
                                 else if (serviceType == 2)
                                 {
-                                    scanType = languageServices.GetTranslation("Digital Radio");
+                                    typeText = languageServices.GetTranslation("Digital Radio");
                                 }
                                 else if (serviceType == 10)
                                 {
-                                    scanType = languageServices.GetTranslation("Digital Radio") + " (AAC)";
+                                    typeText = languageServices.GetTranslation("Digital Radio") + " (AAC)";
                                 }
                                 else if (serviceType == 17)
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("HD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("HD");
                                 }
                                 else if (serviceType == 22)
                                 {
-                                    scanType = "H.264 " + languageServices.GetTranslation("SD");
+                                    typeText = "H.264 " + languageServices.GetTranslation("SD");
                                 }
                                 else if (serviceType == 25)
                                 {
-                                    scanType = "H.264 " + languageServices.GetTranslation("HD");
+                                    typeText = "H.264 " + languageServices.GetTranslation("HD");
                                 }
                                 else if (serviceType == 31 || serviceType == 4132)
                                 {
-                                    scanType = "HEVC";
+                                    typeText = "HEVC";
                                 }
                                 else
                                 {
-                                    scanType = "MPEG2 " + languageServices.GetTranslation("SD");
+                                    typeText = "MPEG2 " + languageServices.GetTranslation("SD");
                                 }
                                 // Uses the broadcast encryption flag; the special-case override
                                 // below changes the flag but not this text.
                                 if (dvbChannel.Encrypted)
                                 {
-                                    scanType += " - encrypted";
+                                    typeText += " - encrypted";
                                 }
                                 if (specialCaseNode != null && specialCaseNode.SelectSingleNode("Encrypted") != null)
                                 {
@@ -575,7 +575,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                                         dvbChannel.Encrypted = true;
                                     }
                                 }
-                                dvbChannel.Description = scanType;
+                                dvbChannel.Description = typeText;
                                 dvbChannel.ImpliedMapping = this.board;
 
                                 MivoLin.Core.Logger.Debug("Channel:" + dvbChannel.PreferredName + ",  Freq:" + dvbChannel.Frequency + ", Offset:" + dvbChannel.Offset);
@@ -590,7 +590,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 			                    });
                                 // With quality checking on, services are reported again even if
                                 // already found, so a later, stronger mux can replace them.
-                                if (!this.alreadyGot.Contains(existingChannelKeyString) || tryGetSignalQuality)
+                                if (!this.alreadyGot.Contains(existingChannelKeyString) || checkQuality)
                                 {
                                     foundChannels.Add(dvbChannel);
                                     alreadyGot.Add(existingChannelKeyString);
@@ -631,7 +631,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 }
             }
             // Moves on once the wait time has run out, or at once when this mux gave any channels.
-            if (tunedSince.AddMilliseconds((double)internalWaitTime) < DateTime.Now || foundChannels.Count > 0)
+            if (tunedSince.AddMilliseconds(internalWaitTime) < DateTime.Now || foundChannels.Count > 0)
             {
                 lastTransportStreamKey = transportStreamKey;
 
@@ -653,9 +653,8 @@ namespace MivoLin.MultiMedia.DeviceScanning
                         offsetStage = OffsetStage.BELOW;
                 }
 		
-                // MaxPhysicalChannel serves as the count of frequencies here, and reaching it ends
-                // the scan.
-                if (scanFrequencyIndex >= MaxPhysicalChannel)
+                // Reaching the count of frequencies ends the scan.
+                if (scanFrequencyIndex >= frequencyCount)
                 {
                     nativeHelper.StopScanningTransponder();
 					RemoveFakeServices();
@@ -666,12 +665,12 @@ namespace MivoLin.MultiMedia.DeviceScanning
 
 				if (needsOffsetScanning == true)
                 {
-					int internalCarrierBandwidth = 0;
+					int carrierOffset = 0;
 					// 7 MHz channels use a 125 kHz offset, others 166 kHz.
 					if (scanBandwidth[scanFrequencyIndex] == 7)	
-					  internalCarrierBandwidth = 125;
+					  carrierOffset = 125;
 					else
-					  internalCarrierBandwidth = 166;	
+					  carrierOffset = 166;	
 					
 					// Stages cycle CENTER, then ABOVE (+offset), then BELOW (-offset), then back
 					// to CENTER.
@@ -679,13 +678,13 @@ namespace MivoLin.MultiMedia.DeviceScanning
 					{
 						frequency = scanFrequencies[scanFrequencyIndex];
                         bandwidth = scanBandwidth[scanFrequencyIndex];
-                        storedOffsetSize = internalCarrierBandwidth;
+                        storedOffsetSize = carrierOffset;
                         offsetStage = OffsetStage.ABOVE;
 					} else if (offsetStage == OffsetStage.ABOVE)
                     {
                         frequency = scanFrequencies[scanFrequencyIndex];
                         bandwidth = scanBandwidth[scanFrequencyIndex];
-                        storedOffsetSize = -internalCarrierBandwidth;
+                        storedOffsetSize = -carrierOffset;
                         offsetStage = OffsetStage.BELOW;
 					} else if (offsetStage == OffsetStage.BELOW)
                     {
@@ -704,7 +703,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
 				
                 // Every frequency and offset combination must have a fake service in the map, or
                 // this throws out of CheckForChannels.
-                int fakeService = physicalChannelServiceIDMap[frequency + storedOffsetSize];
+                int fakeService = frequencyServiceIDMap[frequency + storedOffsetSize];
                 nativeHelper.StartScanningTransponder(board, fakeService);
 			
                 firstMux = false;
@@ -713,7 +712,7 @@ namespace MivoLin.MultiMedia.DeviceScanning
                 lcnWaitUntil = DateTime.MinValue;
 
                 tunedSince = DateTime.Now;
-                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + MaxPhysicalChannel + ") " + ((double)((double)frequency/1000)).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
+                status1 = translatedTextScanning + " (" + (scanFrequencyIndex + 1) + "/" + frequencyCount + ") " + ((double)frequency/1000).ToString("#0.000") + " " + languageServices.GetTranslation("MHz"); 
                 if (needsOffsetScanning == true)
                 {
                     if (storedOffsetSize > 0)
