@@ -1,4 +1,4 @@
-// Stand-in web server: the listings data service that the wsdl client 005_MivoLin/src/DataService.cs
+// Stand-in web server: the listings data service that the wsdl client MivoLin/src/DataService.cs
 // calls (HTTP GET {Url}/{Method}?{parameters}, answered in text/xml with the returned class as root element),
 // and the raw RequestProgramData2 request that EPGManager builds for the same service.
 using System;
