@@ -58,12 +58,12 @@ namespace MivoLin.MultiMedia.Wizard
                 channelHash[key] = c;
             }
 
-            var item1 = new MenuItem("Select All");
-            item1.Click += new EventHandler(menuItemSelectAll_Click);
-            var item2 = new MenuItem("Deselect All");
-            item2.Click += new EventHandler(menuItemDeselectAll_Click);
+            var menuItemSelectAll = new MenuItem("Select All");
+            menuItemSelectAll.Click += new EventHandler(menuItemSelectAll_Click);
+            var menuItemDeselectAll = new MenuItem("Deselect All");
+            menuItemDeselectAll.Click += new EventHandler(menuItemDeselectAll_Click);
 
-            listViewChannels.ContextMenu = new ContextMenu(new MenuItem[] { item1, item2 });
+            listViewChannels.ContextMenu = new ContextMenu(new MenuItem[] { menuItemSelectAll, menuItemDeselectAll });
 
             this.labelStatus.Text = scanner.GetStatus1();
         }

@@ -118,13 +118,13 @@ namespace MivoLin.MultiMedia.Wizard
             }
 
             {
-                MenuItem item1 = new MenuItem("Select All");
-                item1.Click += new EventHandler(menuItemSelectAll_Click);
+                MenuItem menuItemSelectAll = new MenuItem("Select All");
+                menuItemSelectAll.Click += new EventHandler(menuItemSelectAll_Click);
 
-                MenuItem item2 = new MenuItem("Deselect All");
-                item2.Click += new EventHandler(menuItemDeselectAll_Click);
+                MenuItem menuItemDeselectAll = new MenuItem("Deselect All");
+                menuItemDeselectAll.Click += new EventHandler(menuItemDeselectAll_Click);
 
-                listViewChannels.ContextMenu = new ContextMenu(new MenuItem[] { item1, item2 });
+                listViewChannels.ContextMenu = new ContextMenu(new MenuItem[] { menuItemSelectAll, menuItemDeselectAll });
             }
 
             labelStatus.Text = scanner.GetStatus1();
